@@ -1,0 +1,10 @@
+namespace Configuration;
+public enum IpVersion
+{
+    /// <summary>
+    /// IPv4 is 1 and IPv6 is 2; zero, the default value, has no name.
+    /// </summary>
+    IPv4 = 1,
+    IPv6,
+    Unknown = -1
+}

@@ -1,0 +1,11 @@
+namespace Configuration;
+internal enum SearchField
+{
+    /// <summary>
+    /// Protocol is 0, so default(SearchField) selects Protocol.
+    /// </summary>
+    Protocol,
+    Username,
+    IPAddress,
+    CountryCode
+}

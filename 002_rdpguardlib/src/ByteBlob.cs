@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Size in bytes and a pointer to the data; the pointer is not owned by this struct.
+/// </summary>
+public struct ByteBlob
+{
+    public uint Size;
+
+    public IntPtr Data;
+}

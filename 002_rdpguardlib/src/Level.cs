@@ -1,0 +1,9 @@
+/// <summary>
+/// Unsigned levels numbered from zero.
+/// </summary>
+public enum Level : uint
+{
+    Zero,
+    One,
+    Two
+}

@@ -1,0 +1,12 @@
+internal sealed class ChainedLoader : ChainedLoaderBase
+{
+    protected override Provider CreateHandler => new AlternateRequestHandler();
+
+    public override void Run(string[] args)
+    {
+        new ChainedLoadRunner
+        {
+            Completed = (sender, e) => Hub.PrintChained(Build(args, e.Data))
+        }.Start();
+    }
+}

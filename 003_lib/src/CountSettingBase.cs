@@ -1,0 +1,33 @@
+#pragma warning disable CA1812
+using System;
+
+internal abstract partial class CountSettingBase : SettingCommandBase
+{
+    protected abstract void ApplyTo(ms settings, string value);
+
+    protected override CommandGroup2 Group
+    {
+        get
+        {
+            return new CountGroup();
+        }
+    }
+
+    protected override int Index
+    {
+        get
+        {
+            return 2;
+        }
+    }
+
+    public override string FormatItem(SettingBase setting)
+    {
+        return FormatItem((ms)setting);
+    }
+
+    public override void ApplyTo(SettingBase setting, string value)
+    {
+        ApplyTo((ms)setting, value);
+    }
+}

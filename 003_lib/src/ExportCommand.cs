@@ -1,0 +1,43 @@
+using System.Linq;
+
+internal sealed partial class ExportCommand : CommandWithHelp
+{
+  private readonly int settingIndex = -1;
+
+  public override bool RequiresArguments => true;
+  public override ushort ArgumentCount => 3;
+  protected override CommandGroup2 Runner => SharedRunner;
+  public override string Name => ResourceStrings.Lookup(29017);
+
+  protected override string Description => ResourceStrings.Lookup(29013);
+  protected override HelpOption[] Options => new[]
+  {
+    new HelpOption(ResourceStrings.Lookup(29111), ResourceStrings.Lookup(29082))
+  };
+
+  public override void Execute(string[] args)
+  {
+    var options = Runner.Commands
+      .Where(command => command is SettingCommandBase && Name != command.Name)
+      .Select(command => (SettingCommandBase)command);
+    var values = BindingParser.ParseOptions(args[2], options.Select(option => option.Name));
+
+    new ApplyRunner
+    {
+      Completed = (sender, e) =>
+      {
+        var setting = e.Settings.GetSetting(settingIndex);
+        foreach (var option in options)
+        {
+          if (values.ContainsKey(option.Name))
+          {
+            option.ApplyTo(setting, values[option.Name]);
+          }
+        }
+
+        e.Settings.SetSetting(setting);
+        EventHub.SaveSettings(e.Settings);
+      }
+    }.Send();
+  }
+}

@@ -1,0 +1,51 @@
+#pragma warning disable CA1812
+internal sealed class ListSetting : ConsoleApp
+{
+    public override string Name
+    {
+        get
+        {
+            return ResourceStrings.Lookup(31958);
+        }
+    }
+
+    public override string CommandName
+    {
+        get
+        {
+            return ResourceStrings.Lookup(32061);
+        }
+    }
+
+    public override string CommandKey
+    {
+        get
+        {
+            return ResourceStrings.Lookup(32053);
+        }
+    }
+
+    public override TextEditor CreateParser(string text)
+    {
+        return new TextEditor(text);
+    }
+
+    public override string ReadValue(AppSettings2 settings)
+    {
+        return string.Join(ResourceStrings.Lookup(32066), settings.FormatProfile.ad);
+    }
+
+    public override void Apply(AppSettings2 settings, string value)
+    {
+        var profile = settings.FormatProfile;
+        profile.ad = CreateParser(value).Items;
+        settings.FormatProfile = profile;
+    }
+
+    public override void Run(AppSettings2 settings)
+    {
+        var profile = settings.FormatProfile;
+        profile.ad = new ms().ad;
+        settings.FormatProfile = profile;
+    }
+}

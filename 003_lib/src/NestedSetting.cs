@@ -1,0 +1,28 @@
+#pragma warning disable CA1812
+internal sealed class NestedSetting : ConsoleApp
+{
+    public override string Name
+    {
+        get
+        {
+            return ResourceStrings.Lookup(29993);
+        }
+    }
+
+    public override string ReadValue(AppSettings2 settings)
+    {
+        return settings.TracingProfile.ag;
+    }
+
+    public override void Apply(AppSettings2 settings, string value)
+    {
+        var entry = settings.TracingProfile;
+        entry.ag = value;
+        settings.TracingProfile = entry;
+    }
+
+    public override void Run(AppSettings2 settings)
+    {
+        Apply(settings, new ConfigEntry().ag);
+    }
+}

@@ -1,0 +1,19 @@
+internal sealed class PruneCommand : ProjectedCommand
+{
+	protected override CommandGroup2 NextCommand => new MonitorCommandGroup();
+
+
+	public override void Execute(string[] args)
+	{
+		// Stops early when the arguments do not parse.
+		if (!a(args, out var code, out var address))
+			return;
+
+		new MonitorEventSource
+		{
+			// ShouldPrepare is false, as in CheckCommand.
+			ShouldPrepare = false,
+			Succeeded = (_, e) => a(address, code, e.Items)
+		}.RunAndWait();
+	}
+}

@@ -1,0 +1,22 @@
+/// <summary>
+/// Provides the reload notification command.
+/// </summary>
+internal sealed class ReloadNotifier : ReloadNotifierBase
+{
+    /// <inheritdoc />
+    protected override Job ActiveJob => new NotifyJob();
+
+    /// <inheritdoc />
+    public override void ProcessReloads(string[] args)
+    {
+        // Fewer than three arguments ends the command without publishing anything.
+        if (!((Candidate)this).CheckArgs(args, 3))
+            return;
+
+        new NotifyTask
+        {
+            // Each notified value is published with the full argument array as context.
+            Handler = (s, e) => EventHub.Publish(this.Describe(args, e.Value)),
+        }.Run();
+    }
+}

@@ -1,0 +1,16 @@
+/// <summary>
+/// KeepUnallowing command.
+/// </summary>
+internal sealed class SummaryCommand : FileCommandBase {
+
+	/// <see cref="ListCommandBase{I}.HandlerFactory" />
+	protected override CommandGroupBase HandlerFactory { get { return new fi(); } }
+
+	/// <see cref="KeyedItem.Execute" />
+	public override void Execute(string[] args) {
+		// Stops quietly when the base parsing rejects the arguments.
+		if (!base.a(args, out FieldDescriptor field, out string value)) { return; }
+		// The parsed value and field are applied to the data in the response.
+		new fj { ako = false, akp = (_, d) => this.a(value, field, d.arm) }.ad();
+	}
+}

@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
+
+public class ImapSettings : EngineSettings
+{
+  public const string SettingsName = "ImapSettings";
+  private static readonly string CONNECTION_TYPE_FIELD_NAME = "ConnectionType";
+  public ImapConnectionType Security;
+
+  public override string Protocol
+  {
+    get
+    {
+      return "IMAP";
+    }
+  }
+
+  public override ushort[] DefaultPorts
+  {
+    get
+    {
+      return new ushort[1] { 143 };
+    }
+  }
+
+  protected override void SerializeEngineSpeificFields(Dictionary<string, object> _dic)
+  {
+    // Stored as the enum's integer, so renumbering the enum changes how saved files load.
+    _dic.Add(CONNECTION_TYPE_FIELD_NAME, (int)Security);
+  }
+
+  protected override void DeserializeEngineSpeificFields(JObject _jo)
+  {
+    // Loading always turns the engine off.
+    enabled = false;
+    // The field is required; a missing field makes the cast throw, and any stored integer is
+    // accepted.
+    Security = (ImapConnectionType)(int)_jo[CONNECTION_TYPE_FIELD_NAME];
+  }
+
+  protected override string ServerTypeToHumanReadableString()
+  {
+    return ImapSecurityOptions.Instance[Security];
+  }
+}
