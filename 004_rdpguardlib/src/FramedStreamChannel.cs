@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
+using System.Threading;
 
 using Microsoft.Win32.SafeHandles;
 
@@ -11,13 +13,28 @@ public class FramedStreamChannel
     public event MessageHandler MessageReceived;
     public event ClosedHandler Closed;
 
-    private FileStream pipeStream;
+    private Stream pipeStream;
     private SafeFileHandle externalProcHandle;
     private string pipeName;
 
     public bool IsConnected
     {
         get; private set;
+    }
+
+    /// <summary>
+    /// Opens the named pipe on this machine and starts reading its frames in the background.
+    /// </summary>
+    public void Connect(string name, int timeout)
+    {
+        if (IsConnected)
+            return;
+        var pipe = new NamedPipeClientStream(".", name, PipeDirection.InOut);
+        pipe.Connect(timeout);
+        pipeStream = pipe;
+        pipeName = name;
+        IsConnected = true;
+        new Thread(readPipe) { IsBackground = true }.Start();
     }
 
     public void Disconnect()

@@ -192,9 +192,9 @@ public class IpRange
         // Single addresses keep prefix length zero; only ranges with an end get a computed first
         // block.
         if (!HasEnd) return;
-        // Only the first block from IpBlock.FromRange is kept, so a range that is not one aligned
+        // Only the first block from IpBlock.EnumerateRange is kept, so a range that is not one aligned
         // block reports the prefix of its leading block alone.
-        PrefixLength = (byte)Enumerable.First(IpBlock.FromRange(IpAddressConverter.ToIpAddress(Start, IsIpv6), IpAddressConverter.ToIpAddress(End, IsIpv6))).PrefixLength;
+        PrefixLength = (byte)Enumerable.First(IpBlock.EnumerateRange(IpAddressConverter.ToIpAddress(Start, IsIpv6), IpAddressConverter.ToIpAddress(End, IsIpv6))).PrefixLength;
     }
 
     /// <summary>

@@ -38,7 +38,7 @@ public class LogEntriesEventArgs : EventArgs
 	/// </summary>
 	public static LogEntriesEventArgs FromXmlList(string xml)
 	{
-		IEnumerable<XmlNode> nodes = XmlLoader.c(xml).af_;
+		IEnumerable<XmlNode> nodes = XmlLoader.FromXml(xml).RootNodes;
 		return new LogEntriesEventArgs(nodes.Select(node => LogEntry.FromXml(node.OuterXml)).ToArray<LogEntry>());
 	}
 }

@@ -115,7 +115,7 @@ public class LogEntry
 	/// </summary>
 	public static LogEntry FromXml(string xml)
 	{
-		XmlElement element = XmlLoader.c(xml).ae_;
+		XmlElement element = XmlLoader.FromXml(xml).Root;
 		return new LogEntry
 		{
 			Kind = (co)int.Parse(element[ResourceStringTable.GetString(28192)].InnerText),

@@ -11,37 +11,37 @@ using System.Xml;
 /// </summary>
 public sealed class RuntimeSettings : SettingsStore
 {
-    public ConfigNode RootNode;
-    public ConfigNode ModeNode;
-    public ConfigNode CategoryNode;
-    public ConfigNode DisplayNode;
-    public ConfigNode OrderNode;
-    public ConfigNode ScopeNode;
-    public ConfigNode AlignmentNode;
-    public ConfigNode RenderNode;
-    public ConfigNode KindNode;
-    public ConfigNode LayoutNode;
-    public ConfigNode BehaviorNode;
-    public ConfigNode ThemeNode;
-    public ConfigNode AstNode;
-    public ConfigNode PaletteNode;
-    public ConfigNode BlockingNode;
-    public ConfigNode PrimaryNode;
-    public ConfigNode SecondaryNode;
-    public ConfigNode TertiaryNode;
-    public ConfigNode OrderingNode;
-    public ConfigNode ScopeValueNode;
-    public ConfigNode AlignmentValueNode;
-    public ConfigNode RenderValueNode;
-    public ConfigNode LayoutValueNode;
-    public ConfigNode BehaviorValueNode;
-    public ConfigNode DisplayValueNode;
-    public ConfigNode FormatValueNode;
-    public ConfigNode ThemeValueNode;
-    public ConfigNode PaletteValueNode;
-    public ConfigNode UnknownNode;
-    public ConfigNode ExtraNode;
-    public ConfigNode SelectionNode;
+    public ConfigNode RootNode = new ConfigNode(nameof(RootNode), (string) null);
+    public ConfigNode ModeNode = new ConfigNode(nameof(ModeNode), 0);
+    public ConfigNode CategoryNode = new ConfigNode(nameof(CategoryNode), (string) null);
+    public ConfigNode DisplayNode = new ConfigNode(nameof(DisplayNode), (string) null);
+    public ConfigNode OrderNode = new ConfigNode(nameof(OrderNode), (string) null);
+    public ConfigNode ScopeNode = new ConfigNode(nameof(ScopeNode), (string) null);
+    public ConfigNode AlignmentNode = new ConfigNode(nameof(AlignmentNode), (string) null);
+    public ConfigNode RenderNode = new ConfigNode(nameof(RenderNode), (string) null);
+    public ConfigNode KindNode = new ConfigNode(nameof(KindNode), (string) null);
+    public ConfigNode LayoutNode = new ConfigNode(nameof(LayoutNode), 0);
+    public ConfigNode BehaviorNode = new ConfigNode(nameof(BehaviorNode), (string) null);
+    public ConfigNode ThemeNode = new ConfigNode(nameof(ThemeNode), (string) null);
+    public ConfigNode AstNode = new ConfigNode(nameof(AstNode), 0);
+    public ConfigNode PaletteNode = new ConfigNode(nameof(PaletteNode), (string) null);
+    public ConfigNode BlockingNode = new ConfigNode(nameof(BlockingNode), (string) null);
+    public ConfigNode PrimaryNode = new ConfigNode(nameof(PrimaryNode), (string) null);
+    public ConfigNode SecondaryNode = new ConfigNode(nameof(SecondaryNode), (string) null);
+    public ConfigNode TertiaryNode = new ConfigNode(nameof(TertiaryNode), (string) null);
+    public ConfigNode OrderingNode = new ConfigNode(nameof(OrderingNode), (string) null);
+    public ConfigNode ScopeValueNode = new ConfigNode(nameof(ScopeValueNode), (string) null);
+    public ConfigNode AlignmentValueNode = new ConfigNode(nameof(AlignmentValueNode), (string) null);
+    public ConfigNode RenderValueNode = new ConfigNode(nameof(RenderValueNode), (string) null);
+    public ConfigNode LayoutValueNode = new ConfigNode(nameof(LayoutValueNode), (string) null);
+    public ConfigNode BehaviorValueNode = new ConfigNode(nameof(BehaviorValueNode), (string) null);
+    public ConfigNode DisplayValueNode = new ConfigNode(nameof(DisplayValueNode), (string) null);
+    public ConfigNode FormatValueNode = new ConfigNode(nameof(FormatValueNode), (string) null);
+    public ConfigNode ThemeValueNode = new ConfigNode(nameof(ThemeValueNode), (string) null);
+    public ConfigNode PaletteValueNode = new ConfigNode(nameof(PaletteValueNode), (string) null);
+    public ConfigNode UnknownNode = new ConfigNode(nameof(UnknownNode), (string) null);
+    public ConfigNode ExtraNode = new ConfigNode(nameof(ExtraNode), (string) null);
+    public ConfigNode SelectionNode = new ConfigNode(nameof(SelectionNode), (string) null);
 
     private RuntimeSettings() : base(cu.b, (ex.GetString(25330).ToLowerInvariant() + ex.GetString(25339)))
     {

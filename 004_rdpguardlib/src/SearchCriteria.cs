@@ -219,7 +219,7 @@ public class SearchCriteria
 
         try
         {
-            XmlElement _root = XmlLoader.c(_xml).ae_;
+            XmlElement _root = XmlLoader.FromXml(_xml).Root;
             XmlElement _setName = _root[ResourceStringTable.GetString(16609)];
             if (_setName != null)
             {

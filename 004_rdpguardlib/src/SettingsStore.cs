@@ -7,7 +7,7 @@ using System.Text;
 using System.Xml;
 
 /// <summary>
-/// Persists the public instance fields of type cw from the derived class; other public fields are
+/// Persists the public instance fields of type ConfigNode from the derived class; other public fields are
 /// skipped when loading and when saving.
 /// </summary>
 public abstract class SettingsStore
@@ -104,15 +104,15 @@ public abstract class SettingsStore
 
 	public void LoadFromXml(string xml)
 	{
-		XmlElement element = XmlLoader.c(xml).ae_;
+		XmlElement element = XmlLoader.FromXml(xml).Root;
 		FieldInfo[] fields = base.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
 		int i = 0;
 		while (i < fields.Length)
 		{
-			cw setting = fields[i].GetValue(this) as cw;
+			ConfigNode setting = fields[i].GetValue(this) as ConfigNode;
 			if (setting != null)
 			{
-				setting.d(element[setting.awa]);
+				setting.ReadXml(element[setting.Name]);
 			}
 			i++;
 		}
@@ -122,8 +122,8 @@ public abstract class SettingsStore
 	{
 		string text = ResourceStringTable.GetString(28600);
 		IEnumerable<object> values = base.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public).Select(this.GetFieldValue);
-		IEnumerable<cw> settings = values.Where(value => value is cw).Cast<cw>();
-		return text + string.Join(null, settings.Select(setting => setting.c())) + ResourceStringTable.GetString(28604);
+		IEnumerable<ConfigNode> settings = values.Where(value => value is ConfigNode).Cast<ConfigNode>();
+		return text + string.Join(null, settings.Select(setting => setting.ToXml())) + ResourceStringTable.GetString(28604);
 	}
 
 	public void SaveToFile()

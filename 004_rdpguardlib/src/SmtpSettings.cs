@@ -11,7 +11,7 @@ public class SmtpSettings : EngineSettings
   /// Key text is kept as it is so saved files still load; it holds the authentication rules.
   /// </summary>
   private static readonly string SALES_RULES_FIELD_NAME = "SmtpSalesRules";
-  public SmtpAuthentication Authentication = new SmtpAuthentication();
+  public ToggleSettings Authentication = new ToggleSettings();
 
   public override string Protocol
   {
@@ -43,7 +43,7 @@ public class SmtpSettings : EngineSettings
     enabled = false;
     Security = (SmtpConnectionType)(int)_jo[SmtpSettings.CONNECTION_TYPE_FIELD_NAME];
     // Both fields are required; a missing authentication field throws here.
-    Authentication = _jo[SmtpSettings.SALES_RULES_FIELD_NAME].ToObject<SmtpAuthentication>();
+    Authentication = _jo[SmtpSettings.SALES_RULES_FIELD_NAME].ToObject<ToggleSettings>();
   }
 
   protected override string ServerTypeToHumanReadableString()
@@ -53,6 +53,6 @@ public class SmtpSettings : EngineSettings
 
   protected override void OtherDetailsToHumanReadableString(StringBuilder _sb)
   {
-    _sb.Append(Authentication.ToHumanReadableString());
+    _sb.Append(Authentication.Describe());
   }
 }

@@ -75,7 +75,7 @@ public class Setting {
 			if (string.IsNullOrEmpty(displayName)) {
 				// With no own label, the label comes from the registry by Kind, and equality
 				// compares this resolved value.
-				return LevelNameRegistry.Instance[Kind];
+				return LevelNameRegistry.Instance[(PipeCommand)Kind];
 			}
 			return displayName;
 		}	

@@ -1,12 +1,6 @@
 using System.Management;
 using System.ServiceProcess;
 using System.Security.Cryptography;
-using PcapDotNet.Core;
-using PcapDotNet.Packets;
-using PcapDotNet.Packets.Ethernet;
-using PcapDotNet.Packets.IpV4;
-using PcapDotNet.Packets.Transport;
-using Microsoft.Web.Administration;
 using System.Xml.XPath;
 
 namespace rdpguard_lib
