@@ -466,10 +466,10 @@ namespace Configuration
 			// Load list into user interface
 			entries.Clear();
 
-			revision = current_settings.Name;
+			revision = current_settings.Label;
 
 			// Add items to local list, this will update the user interface
-			entries.AddRange((current_settings.Entries ?? Array.Empty<Credentials>()).Select(a => new LogonRecordView(null, Credentials.Parse(a.ToXml()), isAdministrator, false)));
+			entries.AddRange((current_settings.Configs ?? Array.Empty<Credentials>()).Select(a => new LogonRecordView(null, Credentials.FromXml(a.ToXml()), isAdministrator, false)));
 
 			OnDataLoaded();
 		}

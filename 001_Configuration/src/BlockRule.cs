@@ -95,18 +95,18 @@ namespace Configuration
         return "Please specify short descriptive comments (1-100 characters).";
       }
 
-      if (SearchField.EnhancedIP != Type && SearchField.Username != Type && SearchField.IPAddress != Type && SearchField.CountryCode != Type)
+      if (SearchField.Protocol != Type && SearchField.Username != Type && SearchField.IPAddress != Type && SearchField.CountryCode != Type)
       {
         return "Please specify a type (Enhanced IP, Username, IP Range, or Failed Login Attempt).";
       }
       if ((Protocol.Any2 != Protocol && !ProbeProtocolNames.Instance.Keys.Contains(Protocol))
-        || (SearchField.EnhancedIP == Type && Protocol.Any2 == Protocol))
+        || (SearchField.Protocol == Type && Protocol.Any2 == Protocol))
       {
         return "Please specify a protocol (Remote Desktop, Telnet, SSH, MS SQL, or MySQL).";
       }
 
       if (DurationHours < 1 || DurationHours > 8760) return "Max must be between 1 and 8760 hours.";
-      if (SearchField.EnhancedIP == Type)
+      if (SearchField.Protocol == Type)
       {
         if (MaxConnections < 1 || MaxConnections > 100) return StringDecoder.dna(5889);
         if (WindowMinutes < 1 || WindowMinutes > MaxWindowMinutes) return "Block timespan in minutes must be between 1 and " + MaxWindowMinutes + ".";

@@ -94,7 +94,7 @@ namespace Configuration {
         }
     }
     
-    internal sealed class ExecutionTask : ConnectionSettings {
+    internal sealed class ExecutionTask : AutomationTask {
         public string Command;
         public AuditRecord Rule;
         public string Label;
@@ -117,7 +117,7 @@ namespace Configuration {
             return builder.ToString();
         }
         
-        protected override ConnectionSettings DeserializeTask(string xml) {
+        protected override AutomationTask DeserializeTask(string xml) {
             var element = SafeXmlDocument.FromXml(xml).DocumentElement;
             return new ExecutionTask {Command = element[StringDecoder.Decode(4493)].InnerText, Rule = AuditRecord.FromJson(element[StringDecoder.Decode(4527)].InnerText), Label = element[StringDecoder.Decode(3896)].InnerText};
         }
@@ -127,11 +127,11 @@ namespace Configuration {
         /// command is left out entirely when Auth is non-null and its Kind is zero.
         /// </summary>
         protected override void ToHRDictInternal(Dictionary<string, object> values, bool mask = true) {
-            AuthSettings auth = this.Auth;
+            AuthSettings auth = this.Options;
             if (auth == null || auth.Kind != 0) {
-                values[StringDecoder.Decode(3902)] = mask ? this.MaskSecret(this.Command) : this.Command;
+                values[StringDecoder.Decode(3902)] = mask ? this.Mask(this.Command) : this.Command;
             }
-            values[StringDecoder.Decode(3895)] = this.Rule.Address;
+            values[StringDecoder.Decode(3895)] = this.Rule.Key;
             values[StringDecoder.Decode(3790)] = this.Label;
         }
         
@@ -140,12 +140,12 @@ namespace Configuration {
             // from the new command text. A null value clears the command and still rebuilds Auth.
             if (values.TryGetValue(StringDecoder.Decode(3782), out var command)) {
                 this.Command = command != null ? command.ToString() : null;
-                this.Auth = AuthSettings.Create(this.Command);
+                this.Options = AuthSettings.Create(this.Command);
             }
             if (values.TryGetValue(StringDecoder.Decode(3817), out var rule)) {
                 // Only the address survives this round trip. Any other part of the previous Rule
                 // is replaced by a fresh AuditRecord.
-                this.Rule = new AuditRecord {Address = rule.ToString()};
+                this.Rule = new AuditRecord {Key = rule.ToString()};
             }
             if (values.TryGetValue(StringDecoder.Decode(3721), out var label)) {
                 this.Label = label.ToString();
@@ -347,7 +347,7 @@ namespace Configuration {
     /// Lookups for protocols not in this table resolve through Protocol.Unknown. Lazy creates a
     /// single shared instance on first use.
     /// </summary>
-    internal sealed class ProbeTypeNames : EnumNameMap<Protocol> {
+    internal sealed class ProbeTypeNames : DatePicker<Protocol> {
         public static ProbeTypeNames Instance {
             get {
                 return instance.Value;
@@ -359,7 +359,7 @@ namespace Configuration {
         private static readonly Lazy<ProbeTypeNames> instance = new Lazy<ProbeTypeNames>(() => new ProbeTypeNames());
     }
     
-    internal sealed class ProbeProtocolNames : EnumNameMap<Protocol> {
+    internal sealed class ProbeProtocolNames : DatePicker<Protocol> {
         public static ProbeProtocolNames Instance {
             get {
                 return instance.Value;
@@ -371,7 +371,7 @@ namespace Configuration {
         private static readonly Lazy<ProbeProtocolNames> instance = new Lazy<ProbeProtocolNames>(() => new ProbeProtocolNames());
     }
     
-    internal sealed class ProbeModeNames : EnumNameMap<ProbeMode> {
+    internal sealed class ProbeModeNames : DatePicker<ProbeMode> {
         public static ProbeModeNames Instance {
             get {
                 return instance.Value;
@@ -567,7 +567,7 @@ namespace Configuration {
         }
     }
     
-    internal sealed class ScanPhaseNames : EnumNameMap<ConnectionState> {
+    internal sealed class ScanPhaseNames : DatePicker<ConnectionState> {
         public static ScanPhaseNames Instance {
             get {
                 return instance.Value;

@@ -162,7 +162,7 @@ namespace Configuration
                 }
                 // The first mode cannot be applied when config.Target.lr is set; nothing is
                 // written back, so the window stays open with its edits.
-                if (flag2 && modeRadio.IsChecked.GetValueOrDefault() && config.Target.lr)
+                if (flag2 && modeRadio.IsChecked.GetValueOrDefault() && config.Target.IsIncomplete)
                 {
                     MessageBox.Show(this, Strings.Localize(StringDecoder.dna(17310)), base.Title, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     return;

@@ -22,7 +22,7 @@ namespace Configuration
     /// One settings object per method. Switching methods and back restores what was typed, because
     /// each method has its own saved copy.
     /// </summary>
-    private readonly Dictionary<TaskKind, ConnectionSettings> settingsByMethod = new Dictionary<TaskKind, ConnectionSettings>();
+    private readonly Dictionary<TaskKind, AutomationTask> settingsByMethod = new Dictionary<TaskKind, AutomationTask>();
     private TimeoutWatcher<IdentifiedArgs> accountsWatcher;
     private TimeoutWatcher<Profile> profilesWatcher;
     private TimeoutWatcher<ProgressArgs> testWatcher;
@@ -101,14 +101,14 @@ namespace Configuration
     /// </summary>
     private string CredentialsCaption => this.useCredentialsCheck.IsChecked.GetValueOrDefault() && !string.IsNullOrWhiteSpace(this.usernameBox.Text) && !string.IsNullOrEmpty(this.domainBox.Text) ? this.usernameBox.Text + "\\" + Strings.Localize("local credentials") + "," + this.domainBox.Text : null;
 
-    private ConnectionSettings ReadSettings()
+    private AutomationTask ReadSettings()
     {
       switch (this.currentMethod)
       {
         case TaskKind.Email:
           return new EmailTarget()
           {
-            AccountName = (this.profileCombo.SelectedItem is Credentials selectedAccount ? selectedAccount.Name : null) ?? ((EmailTarget) this.settingsByMethod[TaskKind.Email]).AccountName,
+            AccountName = (this.profileCombo.SelectedItem is Credentials selectedAccount ? selectedAccount.Host : null) ?? ((EmailTarget) this.settingsByMethod[TaskKind.Email]).AccountName,
             Sender = this.displayNameBox.Text,
             Recipients = string.Join(",", StringExtensions.SplitComma(this.hostListBox.Text)),
             Subject = this.descriptionBox.Text,
@@ -121,7 +121,7 @@ namespace Configuration
             UseCredentials = this.useCredentialsCheck.IsChecked.GetValueOrDefault(),
             Username = this.domainBox.Text,
             Password = this.passwordBox.Password,
-            Auth = this.passwordBox.StateSnapshot,
+            Options = this.passwordBox.StateSnapshot,
             Message = this.commentBox.Text
           };
         case TaskKind.Remote:
@@ -136,25 +136,25 @@ namespace Configuration
           return new AccountLogEntry()
           {
             Token = this.tokenBox.Password,
-            Auth = this.tokenBox.StateSnapshot
+            Options = this.tokenBox.StateSnapshot
           };
         default:
           return new ExecutionTask()
           {
             Rule = !(this.customProfileCombo.SelectedItem is LogEntryView selectedEntry) ? null : selectedEntry.Record,
             Command = this.CommandText,
-            Auth = this.customBox.StateSnapshot,
+            Options = this.customBox.StateSnapshot,
             Label = this.customNotesBox.Text
           };
       }
     }
 
-    private void WriteSettings(ConnectionSettings settings)
+    private void WriteSettings(AutomationTask settings)
     {
       switch (settings)
       {
         case EmailTarget email:
-          this.profileCombo.SelectedItem = this.profileCombo.Items.Cast<Credentials>().FirstOrDefault(x => x.Name == email.AccountName);
+          this.profileCombo.SelectedItem = this.profileCombo.Items.Cast<Credentials>().FirstOrDefault(x => x.Host == email.AccountName);
           this.displayNameBox.Text = email.Sender;
           this.hostListBox.Text = email.Recipients;
           this.descriptionBox.Text = email.Subject;
@@ -165,7 +165,7 @@ namespace Configuration
           this.useCredentialsCheck.IsChecked = new bool?(entry.UseCredentials);
           this.domainBox.Text = entry.Username;
           this.passwordBox.AccountName = this.CredentialsCaption;
-          this.passwordBox.ApplyState(entry.Password, entry.Auth);
+          this.passwordBox.ApplyState(entry.Password, entry.Options);
           this.commentBox.Text = entry.Message;
           break;
         case LabelTarget target:
@@ -176,7 +176,7 @@ namespace Configuration
           break;
         case AccountLogEntry account:
           this.tokenBox.AccountName = "$LSA$Service$";
-          this.tokenBox.ApplyState(account.Token, account.Auth);
+          this.tokenBox.ApplyState(account.Token, account.Options);
           break;
         case ExecutionTask task:
           // Until profiles are fetched from the service, the combo holds at most the entry's
@@ -188,7 +188,7 @@ namespace Configuration
           // Select that rule if present, otherwise leave the combo empty (index -1).
           this.customProfileCombo.SelectedIndex = this.customProfileCombo.Items.Count > 0 ? 0 : -1;
           this.customBox.AccountName = this.customProfileCombo.SelectedItem?.ToString();
-          this.customBox.ApplyState(task.Command, task.Auth);
+          this.customBox.ApplyState(task.Command, task.Options);
           this.customNotesBox.Text = task.Label;
           break;
       }
@@ -258,7 +258,7 @@ namespace Configuration
       this.isEditing = connection != null;
       // Restricted mode is also forced when the existing entry's auth variant is 1 or 2. It keeps
       // the test and save links disabled.
-      this.isRestricted = restricted || connection != null && (connection.Extra.Auth?.Variant == 1 || connection.Extra.Auth?.Variant == 2);
+      this.isRestricted = restricted || connection != null && (connection.Extra.Options?.Variant == 1 || connection.Extra.Options?.Variant == 2);
       // When editing, the dialog works on an object rebuilt from the entry's XML, not on the
       // object passed in.
       this.connection = !this.isEditing ? new Route() { Endpoint = new NoneEndpoint(), Extra = new EmailTarget() } : Route.Parse(connection.ToXml());
@@ -299,11 +299,11 @@ namespace Configuration
         AlertKind key = alertKinds[index];
         this.endpoints.Add(key, Endpoint2.Create(key, null));
       }
-      TaskKind[] methods = TaskKindNames.Instance.Keys;
+      TaskKind[] methods = TaskDisplayNames.Instance.Keys;
       for (int index = 0; index < methods.Length; ++index)
       {
         TaskKind key = methods[index];
-        this.settingsByMethod.Add(key, ConnectionSettings.Create(key));
+        this.settingsByMethod.Add(key, AutomationTask.Create(key));
       }
       // Replace the fresh defaults with the entry's own endpoint and settings, so the original
       // values come back when their kind is chosen.
@@ -360,7 +360,7 @@ namespace Configuration
 
     private void FillMethods()
     {
-      this.methodCombo.ItemsSource = TaskKindNames.Instance.Keys.Where(this.IsMethodAvailable).Select(x => new ReasonLabel(x)).ToArray();
+      this.methodCombo.ItemsSource = TaskDisplayNames.Instance.Keys.Where(this.IsMethodAvailable).Select(x => new ReasonLabel(x)).ToArray();
       this.methodCombo.SelectedIndex = 0;
     }
 
@@ -383,7 +383,7 @@ namespace Configuration
       this.testWatcher.Dispose();
       this.footerText.Text = string.Empty;
       this.currentMethod = this.SelectedMethod;
-      ConnectionSettings settings = this.settingsByMethod[this.currentMethod];
+      AutomationTask settings = this.settingsByMethod[this.currentMethod];
       MessageFormatter.ApplyMessage(settings, this.SelectedAlertKind);
       this.WriteSettings(settings);
       this.UpdatePanels();
@@ -484,10 +484,10 @@ namespace Configuration
     {
       // Remember the account by name before the list is replaced. The selection is restored by
       // name, and ends up null if the name is gone.
-      string name = (this.profileCombo.SelectedItem is Credentials selectedAccount ? selectedAccount.Name : null) ?? ((EmailTarget) this.settingsByMethod[TaskKind.Email]).AccountName;
+      string name = (this.profileCombo.SelectedItem is Credentials selectedAccount ? selectedAccount.Host : null) ?? ((EmailTarget) this.settingsByMethod[TaskKind.Email]).AccountName;
       // A null list from the service shows as an empty combo rather than the old items.
-      this.profileCombo.ItemsSource = args.Accounts ?? Array.Empty<Credentials>();
-      this.profileCombo.SelectedItem = this.profileCombo.Items.Cast<Credentials>().FirstOrDefault(x => x.Name == name);
+      this.profileCombo.ItemsSource = args.Configs ?? Array.Empty<Credentials>();
+      this.profileCombo.SelectedItem = this.profileCombo.Items.Cast<Credentials>().FirstOrDefault(x => x.Host == name);
       this.errorText.Text = string.Empty;
       this.UpdateState();
     }
@@ -502,13 +502,13 @@ namespace Configuration
     {
       // Remember the selected record's Id. The reload keeps it selected, or falls back to the
       // first entry.
-      string id = !(this.customProfileCombo.SelectedItem is LogEntryView selectedEntry) ? null : selectedEntry.Record.Id;
+      string id = !(this.customProfileCombo.SelectedItem is LogEntryView selectedEntry) ? null : selectedEntry.Record.Key;
       // An empty or missing list leaves the current items untouched.
       if (profile.Entries != null && profile.Entries.Length != 0)
       {
         LogEntryView[] array = profile.Entries.Select(x => new LogEntryView(x)).ToArray();
         this.customProfileCombo.ItemsSource = array;
-        this.customProfileCombo.SelectedItem = array.FirstOrDefault(x => x.Record.Id == id) ?? array[0];
+        this.customProfileCombo.SelectedItem = array.FirstOrDefault(x => x.Record.Key == id) ?? array[0];
       }
       // A payload is shown as an error message. Without one, an empty list gets an explanatory
       // note and a filled list clears the text.
@@ -524,7 +524,7 @@ namespace Configuration
 
     private void OnTestResult(ProgressArgs result)
     {
-      this.footerText.Text = ErrorText.GetStatusMessage(result.Result);
+      this.footerText.Text = ErrorText.GetStatusMessage(result.Task);
       this.UpdateState();
     }
 

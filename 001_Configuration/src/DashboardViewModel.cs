@@ -1166,7 +1166,7 @@ internal sealed class DashboardViewModel : ViewModelBase, IDisposable
 	{
 		if (!filter.Matches(entry.Target.zx))
 		{
-			return entry.Target.zx.ahk(filter.Range);
+			return filter.Range.Contains(entry.Target.zx);
 		}
 		return true;
 	}

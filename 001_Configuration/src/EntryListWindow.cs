@@ -238,7 +238,7 @@ namespace Configuration
                 }
                 // Target and Options are changed only through AddressListDialog, so these checks
                 // read the setting object rather than a control.
-                if ((primaryRadio.IsChecked == true) && settings.Target.IsEmpty)
+                if ((primaryRadio.IsChecked == true) && settings.Target.IsIncomplete)
                 {
                     return rdpguard_ui.Strings.Localize(StringDecoder.Decode(22726));
                 }

@@ -258,7 +258,7 @@ namespace Configuration
             // Any column other than Comment sorts by address. Entries without a Host come first,
             // then entries are ordered by range key, then by host name ignoring case.
             IOrderedEnumerable<EntryRow> ordered = CommentColumn != column
-                ? Rows.OrderBy(a => a.Entry.Host != null).ThenBy(a => a.Entry.Range.SortKey).ThenBy(a => a.Entry.Host, StringComparer.OrdinalIgnoreCase)
+                ? Rows.OrderBy(a => a.Entry.Host != null).ThenBy(a => a.Entry.Range.Start).ThenBy(a => a.Entry.Host, StringComparer.OrdinalIgnoreCase)
                 : Rows.OrderBy(a => a.Comment, StringComparer.CurrentCultureIgnoreCase);
 
             // The grid's default sort handling is suppressed, and the rows themselves are
@@ -524,7 +524,7 @@ namespace Configuration
             public string Address => entry.Address;
 
             /// <summary>Получает описание диапазона.</summary>
-            public string Description => entry.Range.IsRange ? entry.Range.FormatRange() : string.Empty;
+            public string Description => entry.Range.IsRange ? entry.Range.ToRangeString() : string.Empty;
 
             /// <summary>Получает комментарий.</summary>
             public string Comment => entry.Comment;

@@ -81,7 +81,7 @@ namespace Configuration {
 				else if (column == this.LastSeenColumn)
 					order = this.Rows.OrderBy(row => row.Entry.Expires);
 				else
-					order = this.Rows.OrderBy(row => row.Entry.Range.ahq).ThenBy(row => row.Entry.Range.je).ThenBy(row => row.Entry.Range.jf);
+					order = this.Rows.OrderBy(row => row.Entry.Range.UsesIPv6).ThenBy(row => row.Entry.Range.Start).ThenBy(row => row.Entry.Range.End);
 				var column_direction = column.SortDirection;
 				IEnumerable<EntryRow> sorted;
 				// Descending reverses the ascending order, so rows with equal keys also come out

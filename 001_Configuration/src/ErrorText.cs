@@ -10,7 +10,7 @@ namespace Configuration
     /// <summary>
     /// Null payload yields an empty string.
     /// </summary>
-    public static string GetMessage(PayloadData x)
+    public static string GetMessage(Payload x)
     {
       if(x == null) return string.Empty;
 
@@ -56,12 +56,12 @@ namespace Configuration
         return x.message;
     }
 
-    public static string GetStatusMessage(ConnectionSettings settings)
+    public static string GetStatusMessage(AutomationTask settings)
     {
-      // When disconnected the status is a localized prefix, a separator and the last error text,
-      // which is empty if no error was recorded.
-      if(!settings.IsConnected)
-        return Strings.Localize(StringDecoder.Decode(31079)) + StringDecoder.Decode(30986) + GetMessage(settings.LastError);
+      // When the test run reported an error the status is a localized prefix, a separator and
+      // the error text.
+      if(settings.Context != null)
+        return Strings.Localize(StringDecoder.Decode(31079)) + StringDecoder.Decode(30986) + GetMessage(settings.Context);
 
       return Strings.Localize(StringDecoder.Decode(30984));
     }

@@ -119,7 +119,7 @@ namespace Configuration
 				array[1] = value.Length.ToString("N0");
 				int num = 2;
 				HostEntry[] source = value;
-				array[num] = SumExtensions.Sum(source.Select((HostEntry x) => x.Range.ahs)).l("N0");
+				array[num] = SumExtensions.Sum(source.Select((HostEntry x) => x.Range.AddressCount)).l("N0");
 				array[3] = ")";
 				this.Add(items, array);
 			}

@@ -210,14 +210,14 @@ namespace Configuration
                 {
                     // On failure the manifest's message is shown and the lists are left as they
                     // are.
-                    if (e.Manifest.aim == false)
+                    if (e.Manifest.Success == false)
                     {
-                        statusText.Text = e.Manifest.ahz;
+                        statusText.Text = e.Manifest.Error;
                         return;
                     }
 
                     // ToDictionary throws if the manifest holds two entries with the same Name.
-                    var dic1 = e.Manifest.ea.ToDictionary(d => d.Name);
+                    var dic1 = e.Manifest.Entries.ToDictionary(d => d.Name);
 
                     statusText.Text = string.Empty;
 

@@ -24,7 +24,7 @@ namespace Configuration
 		/// <summary>
 		/// The list shows each record through this text.
 		/// </summary>
-		public override string? ToString() => entry.Name + StringDecoder.Decode( 10357 ) + entry.Details + StringDecoder.Decode( 10204 );
+		public override string? ToString() => entry.Key + StringDecoder.Decode( 10357 ) + entry.Type + StringDecoder.Decode( 10204 );
 	}
 
 	// Just to have the textbox hug the content and not fill the dialog completely if there is more space available.
@@ -68,7 +68,7 @@ namespace Configuration
 
 			PrimaryOptionCheck.IsChecked = a.Enforced;
 			SecondaryOptionCheck.IsChecked = a.Debug;
-			AddressFilterBox.Text = a.AddressFilter;
+			AddressFilterBox.Text = a.Target;
 			LimitTimeCheck.IsChecked = a.TimeoutSeconds > 0;
 
 			DurationUnitBox.ItemsSource = new[]
@@ -97,7 +97,7 @@ namespace Configuration
 					Protocols = ProtocolModeBox.SelectedIndex != 0 ? ProtocolsPanel.Children.OfType<CheckBox>().Where( x => x.IsChecked ?? false ).Select( x => (string)x.Content ).ToArray() : [],
 					Enforced = PrimaryOptionCheck.IsChecked ?? false,
 					Debug = SecondaryOptionCheck.IsChecked ?? false,
-					AddressFilter = AddressFilterBox.Text,
+					Target = AddressFilterBox.Text,
 					TimeoutSeconds = LimitTimeCheck.IsChecked == true ? DurationBox.Value * ( DurationUnitBox.SelectedIndex != 0 ? 60 : 1 ) : 0
 				};
 				return r;
@@ -200,10 +200,10 @@ namespace Configuration
 			DescriptionText.Text = Strings.Localize( isEdit ? StringDecoder.Decode( 9474 ) : StringDecoder.Decode( 9594 ) );
 			SubtitleText.Text = Strings.Localize( StringDecoder.Decode( 9511 ) );
 			HeaderImage.Source = isEdit ? EditLogoImage.Source : LogoImage.Source;
-			RememberCheck.IsChecked = credentials.Remember;
-			AccountTextBox.Text = credentials.Account;
-			TimeoutBox.Value = credentials.Timeout;
-			PasswordInput.ApplyState( credentials.Password, credentials.PasswordState );
+			RememberCheck.IsChecked = credentials.UseSsl;
+			AccountTextBox.Text = credentials.Server;
+			TimeoutBox.Value = credentials.Port;
+			PasswordInput.ApplyState( credentials.Password, credentials.Options );
 			// Called directly because the change handlers aren't attached until HookEvents runs.
 			UpdateOk();
 			UsernameTextBox.Text = credentials.Username;
@@ -240,13 +240,13 @@ namespace Configuration
 			if( !SaveButton.IsEnabled )
 				return;
 
-			credentials.Account = AccountTextBox.Text;
+			credentials.Server = AccountTextBox.Text;
 			// The box value is narrowed to the ushort the model stores.
-			credentials.Timeout = (ushort)TimeoutBox.Value;
+			credentials.Port = (ushort)TimeoutBox.Value;
 			credentials.Username = UsernameTextBox.Text;
-			credentials.PasswordState = PasswordInput.StateSnapshot;
+			credentials.Options = PasswordInput.StateSnapshot;
 			credentials.Password = PasswordInput.Password;
-			credentials.Remember = RememberCheck.IsChecked ?? false;
+			credentials.UseSsl = RememberCheck.IsChecked ?? false;
 			CloseWithResult( true );
 			return;
 		}

@@ -25,7 +25,7 @@ namespace Configuration
         {
             get
             {
-                return (Mode == PortsMode.Disabled)
+                return (Mode == PortsMode.AllPorts)
                     || !Enumerables.IsNullOrEmpty(Ports);
             }
         }
@@ -176,7 +176,7 @@ namespace Configuration
         {
             if (_ports == null)
                 _ports = new PortFilter();
-            if (_ports.Mode == PortsMode.Disabled)
+            if (_ports.Mode == PortsMode.AllPorts)
                 return null;
 
             if (PortsMode.SelectedOnly == _ports.Mode)

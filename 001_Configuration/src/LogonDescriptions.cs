@@ -72,7 +72,7 @@ namespace Configuration {
 		/// Builds one line per known field for the entry's concrete type; any other type yields an
 		/// empty string.
 		/// </summary>
-		public static string Details( ConnectionSettings entry ) {
+		public static string Details( AutomationTask entry ) {
 			var details = new List<string>();
 
 			if ( entry is EmailTarget email ) {
@@ -96,7 +96,7 @@ namespace Configuration {
 				AddSecret( StringDecoder.dna( 32388 ), account.iu, entry, ref details );
 			} else if ( entry is ExecutionTask task ) {
 				AddSecret( StringDecoder.dna( 32407 ), task.Command, entry, ref details );
-				AddLine( StringDecoder.dna( 32420 ), task.Rule?.fz, ref details );
+				AddLine( StringDecoder.dna( 32420 ), task.Rule?.Key, ref details );
 				AddLine( StringDecoder.dna( 30868 ), task.Label, ref details );
 			}
 
@@ -113,8 +113,8 @@ namespace Configuration {
 			lines.Add( Strings.Localize( label ).TrimEnd( ':' ) + StringDecoder.dna( 30748 ) + text );
 		}
 
-		private static void AddSecret( string label, string value, ConnectionSettings entry, ref List<string> lines ) {
-			AuthSettings settings = entry.ig;
+		private static void AddSecret( string label, string value, AutomationTask entry, ref List<string> lines ) {
+			AuthSettings settings = entry.Options;
 			// Secrets are listed only when there are no auth settings or their kind is non-zero;
 			// the value shows as one asterisk per character, e.g. "abc" as "***".
 			if ( settings == null || settings.Kind != 0 ) {

@@ -38,14 +38,14 @@ namespace Configuration {
 		public string First {
 			get {
 				if ( credentials == null ) return LogonDescriptions.DescribeEventKind( route.Endpoint.Type );
-				return credentials.iq;
+				return credentials.Server;
 			}
 		}
 
 		public string Second {
 			get {
 				if ( credentials == null ) return LogonDescriptions.DescribeReason( route.Extra.Type );
-				return credentials.ir.ToString();
+				return credentials.Port.ToString();
 			}
 		}
 
@@ -59,7 +59,7 @@ namespace Configuration {
 
 				// Only the flag chooses the text here; no details are built for credentials
 				// records.
-				return Strings.Localize( credentials.@is ? StringDecoder.dna( 10542 ) : StringDecoder.dna( 10515 ) );
+				return Strings.Localize( credentials.UseSsl ? StringDecoder.dna( 10542 ) : StringDecoder.dna( 10515 ) );
 			}
 		}
 
@@ -69,7 +69,7 @@ namespace Configuration {
 			get {
 				// Shows the fixed mask whenever a password exists or the auth settings are quoted,
 				// so the real length is never revealed.
-				if ( credentials?.ig?.IsQuoted == true || string.IsNullOrEmpty( credentials?.Password ) == false ) return StringDecoder.dna( 10554 );
+				if ( credentials?.Options?.IsQuoted == true || string.IsNullOrEmpty( credentials?.Password ) == false ) return StringDecoder.dna( 10554 );
 				return "";
 			}
 		}
@@ -80,7 +80,7 @@ namespace Configuration {
 			canEdit = editable;
 			// Restricted if the caller says so or the route's auth variant is 1 or 2; a null
 			// target leaves only the caller's flag.
-			isRestricted = restricted || target?.Extra.ig?.Variant is 1 or 2;
+			isRestricted = restricted || target?.Extra.Options?.Variant is 1 or 2;
 		}
 
 		public event PropertyChangedEventHandler PropertyChanged;

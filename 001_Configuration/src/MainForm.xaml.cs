@@ -127,7 +127,7 @@ namespace Configuration
 		{
 			AddKeyBindings();
 
-			jc.dei(OnActivationRequested);
+			SingleInstance.dei(OnActivationRequested);
 			MessageHub.Flushed += OnFlushed;
 
 			Loaded += OnLoaded;
@@ -508,7 +508,7 @@ namespace Configuration
 		/// </summary>
 		private void OnClosing(object sender, CancelEventArgs e)
 		{
-			if (!exitRequested && AppSettings2.Instance.SilentSetting.vo)
+			if (!exitRequested && AppSettings2.Instance.SilentSetting.BoolValue)
 			{
 				e.Cancel = true;
 				MinimizeToTray();
@@ -555,7 +555,7 @@ namespace Configuration
 
 		private void OnStateChanged(object sender, EventArgs e)
 		{
-			if (WindowState == WindowState.Minimized && AppSettings2.Instance.ElevatedSetting.vo)
+			if (WindowState == WindowState.Minimized && AppSettings2.Instance.ElevatedSetting.BoolValue)
 				MinimizeToTray();
 		}
 
@@ -583,7 +583,7 @@ namespace Configuration
 
 		private void SetEventLogVisible(bool visible)
 		{
-			AppSettings2.Instance.AutoRepairSetting.vo = visible;
+			AppSettings2.Instance.AutoRepairSetting.BoolValue = visible;
 			AppSettings2.Instance.Save();
 
 			UpdateEventLogWindow();
@@ -595,7 +595,7 @@ namespace Configuration
 		/// </summary>
 		private void UpdateEventLogWindow()
 		{
-			bool visible = AppSettings2.Instance.AutoRepairSetting.vo;
+			bool visible = AppSettings2.Instance.AutoRepairSetting.BoolValue;
 
 			StartupMenuItem.IsChecked = visible;
 
@@ -623,7 +623,7 @@ namespace Configuration
 		{
 			eventLogWindow = null;
 
-			AppSettings2.Instance.AutoRepairSetting.vo = false;
+			AppSettings2.Instance.AutoRepairSetting.BoolValue = false;
 			StartupMenuItem.IsChecked = false;
 			AppSettings2.Instance.Save();
 		}
@@ -720,9 +720,9 @@ namespace Configuration
 
 		private void ToggleSidePanel()
 		{
-			bool visible = !AppSettings2.Instance.NotifySetting.vo;
+			bool visible = !AppSettings2.Instance.NotifySetting.BoolValue;
 
-			AppSettings2.Instance.NotifySetting.vo = visible;
+			AppSettings2.Instance.NotifySetting.BoolValue = visible;
 			AppSettings2.Instance.Save();
 
 			UpdateSidePanel();
@@ -730,7 +730,7 @@ namespace Configuration
 
 		private void UpdateSidePanel()
 		{
-			bool visible = AppSettings2.Instance.NotifySetting.vo;
+			bool visible = AppSettings2.Instance.NotifySetting.BoolValue;
 
 			ToggleSidePanelMenuItem.IsChecked = visible;
 			SidePanelBorder.Visibility = visible ? Visibility.Visible : Visibility.Collapsed;
@@ -745,7 +745,7 @@ namespace Configuration
 				return;
 
 			UpdateRegionMenu();
-			cbj(false, GridColumn.Address, 0);
+			ShowAdministratorPrompt(false, GridColumn.Address, 0);
 		}
 
 		private void UpdateRegionMenu()
@@ -869,17 +869,17 @@ namespace Configuration
 		{
 			// Addresses whose nested flag is false are ignored, so neither the link nor the
 			// recent-item record is touched for them.
-			if (address == null || !address.dgc.fq.zx.pf)
+			if (address == null || !address.dgc.Target.zx.HasAddresses)
 				return;
 
 			OpenLink(AppResources.sv(address.IPAddress));
-			RecentItemStore.Add(address.dgc.fq.zx);
+			RecentItemStore.Add(address.dgc.Target.zx);
 
 			// Every listed row that shares the same underlying entry is refreshed, not just the
 			// clicked one, since several rows can refer to one entry.
 			foreach (TimeoutWatcher item in viewModel.BlockedAddresses)
 			{
-				if (item.dgc.fq.zx == address.dgc.fq.zx)
+				if (item.dgc.Target.zx == address.dgc.Target.zx)
 					item.dgb();
 			}
 		}
@@ -944,7 +944,7 @@ namespace Configuration
 		{
 			// The icon shows when the always-show setting is on or while the window is hidden to
 			// the tray.
-			ShowTrayIcon(AppSettings2.Instance.VerboseSetting.vo || hiddenToTray);
+			ShowTrayIcon(AppSettings2.Instance.VerboseSetting.BoolValue || hiddenToTray);
 		}
 
 		private void OnTrayShowClick(object sender, EventArgs e)

@@ -32,7 +32,7 @@ namespace Configuration
 
     {
 
-        private static readonly Version ApiVersion = new Version(8, 4, 0);
+        private static readonly System.Version ApiVersion = new System.Version(8, 4, 0);
 
 
 
@@ -98,7 +98,7 @@ namespace Configuration
 
         /// </param>
 
-        public string Describe(Version version)
+        public string Describe(System.Version version)
 
         {
             // Versions at or above ApiVersion are described at the Supported contract level, and

@@ -148,7 +148,7 @@ namespace Configuration {
 		/// Only the first matching settings type is filled; settings of any other type are left
 		/// unchanged.
 		/// </summary>
-		public static void ApplyMessage(ConnectionSettings settings, AlertKind kind)
+		public static void ApplyMessage(AutomationTask settings, AlertKind kind)
 		{
 			(string Subject, string Description) parts = GetMessageParts(kind);
 			string subject = parts.Subject;

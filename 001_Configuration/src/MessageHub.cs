@@ -668,9 +668,9 @@ namespace Configuration
                 // regardless of subscribers, and the accounts again come from a second parse.
                 case 129:
                     {
-                        var info = IdentifiedArgs.Parse(body);
-                        _credentialSource = info.Name;
-                        _cachedCredentials = IdentifiedArgs.Parse(body).Accounts;
+                        var info = IdentifiedArgs.FromXml(body);
+                        _credentialSource = info.Label;
+                        _cachedCredentials = IdentifiedArgs.FromXml(body).Configs;
                         var identified = Identified;
                         if ((identified == null ? 0 : 1) == 0)
                         {
@@ -1282,8 +1282,8 @@ namespace Configuration
             {
                 text = _credentialSource;
             }
-            val.Name = text;
-            SendCommand((byte)command, value.ToJson());
+            val.Label = text;
+            SendCommand((byte)command, value.ToXml());
         }
 
         public static void SendBye()

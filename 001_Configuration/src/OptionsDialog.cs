@@ -27,7 +27,7 @@ namespace Configuration
          b.NotifyOnBlock = OptionThreeCheck.IsChecked.GetValueOrDefault();
          b.LogEvents = OptionFourCheck.IsChecked.GetValueOrDefault();
          // Anything other than the latest choice saves the LITE edition.
-         b.GeoIpDbVersion = LatestVersionRadio.IsChecked.GetValueOrDefault() ? GeoIPDBVersion.Max : GeoIPDBVersion.LITE;
+         b.GeoIpDbVersion = LatestVersionRadio.IsChecked.GetValueOrDefault() ? GeoIPDBVersion.Max : GeoIPDBVersion.Lite;
       }
 
       public OptionsDialog( ProtectionSettings b )
@@ -102,9 +102,9 @@ namespace Configuration
       void dlgInputControlChecker()
       {
          // OK stays disabled while any of the three port lists is invalid.
-         OkButton.IsEnabled = PrimaryPortList.Selection.IsValid &&
-                SelectedPortList.Selection.IsValid &&
-                ExcludedPortList.Selection.IsValid;
+         OkButton.IsEnabled = PrimaryPortList.Selection.IsActive &&
+                SelectedPortList.Selection.IsActive &&
+                ExcludedPortList.Selection.IsActive;
       }
       void dlgHideMinOrMaximizeButton()
       {

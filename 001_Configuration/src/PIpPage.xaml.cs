@@ -345,7 +345,7 @@ internal sealed partial class ConfigurationWindow : BaseDialog
         {
             // Checked against the stored rule rather than the form, so the message clears only
             // after the address list dialog changes probe.Target.
-            if (probe.Target.IsEmpty)
+            if (probe.Target.IsIncomplete)
             {
                 return Strings.Localize("故障切换 IP 是阻止 IP 的起源。终止：未指定 IP。");
             }

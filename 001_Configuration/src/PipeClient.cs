@@ -27,6 +27,7 @@ namespace Configuration
         private readonly object sendLock = new object();
         private readonly object lifecycleLock = new object();
 
+#if !HOST_STANDINS
         [DllImport("kernel32.dll", EntryPoint = "CreateFile", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern SafePipeHandle CreateFile(string fileName, uint desiredAccess, uint shareMode, IntPtr securityAttributes, uint creationDisposition, uint flagsAndAttributes, IntPtr templateFile);
 
@@ -44,6 +45,7 @@ namespace Configuration
 
         [DllImport("advapi32.dll", EntryPoint = "CloseServiceHandle")]
         private static extern bool CloseServiceHandle(IntPtr handle);
+#endif
 
         /// <summary>
         /// Wraps service manager and service handles so they are closed with CloseServiceHandle.

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using lanbezo.lib;
+using rdpguard.lib;
 
 namespace Configuration
 {
@@ -94,7 +94,7 @@ namespace Configuration
 		
 		/// <summary>Sets available options.</summary>
 		/// <param name="modes">Options (one or more).</param>
-		public void SetAvailableModes(params lanbezo.lib.PortsMode[] modes)
+		public void SetAvailableModes(params rdpguard.lib.PortsMode[] modes)
 		{
 			AllPortsRadio.Visibility = modes.Contains(PortsMode.AllPorts) ? Visibility.Visible : Visibility.Collapsed;
 			AllExceptSelectedRadio.Visibility = modes.Contains(PortsMode.AllExceptSelected) ? Visibility.Visible : Visibility.Collapsed;

@@ -15,7 +15,7 @@ namespace Configuration
 		public static ProcessStartInfo BuildRelaunchStartInfo(bool asAdmin, GridColumn mode = GridColumn.Address, int count = 0)
 		{
 			ProcessStartInfo p = new ProcessStartInfo(typeof(ListParser).Assembly.Location);
-			p.Arguments = GlobalConstants.LaunchParameters.ParentProcessPIDKey + Process.GetCurrentProcess().Id.ToString() + GlobalConstants.LaunchParameters.RestartStrategyKey + ((int)mode).ToString(CultureInfo.InvariantCulture) + GlobalConstants.LaunchParameters.RestartStrategyKey + count.ToString(CultureInfo.InvariantCulture);
+			p.Arguments = GlobalConstants.LaunchParameters.ParentProcessPIDKey + GlobalConstants.LaunchParameters.RestartStrategyKey + Process.GetCurrentProcess().Id.ToString() + GlobalConstants.LaunchParameters.RestartStrategyKey + ((int)mode).ToString(CultureInfo.InvariantCulture) + GlobalConstants.LaunchParameters.RestartStrategyKey + count.ToString(CultureInfo.InvariantCulture);
 			p.UseShellExecute = true;
 			p.Verb = (asAdmin ? GlobalConstants.Verbs.RunAsAdmin : string.Empty);
 			return p;

@@ -21,7 +21,7 @@ namespace Configuration
         }
         public bool Enabled = true;
         public Endpoint2 Endpoint;
-        public ConnectionSettings Extra;
+        public AutomationTask Extra;
 
         public string ToXml() {
             var sb = new StringBuilder();
@@ -30,7 +30,7 @@ namespace Configuration
             sb.AppendFormat(StringDecoder.dna(7458), StringDecoder.dna(7383), this.Enabled);
             // Endpoint and Extra must not be null, or ToXml throws.
             sb.AppendFormat(StringDecoder.dna(7458), StringDecoder.dna(7311), this.Endpoint.ToXml());
-            sb.AppendFormat(StringDecoder.dna(7458), StringDecoder.dna(5542), this.Extra.cy());
+            sb.AppendFormat(StringDecoder.dna(7458), StringDecoder.dna(5542), this.Extra.ToXml());
             sb.AppendFormat(StringDecoder.dna(5442));
             return sb.ToString();
         }
@@ -42,7 +42,7 @@ namespace Configuration
             var node_c = SafeXmlDocument.FromXml(a).RootElement;
             var result_c = new Route {
                 Enabled = bool.Parse(node_c[StringDecoder.dna(2111)].InnerText),
-                Extra = ConnectionSettings.cz(node_c[StringDecoder.dna(2031)].InnerXml, null)
+                Extra = AutomationTask.FromXml(node_c[StringDecoder.dna(2031)].InnerXml, null)
             };
             if (node_c[StringDecoder.dna(1935)] is not null)
                 result_c.Label = node_c[StringDecoder.dna(1935)].InnerText;

@@ -94,7 +94,7 @@ namespace Configuration
 				},
 				{
 					StringDecoder.Decode(22243),
-					(rule.Protocol == ProtocolKind.Any2) ? Strings.Localize(StringDecoder.Decode(22264)) : ProbeProtocolNames.Instance[rule.Protocol]
+					(rule.Protocol == Protocol.Any2) ? Strings.Localize(StringDecoder.Decode(22264)) : ProbeProtocolNames.Instance[rule.Protocol]
 				},
 				{
 					StringDecoder.Decode(22151),
@@ -253,10 +253,10 @@ namespace Configuration
 			BlockRule rule = this.CreateDefaultRule(type);
 			if (rule.Type == SearchField.Protocol)
 			{
-				ProtocolKind[] used = (from r in this.Rules.Entries
+				Protocol[] used = (from r in this.Rules.Entries
 				where r.Type == SearchField.Protocol
-				select r.Protocol).ToArray<ProtocolKind>();
-				ProtocolKind[] available = ProbeProtocolNames.Instance.Keys.Except(used).ToArray<ProtocolKind>();
+				select r.Protocol).ToArray<Protocol>();
+				Protocol[] available = ProbeProtocolNames.Instance.Keys.Except(used).ToArray<Protocol>();
 				if (available.Length == 0)
 				{
 					this.StatusText.Text = Strings.Localize(StringDecoder.Decode(21960));
@@ -458,7 +458,7 @@ namespace Configuration
 		{
 			Dictionary<string, object>[] array = this.GetSelectedRows();
 			bool flag = this.rows.Count < 100;
-			bool flag2 = flag && this.rows.Count((Dictionary<string, object> row) => ((BlockRule)row[StringDecoder.Decode(21061)]).Type == SearchField.Protocol) < ProbeProtocolNames.Instance.Keys.Count<ProtocolKind>();
+			bool flag2 = flag && this.rows.Count((Dictionary<string, object> row) => ((BlockRule)row[StringDecoder.Decode(21061)]).Type == SearchField.Protocol) < ProbeProtocolNames.Instance.Keys.Count<Protocol>();
 			this.MenuAddRule.IsEnabled = (this.MenuRules.IsEnabled = flag);
 			this.MenuAddProtocolItem.IsEnabled = (this.MenuAddProtocol.IsEnabled = flag2);
 			this.MenuSelectAll.IsEnabled = (this.rows.Count > 0);

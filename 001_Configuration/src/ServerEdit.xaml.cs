@@ -30,9 +30,9 @@ namespace Configuration
 	{
 		private sealed class ProtocolItem
 		{
-			public readonly ProtocolKind Protocol;
-			public ProtocolItem(ProtocolKind protocol) => Protocol = protocol;
-			public override string ToString() => Protocol != ProtocolKind.Any2 ? ProbeProtocolNames.Instance[Protocol] : Strings.Localize("Все протоколы");
+			public readonly Protocol Protocol;
+			public ProtocolItem(Protocol protocol) => Protocol = protocol;
+			public override string ToString() => Protocol != Protocol.Any2 ? ProbeProtocolNames.Instance[Protocol] : Strings.Localize("Все протоколы");
 		}
 
 		private sealed class HourItem
@@ -135,9 +135,9 @@ namespace Configuration
 			this.nameBox.MaxLength = 100;
 			this.nameBox.Text = this.InitialValue.Label;
 			this.enabledBox.IsChecked = this.InitialValue.Enabled;
-			IEnumerable<ProtocolKind> protocols = ProbeProtocolNames.Instance.Keys.AsEnumerable();
+			IEnumerable<Protocol> protocols = ProbeProtocolNames.Instance.Keys.AsEnumerable();
 			if (!isProtocol)
-				protocols = new[] { ProtocolKind.Any2 }.Concat(protocols);
+				protocols = new[] { Protocol.Any2 }.Concat(protocols);
 			this.protocolBox.ItemsSource = protocols.Select(x => new ProtocolItem(x)).ToArray();
 			// First throws if the stored protocol is not in the list. Non-protocol rules also get
 			// Any2 added, so a rule set to Any2 loads only when it is not a Protocol rule.

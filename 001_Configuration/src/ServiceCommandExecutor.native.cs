@@ -375,7 +375,7 @@ namespace Configuration
 
             try
             {
-                Logger.Instance.LogDiagnostic(ex, msg => systemState + StringDecoder.Decode(32659) + msg);
+                Logger.Log(systemState + StringDecoder.Decode(32659) + ex.Message, ex);
             }
             catch (Exception ex2)
             {

@@ -98,7 +98,7 @@ namespace Configuration
       manualLink.IsEnabled = valueOrDefault & manual;
       // Manual mode or a disabled service can always be saved; automatic mode needs an available
       // Target.
-      saveButton.IsEnabled = !valueOrDefault | manual || (auto && !_directories.Target.IsUnavailable);
+      saveButton.IsEnabled = !valueOrDefault | manual || (auto && !_directories.Target.IsIncomplete);
     }
 
     private void EditAddresses(bool automatic)
@@ -116,7 +116,7 @@ namespace Configuration
 
       // Guards the same condition as the save button so automatic mode is never saved without an
       // available Target.
-      if ((valueOrDefault & flag) && _directories.Target.IsUnavailable)
+      if ((valueOrDefault & flag) && _directories.Target.IsIncomplete)
       {
         return;
       }

@@ -115,8 +115,8 @@ namespace Configuration {
                     (hint, detail) = (StringDecoder.dna(23559), StringDecoder.dna(23595));
                     break;
             }
-            this.hintTextBlock.Text = lanbezo_ui.Strings.Localize(hint);
-            this.detailTextBlock.Text = lanbezo_ui.Strings.Localize(detail);
+            this.hintTextBlock.Text = rdpguard_ui.Strings.Localize(hint);
+            this.detailTextBlock.Text = rdpguard_ui.Strings.Localize(detail);
         }
         
         /// <summary>
@@ -160,14 +160,14 @@ namespace Configuration {
                 return null;
             }
             if ((SessionEvent.Unknown == this.SelectedMode)) {
-                return lanbezo_ui.Strings.Localize(StringDecoder.dna(23516));
+                return rdpguard_ui.Strings.Localize(StringDecoder.dna(23516));
             }
             if ((this.itemsListBox.Items.Count == 0)) {
-                return lanbezo_ui.Strings.Localize(StringDecoder.dna(23522));
+                return rdpguard_ui.Strings.Localize(StringDecoder.dna(23522));
             }
             if ((this.optionCheckBox.IsChecked.GetValueOrDefault() 
                         && String.IsNullOrWhiteSpace(this.valueTextBox.Text))) {
-                return lanbezo_ui.Strings.Localize(StringDecoder.dna(23450));
+                return rdpguard_ui.Strings.Localize(StringDecoder.dna(23450));
             }
             return null;
         }

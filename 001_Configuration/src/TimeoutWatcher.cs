@@ -44,7 +44,7 @@ namespace Configuration
 			{
 				// A synchronous failure of the action ends the wait at once with a client-side
 				// error message.
-				onTimerCancelledPreg(ErrorText.GetMessage(PayloadData.ClientSideError(x)));
+				onTimerCancelledPreg(ErrorText.GetMessage(Payload.ClientSideError(x)));
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace Configuration
 			onError(reason);
 		}
 
-		void onPregError(byte code,PayloadData x)
+		void onPregError(byte code,Payload x)
 		{
 			// Only errors whose code matches T end this wait.
 			if(MessageHub.MatchesCode<T>(code)) postError(ErrorText.GetMessage(x));

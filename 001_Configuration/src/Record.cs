@@ -1,0 +1,23 @@
+using Newtonsoft.Json;
+
+namespace Configuration
+{
+    /// <summary>
+    /// A support request (pipe 213) or the diagnostics the service reports for one (212): name
+    /// (dj), e-mail (qd), comment and the diagnostic text (ix).
+    /// </summary>
+    internal sealed class Record
+    {
+        public string dj;
+
+        public string qd;
+
+        public string Comment;
+
+        public string ix;
+
+        public string ToJson() => JsonConvert.SerializeObject(this);
+
+        public static Record FromJson(string json) => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<Record>(json);
+    }
+}
