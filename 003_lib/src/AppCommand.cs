@@ -3,6 +3,8 @@ using System;
 internal abstract class AppCommand : CommandWithHelp
 {
 	private ConsoleApp owner;
+
+	public abstract Action<AppSettings2> CreateAction(string[] args);
 	protected AppCommand(ConsoleApp plugin)
 	{
 		this.owner = plugin;
@@ -106,7 +108,7 @@ internal abstract class AppCommand : CommandWithHelp
 			bool flag = this.Command.PromptsByDefault;
 			if (flag)
 			{
-				EventHub.Save(e.Settings);
+				EventHub.SaveSettings(e.Settings);
 			}
 		}
 

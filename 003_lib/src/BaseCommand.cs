@@ -45,7 +45,7 @@ internal abstract class BaseCommand : CommandWithHelp
 	/// </summary>
 	protected LogEntry[] CollectResults()
 	{
-		Delay.Sleep(10000);
+		Delay.Pause(10000);
 		Action<EventHandler<LogEventArgs>> subscribe;
 		if ((subscribe = BaseCommand.ResultHandlers.subscribeHandler) == null)
 		{

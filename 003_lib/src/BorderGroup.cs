@@ -51,11 +51,11 @@ internal sealed class BorderGroup : CommandGroup2
             result[8] = new TypedValueOption();
             result[9] = new ListingCommand
             {
-                agw = this, f = 5
+                SharedRunner = this, settingIndex = 5
             };
             result[10] = new ExportCommand
             {
-                aha = this, f = 5
+                SharedRunner = this, settingIndex = 5
             };
 
             return result;

@@ -6,14 +6,14 @@ internal sealed class CheckCommand : ProjectedCommand
 	public override void Execute(string[] args)
 	{
 		// Stops early when the arguments do not parse.
-		if (!a(args, out var code, out var address))
+		if (!TryParseArguments(args, out var code, out var address))
 			return;
 
 		new ConnectionEventSource
 		{
 			// ShouldPrepare is false, so items are used as received.
 			ShouldPrepare = false,
-			Succeeded = (_, e) => a(address, code, e.Items)
+			Succeeded = (_, e) => WriteFile(address, code, e.Items)
 		}.RunAndWait();
 	}
 }

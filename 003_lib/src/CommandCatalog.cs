@@ -26,11 +26,11 @@ internal sealed class CommandCatalog : CommandGroup2
 				new RetryCountSetting(),
 				new DefaultDirectorySetting(),
 				new FormattedSetting(),
-				new HandlerListCommand
+				new ServiceListCommand
 				{
 					Handler = this
 				},
-				new KeyedEventBinder
+				new EventWaitProcessor
 				{
 					Handler = this
 				}

@@ -33,7 +33,7 @@ internal sealed class CompletionGate : IDisposable
 		try
 		{
 			Monitor.Enter(obj, ref flag);
-			if (this.signal == null || !this.signal.WaitOne(0))
+			if (this.signal == null || this.signal.WaitOne(0))
 			{
 				return;
 			}

@@ -10,15 +10,15 @@ internal sealed class NumberListOption : CountSettingBase {
 	protected override HelpOption[] Options =>
 		new[] {
 			new HelpOption(ResourceStrings.Lookup(30105),
-						   string.Concat(ResourceStrings.Lookup(30101), string.Join(ResourceStrings.Lookup(30194), CounterSettings.AllowedNumbers)))
+						   string.Concat(ResourceStrings.Lookup(30101), string.Join(ResourceStrings.Lookup(30194), FormatSettings.AllowedNumbers)))
 		};
 
-	protected override string FormatItem(CounterSettings settings) =>
+	protected override string FormatItem(FormatSettings settings) =>
 		CollectionExtensions.IsNullOrEmpty(settings.Numbers) ? string.Empty : string.Join(ResourceStrings.Lookup(30189), settings.Numbers);
 
-	protected override void ApplyTo(CounterSettings settings, string input) {
+	protected override void ApplyTo(FormatSettings settings, string input) {
 		string[] parts = StringExtensions.SplitOnComma(input);
-		string[] unknown = parts.Where(s => !int.TryParse(s, out int number) || !CounterSettings.AllowedNumbers.Contains(number)).ToArray();
+		string[] unknown = parts.Where(s => !int.TryParse(s, out int number) || !FormatSettings.AllowedNumbers.Contains(number)).ToArray();
 
 		if (unknown.Any()) {
 			Environment.ExitCode = 1;
@@ -27,7 +27,7 @@ internal sealed class NumberListOption : CountSettingBase {
 													 ResourceStrings.Lookup(30458)));
 		}
 
-		string[] known = parts.Where(s => int.TryParse(s, out int number) && CounterSettings.AllowedNumbers.Contains(number)).ToArray();
+		string[] known = parts.Where(s => int.TryParse(s, out int number) && FormatSettings.AllowedNumbers.Contains(number)).ToArray();
 
 		if (known.Any()) {
 			settings.Numbers = known.Select(int.Parse).ToArray();
@@ -47,13 +47,13 @@ internal sealed class StringListOption : CountSettingBase {
 			new HelpOption(ResourceStrings.Lookup(30210), ResourceStrings.Lookup(30325)) { Note = ResourceStrings.Lookup(31229) }
 		};
 
-	protected override string FormatItem(CounterSettings settings) =>
+	protected override string FormatItem(FormatSettings settings) =>
 		CollectionExtensions.IsNullOrEmpty(settings.Items) ? string.Empty : string.Join(ResourceStrings.Lookup(31605), settings.Items);
 
 	public override string ResolveValue(SettingBase setting) =>
-		string.Format(ResourceStrings.Lookup(31975), ((CounterSettings)setting).Items.Length);
+		string.Format(ResourceStrings.Lookup(31975), ((FormatSettings)setting).Items.Length);
 
-	protected override void ApplyTo(CounterSettings settings, string input) => settings.Items = StringExtensions.SplitOnComma(input);
+	protected override void ApplyTo(FormatSettings settings, string input) => settings.Items = StringExtensions.SplitOnComma(input);
 }
 
 internal sealed class MappedChoiceOption : MarginSettingBase {
@@ -113,14 +113,14 @@ internal sealed class FirstValueOption : MarginSettingBase {
 		};
 
 	protected override string FormatItem(EndpointSettings settings) =>
-		settings.UseDefault ? ResourceStrings.Lookup(30643) : settings.Addresses.FirstOrDefault();
+		settings.AllAddresses ? ResourceStrings.Lookup(30643) : settings.Addresses.FirstOrDefault();
 
 	protected override void ApplyTo(EndpointSettings settings, string input) {
 		if (string.IsNullOrEmpty(input)) {
 			throw new ArgumentException(ResourceStrings.Lookup(30632));
 		}
 
-		settings.UseDefault = input == ResourceStrings.Lookup(30622);
+		settings.AllAddresses = input == ResourceStrings.Lookup(30622);
 		settings.Addresses = new[] { input == ResourceStrings.Lookup(30622) ? "" : input };
 	}
 }

@@ -4,6 +4,8 @@ internal abstract class ConsoleApp : CommandGroup2
 
 	public abstract void Run(AppSettings2 settings);
 
+	public abstract string ReadValue(AppSettings2 settings);
+
 	/// <summary>
 	/// A new set of commands is built on each access, each one bound to this owner.
 	/// </summary>

@@ -3,6 +3,8 @@ using System;
 
 internal abstract partial class ConvertCommandBase : CommandWithHelp
 {
+    protected abstract Action<TextPayload> CreateAction(string[] arguments);
+
     protected override CommandGroup2 Group
     {
         get
@@ -62,11 +64,11 @@ internal abstract partial class ConvertCommandBase : CommandWithHelp
 
         var notifier = new ProgressNotifier
         {
-            aqu = base.IsEnabled,
+            Enabled = base.IsEnabled,
             ShouldPrepare = AllowsEmpty,
             Succeeded = (sender, info) =>
             {
-                var payload = RootCommand.FindEntity(arguments[2], info.auj).auh.aun as TextPayload;
+                var payload = RootCommand.FindEntity(arguments[2], info.Profiles).ActiveProvider.Payload as TextPayload;
                 if (payload == null)
                 {
                     throw new ArgumentException(ResourceStrings.Lookup(26334));
@@ -75,7 +77,7 @@ internal abstract partial class ConvertCommandBase : CommandWithHelp
                 callback(payload);
                 if (AllowsEmpty)
                 {
-                    EventHub.aj(info.auj, info.auk);
+                    EventHub.SaveProfiles(info.Profiles, info.State);
                     return;
                 }
 

@@ -23,14 +23,14 @@ internal sealed class CountGroup : CommandGroup2
             result[2] = new StringListOption();
             result[3] = new ListingCommand
             {
-                agw = this, f = 2
+                SharedRunner = this, settingIndex = 2
             };
 
             var commands = result;
             var lastIndex = 4;
             var exportCommand = new ExportCommand
             {
-                aha = this, f = 2
+                SharedRunner = this, settingIndex = 2
             };
 
             commands[lastIndex] = exportCommand;

@@ -3,7 +3,9 @@ using System;
 
 internal abstract partial class CountSettingBase : SettingCommandBase
 {
-    protected abstract void ApplyTo(ms settings, string value);
+    protected abstract void ApplyTo(FormatSettings settings, string value);
+
+    protected abstract string FormatItem(FormatSettings settings);
 
     protected override CommandGroup2 Group
     {
@@ -23,11 +25,11 @@ internal abstract partial class CountSettingBase : SettingCommandBase
 
     public override string FormatItem(SettingBase setting)
     {
-        return FormatItem((ms)setting);
+        return FormatItem((FormatSettings)setting);
     }
 
     public override void ApplyTo(SettingBase setting, string value)
     {
-        ApplyTo((ms)setting, value);
+        ApplyTo((FormatSettings)setting, value);
     }
 }

@@ -11,12 +11,12 @@ internal sealed class DetailColumns : ValidatedMapping<EntryTarget>
             {
                 Key = ResourceStrings.Lookup(25955),
                 Description = ResourceStrings.Lookup(26134),
-                Getter = target => target.q,
+                Getter = target => target.Name,
                 Matcher = (target, accepted) => accepted,
                 Setter = (target, value) =>
                 {
-                    target.q = value;
-                    target.auy = ConfigOption.Create(value);
+                    target.Name = value;
+                    target.Option = ConfigOption.Create(value);
                 }
             };
 
@@ -26,23 +26,23 @@ internal sealed class DetailColumns : ValidatedMapping<EntryTarget>
                 Description = ResourceStrings.Lookup(26238),
                 Getter = target =>
                 {
-                    var row = target.r;
+                    var row = target.Row;
                     if (row == null)
                     {
                         return null;
                     }
 
-                    return row.d;
+                    return row.Value;
                 },
                 Matcher = (target, accepted) => true,
                 Setter = (target, value) =>
                 {
-                    if (target.r == null)
+                    if (target.Row == null)
                     {
-                        target.r = new TableRow();
+                        target.Row = new TableRow();
                     }
 
-                    target.r.d = value;
+                    target.Row.Value = value;
                 }
             };
 
@@ -50,11 +50,11 @@ internal sealed class DetailColumns : ValidatedMapping<EntryTarget>
             {
                 Key = ResourceStrings.Lookup(31337),
                 Description = ResourceStrings.Lookup(31315),
-                Getter = target => target.s,
+                Getter = target => target.Note,
                 Matcher = (target, accepted) => true,
                 Setter = (target, value) =>
                 {
-                    target.s = value.Replace(ResourceStrings.Lookup(26044), ResourceStrings.Lookup(26172)).Replace(ResourceStrings.Lookup(26165), ResourceStrings.Lookup(26160));
+                    target.Note = value.Replace(ResourceStrings.Lookup(26044), ResourceStrings.Lookup(26172)).Replace(ResourceStrings.Lookup(26165), ResourceStrings.Lookup(26160));
                 }
             };
 

@@ -47,7 +47,7 @@ internal abstract class EventCommand : CommandBase5<AppSettings2>
 					// The value is changed on the settings just received, and the whole object is
 					// sent back, so other fields keep their current values.
 					this.ApplyTo(e.Settings, arguments[3]);
-					EventHub.SendSettings(e.Settings);
+					EventHub.SaveSettings(e.Settings);
 				}
 			}.RunAndWait();
 			this.OnAfterRun();

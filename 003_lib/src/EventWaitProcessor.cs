@@ -21,9 +21,9 @@ internal sealed class EventWaitProcessor : KeyedCommand<ServiceCommand>
         // The after-run steps wait until the service signals completion or until 30 seconds have
         // passed.
         CompletionGate.WaitForEvent<EventArgs>(
-            handler => EventHub.Completed += handler,
-            handler => EventHub.Completed -= handler,
-            EventHub.Trigger,
+            handler => EventHub.ConfigApplied += handler,
+            handler => EventHub.ConfigApplied -= handler,
+            EventHub.ApplyConfig,
             30000,
             null);
 

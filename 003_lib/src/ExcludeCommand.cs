@@ -25,7 +25,7 @@ internal sealed class ExcludeCommand : RecordMapper
                 if(a[2] != ResourceStrings.Lookup(26162))
                     RootCommand.FindEntity(a[2], e.Profiles);
 
-                EventHub.Save(e.Profiles.Where(i => ResourceStrings.Lookup(26132) != a[2] && i.DisplayName != a[2]).ToArray(), null);
+                EventHub.SaveProfiles(e.Profiles.Where(i => ResourceStrings.Lookup(26132) != a[2] && i.DisplayName != a[2]).ToArray(), null);
             }
         }.RunAndWait();
     }

@@ -12,8 +12,8 @@ internal sealed class ExclusiveCommand : SortedCommand
 	{
 		new MonitorEventSource
 		{
-			// Results are sent through EventHub.x rather than z.
-			Succeeded = (_, e) => EventHub.x(this.b(args, e.Items))
+			// Results go to the secondary list.
+			Succeeded = (_, e) => EventHub.SaveSecondaryList(this.b(args, e.Items))
 		}.RunAndWait();
 	}
 }

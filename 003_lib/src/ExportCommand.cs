@@ -2,7 +2,8 @@ using System.Linq;
 
 internal sealed partial class ExportCommand : CommandWithHelp
 {
-  private readonly int settingIndex = -1;
+  public int settingIndex = -1;
+  public CommandGroup2 SharedRunner;
 
   public override bool RequiresArguments => true;
   public override ushort ArgumentCount => 3;
@@ -24,9 +25,9 @@ internal sealed partial class ExportCommand : CommandWithHelp
 
     new ApplyRunner
     {
-      Completed = (sender, e) =>
+      Succeeded = (sender, e) =>
       {
-        var setting = e.Settings.GetSetting(settingIndex);
+        var setting = e.Settings.FindPropertyById(settingIndex);
         foreach (var option in options)
         {
           if (values.ContainsKey(option.Name))
@@ -35,9 +36,9 @@ internal sealed partial class ExportCommand : CommandWithHelp
           }
         }
 
-        e.Settings.SetSetting(setting);
+        e.Settings.ApplyPropertyValue(setting);
         EventHub.SaveSettings(e.Settings);
       }
-    }.Send();
+    }.RunAndWait();
   }
 }

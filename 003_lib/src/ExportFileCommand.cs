@@ -23,11 +23,11 @@ internal sealed class ExportFileCommand : AppCommand
     /// The path is taken from arguments[2], and the file is written only when the returned action
     /// runs. An existing file is overwritten.
     /// </summary>
-    public override Action<AppSettings2> BuildAction(string[] arguments)
+    public override Action<AppSettings2> CreateAction(string[] arguments)
     {
         return settings =>
         {
-            File.WriteAllText(arguments[2], Owner.Serialize(settings));
+            File.WriteAllText(arguments[2], Owner.ReadValue(settings));
         };
     }
 }

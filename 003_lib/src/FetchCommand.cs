@@ -33,7 +33,7 @@ internal sealed partial class FetchCommand : RecordMapper
     System.Environment.ExitCode = 1;
 
     RootCommand.MatchesName(args[2]);
-    Delay.Wait(10000);
+    Delay.Pause(10000);
     var item = FetchItem(args[2], 120000);
 
     if (item.IsActive)

@@ -22,14 +22,14 @@ internal sealed class HeightGroup : CommandGroup2
             result[1] = new LabelOption();
             result[2] = new ListingCommand
             {
-                agw = this, f = 9
+                SharedRunner = this, settingIndex = 9
             };
 
             var commands = result;
             var lastIndex = 3;
             var exportCommand = new ExportCommand
             {
-                aha = this, f = 9
+                SharedRunner = this, settingIndex = 9
             };
 
             commands[lastIndex] = exportCommand;

@@ -41,6 +41,6 @@ internal sealed class HelpCommand : AppCommand
 	private void PrintList(AppSettings2 attempt)
 	{
 		// Lines are numbered in the same way that the modify and remove commands count rows.
-		Console.WriteLine(this.Owner.CreateParser(this.Owner.ReadText(attempt)).ToNumberedText());
+		Console.WriteLine(this.Owner.CreateParser(this.Owner.ReadValue(attempt)).ToNumberedText());
 	}
 }

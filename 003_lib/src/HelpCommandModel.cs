@@ -24,7 +24,7 @@ abstract class FetchingPlugin : CommandWithHelp
 
     protected Descriptor FetchLatest()
     {
-        Delay.Wait(10000);
+        Delay.Pause(10000);
         return CompletionGate.WaitForEvent<DescriptorEventArgs>(
             handler => EventHub.DescriptorReceived += handler,
             handler => EventHub.DescriptorReceived -= handler,

@@ -11,12 +11,12 @@ internal sealed class ItemColumns : ValidatedMapping<ItemTarget>
             {
                 Key = ResourceStrings.Lookup(25964),
                 Description = ResourceStrings.Lookup(31271),
-                Getter = target => target.c,
+                Getter = target => target.Name,
                 Matcher = (target, accepted) => accepted,
                 Setter = (target, value) =>
                 {
-                    target.c = value;
-                    target.auy = ConfigOption.Create(value);
+                    target.Name = value;
+                    target.Option = ConfigOption.Create(value);
                 }
             };
 

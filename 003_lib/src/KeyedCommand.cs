@@ -42,9 +42,11 @@ internal abstract partial class KeyedCommand<T0> : FilteredCommand2<T0>
 	{
 		Command[] source = Enumerable.ToArray<Command>(Enumerable.Cast<Command>(items));
 		string text = arguments[2];
-		// Parses arguments[2] against the sibling names only. The name-to-value pairs go to the
-		// overload that takes bindings.
+		// Parses arguments[2] against the sibling names only. The name-to-value pairs go to
+		// ApplyEntries.
 		Dictionary<string, string> bindings = BindingParser.ParseOptions(text, Enumerable.Select<Command, string>(source, (Command c) => c.Name));
-		this.ExecuteItems(items, bindings);
+		this.ApplyEntries(items, bindings);
 	}
+
+	protected abstract void ApplyEntries(T0[] items, Dictionary<string, string> values);
 }

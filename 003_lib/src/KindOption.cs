@@ -9,11 +9,11 @@ internal sealed class KindOption : SettingCommandBase
 
   public override string FormatItem(SettingBase setting)
   {
-    return KindTable.Map[setting.Kind].ToLower();
+    return KindTable.Map[setting.Phase].ToLower();
   }
 
   public override void ApplyTo(SettingBase setting, string value)
   {
-    setting.Kind = KindTable.Map[value];
+    setting.Phase = KindTable.Map[value];
   }
 }

@@ -7,9 +7,9 @@ internal sealed class LicenseValidator : LicenseTaskBase
     public override string Title => "reload";
     protected override string Subtitle => "HOST USERNAME PASSWORD";
 
-    protected override ConfigEntry[] ConfigEntries => new[]
+    protected override HelpOption[] ConfigEntries => new[]
     {
-        new ConfigEntry("--interval", "INTERVAL")
+        new HelpOption("--interval", "INTERVAL")
     };
 
     public override void Run(string[] args)

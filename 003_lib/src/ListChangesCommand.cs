@@ -6,13 +6,13 @@ internal sealed class ListChangesCommand : FilteredCommand
 	public override void Execute(string[] args)
 	{
 		// Stops early when the arguments do not parse.
-		if (!a(args, out var code, out var address))
+		if (!TryParseArguments(args, out var code, out var address))
 			return;
 
 		new ConnectionEventSource
 		{
 			// The result is built from the arguments alone; e.Items is not used.
-			Succeeded = (_, e) => EventHub.z(a(address, code))
+			Succeeded = (_, e) => EventHub.SavePrimaryList(ReadFile(address, code))
 		}.RunAndWait();
 	}
 }

@@ -96,21 +96,21 @@ internal sealed class ListCommand : CommandGroup2 {
 	{
 		new ApplyRunner
 		{
-			aqu = enabled,
+			Enabled = enabled,
 			Succeeded = (_, args) =>
 			{
-				GuardSettings settings = args.Settings.ao;
+				GuardSettings settings = args.Settings.CurrentProfile;
 				settings.Exceptions = transform(settings.Exceptions);
-				args.Settings.ao = settings;
-				EventHub.t(args.Settings);
+				args.Settings.CurrentProfile = settings;
+				EventHub.SaveSettings(args.Settings);
 			}
 		}.RunAndWait();
 
-		// Subscribing before EventHub.an() is called keeps a fast confirmation from being missed.
+		// Subscribing before EventHub.RestartGeoIp() is called keeps a fast confirmation from being missed.
 		CompletionGate.WaitForEvent<EventArgs>(
-			handler => { EventHub.g += handler; },
-			handler => { EventHub.g -= handler; },
-			() => { EventHub.an(); },
+			handler => { EventHub.GeoIpRestarted += handler; },
+			handler => { EventHub.GeoIpRestarted -= handler; },
+			() => { EventHub.RestartGeoIp(); },
 			30000,
 			null);
 	}

@@ -16,7 +16,7 @@ internal sealed class ListCommand2 : PromptedCommand
     /// No arguments are read. The owner's Run method is itself the action and receives the settings
     /// when invoked.
     /// </summary>
-    public override Action<AppSettings2> BuildAction(string[] arguments)
+    public override Action<AppSettings2> CreateAction(string[] arguments)
     {
         return Owner.Run;
     }

@@ -21,7 +21,7 @@ internal sealed class ListCommand3 : RecordImporter<UserProfile>
         new ProgressNotifier()
         {
             ShouldPrepare = true,
-            Succeeded = (sender, e) => EventHub.Save(this.ReadFile(path, kind), null)
+            Succeeded = (sender, e) => EventHub.SaveProfiles(this.ReadFile(path, kind), null)
         }.RunAndWait();
     }
 

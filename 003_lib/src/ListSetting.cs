@@ -32,20 +32,20 @@ internal sealed class ListSetting : ConsoleApp
 
     public override string ReadValue(AppSettings2 settings)
     {
-        return string.Join(ResourceStrings.Lookup(32066), settings.FormatProfile.ad);
+        return string.Join(ResourceStrings.Lookup(32066), settings.FormatProfile.Items);
     }
 
     public override void Apply(AppSettings2 settings, string value)
     {
         var profile = settings.FormatProfile;
-        profile.ad = CreateParser(value).Items;
+        profile.Items = CreateParser(value).Items;
         settings.FormatProfile = profile;
     }
 
     public override void Run(AppSettings2 settings)
     {
         var profile = settings.FormatProfile;
-        profile.ad = new ms().ad;
+        profile.Items = new FormatSettings().Items;
         settings.FormatProfile = profile;
     }
 }

@@ -3,7 +3,8 @@ using System.Linq;
 
 internal sealed partial class ListingCommand : Command
 {
-  private readonly int settingIndex = -1;
+  public int settingIndex = -1;
+  public CommandGroup2 SharedRunner;
 
   public override ushort ArgumentCount => 2;
   protected override CommandGroup2 Runner => SharedRunner;
@@ -15,12 +16,12 @@ internal sealed partial class ListingCommand : Command
 
   public override void Execute(string[] args)
   {
-    new EventSubscriber { Completed = OnSettingsReady }.Send();
+    new EventSubscriber { Succeeded = OnSettingsReady }.RunAndWait();
   }
 
   private void OnSettingsReady(object sender, SettingsEventArgs e)
   {
-    var setting = e.Settings.GetSetting(settingIndex);
+    var setting = e.Settings.FindPropertyById(settingIndex);
     System.Console.WriteLine(DictionaryFormatter.ToDebugString<object>(
       Runner.Commands
         .Where(IsOtherSetting)

@@ -38,7 +38,7 @@ internal sealed class LoadCommand : ValueCommandBase
     {
         var content = File.ReadAllText(arguments[3]);
 
-        new HostInfo(content).b();
+        new HostInfo(content).ValidateAll();
 
         return Load;
 

@@ -45,7 +45,7 @@ internal sealed class MappingCommand : RecordMapper
 
                 profiles[index] = profile;
 
-                EventHub.Save(profiles, null);
+                EventHub.SaveProfiles(profiles, null);
             },
             Finished = (sender, e) => Console.WriteLine(profile.DisplayName ?? "")
         }.RunAndWait();

@@ -24,14 +24,14 @@ internal sealed class MarginGroup : CommandGroup2
             result[3] = new FirstValueOption();
             result[4] = new ListingCommand
             {
-                agw = this, f = 8
+                SharedRunner = this, settingIndex = 8
             };
 
             var commands = result;
             var lastIndex = 5;
             var exportCommand = new ExportCommand
             {
-                aha = this, f = 8
+                SharedRunner = this, settingIndex = 8
             };
 
             commands[lastIndex] = exportCommand;

@@ -5,6 +5,8 @@ internal abstract partial class MarginSettingBase : SettingCommandBase
 {
     protected abstract void ApplyTo(EndpointSettings settings, string value);
 
+    protected abstract string FormatItem(EndpointSettings settings);
+
     protected override CommandGroup2 Group
     {
         get

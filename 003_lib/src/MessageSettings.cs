@@ -11,14 +11,14 @@ sealed class MessageSettings : SettingBase
     public bool UseCustomText = false;
     public string CustomText = null;
 
-    public override int Order { get => 9; }
+    public override int Kind { get => 9; }
     /// <summary>
     /// Falls back to DefaultText when the switch is off or no text is set. An empty CustomText with
     /// the switch on is still used as it stands.
     /// </summary>
     public string EffectiveText => !UseCustomText || CustomText is null ? DefaultText : CustomText;
 
-    protected override void WriteFields(Dictionary<string, object> fields)
+    protected override void Serialize(Dictionary<string, object> fields)
     {
         fields.Add(ResourceStrings.Lookup(57398), UseCustomText);
         // A null text is left out of the output altogether rather than written as a null value.
@@ -26,7 +26,7 @@ sealed class MessageSettings : SettingBase
             fields.Add(ResourceStrings.Lookup(57363), CustomText);
     }
 
-    protected override void ReadFields(JObject json)
+    protected override void Deserialize(JObject json)
     {
         // The state is marked as loaded before the fields are read, so it stays set even if a cast
         // below throws.

@@ -6,11 +6,11 @@ internal sealed class ModeOption : SettingCommandBase
 
   public override string FormatItem(SettingBase setting)
   {
-    return BooleanSelector.Instance[setting.ModeEnabled];
+    return BooleanSelector.Instance[setting.Monitored];
   }
 
   public override void ApplyTo(SettingBase setting, string value)
   {
-    setting.ModeEnabled = BooleanSelector.Instance[value];
+    setting.Monitored = BooleanSelector.Instance[value];
   }
 }

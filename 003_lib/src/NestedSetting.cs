@@ -11,18 +11,18 @@ internal sealed class NestedSetting : ConsoleApp
 
     public override string ReadValue(AppSettings2 settings)
     {
-        return settings.TracingProfile.ag;
+        return settings.TracingProfile.Pattern;
     }
 
     public override void Apply(AppSettings2 settings, string value)
     {
         var entry = settings.TracingProfile;
-        entry.ag = value;
+        entry.Pattern = value;
         settings.TracingProfile = entry;
     }
 
     public override void Run(AppSettings2 settings)
     {
-        Apply(settings, new ConfigEntry().ag);
+        Apply(settings, new ConfigEntry().Pattern);
     }
 }

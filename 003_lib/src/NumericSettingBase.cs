@@ -5,6 +5,8 @@ internal abstract partial class NumericSettingBase : SettingCommandBase
 {
     protected abstract void ApplyTo(ToggleSettings settings, string value);
 
+    protected abstract string FormatItem(ToggleSettings settings);
+
     protected override CommandGroup2 Group
     {
         get

@@ -41,11 +41,11 @@ internal sealed class PaddingGroup : CommandGroup2
             };
             result[5] = new ListingCommand
             {
-                agw = this, f = 10
+                SharedRunner = this, settingIndex = 10
             };
             result[6] = new ExportCommand
             {
-                aha = this, f = 10
+                SharedRunner = this, settingIndex = 10
             };
 
             return result;

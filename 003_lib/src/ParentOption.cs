@@ -13,9 +13,9 @@ internal sealed class ParentOption : SettingCommandBase
 
   protected override void Dispatch(Mode mode, string[] args)
   {
-    if (mode == Mode.Execute)
+    if (mode == Mode.Set)
     {
-      new ReadRequest { Completed = OnItemsLoaded }.Send();
+      new ReadRequest { Succeeded = OnItemsLoaded }.RunAndWait();
     }
 
     base.Dispatch(mode, args);

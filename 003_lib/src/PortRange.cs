@@ -47,13 +47,13 @@ public struct PortRange : IEquatable<PortRange>
     }
 
     /// <summary>
-    /// Gives null for mode None and for any unhandled mode, but an empty array when SelectedOnly
+    /// Gives null for mode AllPorts and for any unhandled mode, but an empty array when SelectedOnly
     /// has no ports.
     /// </summary>
     public static PortRange[] FromPortSet(PortSet portSet)
     {
         var ports = portSet ?? new PortSet();
-        if (ports.Mode == PortsMode.None)
+        if (ports.Mode == PortsMode.AllPorts)
             return null;
         if (PortsMode.SelectedOnly == ports.Mode)
             return FromPorts(ports.Ports);

@@ -11,10 +11,10 @@ public class PortSet
     public PortsMode Mode;
     public ushort[] Ports = new ushort[] { };
     /// <summary>
-    /// A set counts as empty when its mode is None or when its Ports array is not null or empty,
+    /// A set counts as empty when its mode is AllPorts or when its Ports array is not null or empty,
     /// exactly as the expression reads.
     /// </summary>
-    public bool IsEmptySet => Mode == PortsMode.None
+    public bool IsEmptySet => Mode == PortsMode.AllPorts
         || !CollectionExtensions.IsNullOrEmpty(Ports);
 
     class PortSetConverter : JsonConverter

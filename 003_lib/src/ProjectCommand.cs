@@ -11,13 +11,13 @@ internal sealed class ProjectCommand : ProjectedCommand
 	public override void Execute(string[] args)
 	{
 		// Returns without contacting the service when the arguments do not parse.
-		if (!a(args, out var code, out var address))
+		if (!TryParseArguments(args, out var code, out var address))
 			return;
 
 		new EventSubscriber
 		{
-			aqu = IsEnabled,
-			Succeeded = (_, e) => a(address, code, e.Settings.ao.Exceptions)
+			Enabled = IsEnabled,
+			Succeeded = (_, e) => WriteFile(address, code, e.Settings.CurrentProfile.Exceptions)
 		}.RunAndWait();
 	}
 }

@@ -6,14 +6,14 @@ internal sealed class PruneCommand : ProjectedCommand
 	public override void Execute(string[] args)
 	{
 		// Stops early when the arguments do not parse.
-		if (!a(args, out var code, out var address))
+		if (!TryParseArguments(args, out var code, out var address))
 			return;
 
 		new MonitorEventSource
 		{
 			// ShouldPrepare is false, as in CheckCommand.
 			ShouldPrepare = false,
-			Succeeded = (_, e) => a(address, code, e.Items)
+			Succeeded = (_, e) => WriteFile(address, code, e.Items)
 		}.RunAndWait();
 	}
 }

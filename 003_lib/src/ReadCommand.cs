@@ -7,8 +7,8 @@ internal sealed class ReadCommand : SortedCommand
 	{
 		new ConnectionEventSource
 		{
-			// Hands the processed items to EventHub.z.
-			Succeeded = (_, e) => EventHub.z(this.b(args, e.Items))
+			// Hands the processed items to the primary list.
+			Succeeded = (_, e) => EventHub.SavePrimaryList(this.b(args, e.Items))
 		}.RunAndWait();
 	}
 }

@@ -6,7 +6,7 @@ abstract class RecordMapper : CommandWithHelp
 {
     protected override CommandGroup2 Catalog => new RootCommand();
 
-    protected new HelpOption Description => new HelpOption(ResourceStrings.Lookup(24868), ResourceStrings.Lookup(24871));
+    protected HelpOption PrimaryDescriptor => new HelpOption(ResourceStrings.Lookup(24868), ResourceStrings.Lookup(24871));
 
     protected HelpOption SecondaryDescriptor => new HelpOption(ResourceStrings.Lookup(24956), ResourceStrings.Lookup(24948))
     {
@@ -45,7 +45,7 @@ abstract class RecordMapper : CommandWithHelp
     protected void ApplyDescriptors(UserProfile profile, Dictionary<string, string> values, bool strict = false)
     {
         ItemData content = profile.Content;
-        switch (content.Kind)
+        switch (content.Key)
         {
             case ItemKey.Primary:
                 Apply<PrimaryRecord>(profile, (PrimaryRecord)content, new PrimaryRecordMap(), values, strict);

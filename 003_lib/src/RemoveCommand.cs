@@ -54,7 +54,7 @@ internal sealed class RemoveCommand : PromptedCommand
 		{
 			// The removed line's terminator goes with it, so the numbers of later items shift down
 			// by one.
-			this.Command.Owner.Apply(attempt, this.Command.Owner.CreateParser(this.Command.Owner.ReadText(attempt)).RemoveItem(this.Index));
+			this.Command.Owner.Apply(attempt, this.Command.Owner.CreateParser(this.Command.Owner.ReadValue(attempt)).RemoveItem(this.Index));
 		}
 	}
 }

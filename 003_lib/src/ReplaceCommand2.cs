@@ -59,7 +59,7 @@ internal sealed class ReplaceCommand2 : PromptedCommand
 		{
 			// ReplaceItem keeps the line's original ending, and it throws if the row is beyond the
 			// current item count.
-			this.Command.Owner.Apply(attempt, this.Command.Owner.CreateParser(this.Command.Owner.ReadText(attempt)).ReplaceItem(this.Index, this.Text));
+			this.Command.Owner.Apply(attempt, this.Command.Owner.CreateParser(this.Command.Owner.ReadValue(attempt)).ReplaceItem(this.Index, this.Text));
 		}
 	}
 }

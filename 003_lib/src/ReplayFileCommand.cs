@@ -20,13 +20,13 @@ internal sealed class ReplayFileCommand : PromptedCommand
         }
     };
 
-    public override Action<AppSettings2> BuildAction(string[] arguments)
+    public override Action<AppSettings2> CreateAction(string[] arguments)
     {
         // The file is read and validated while the action is built. A bad file therefore fails
         // before any settings are touched.
         string content = File.ReadAllText(arguments[2]);
 
-        Owner.CreateParser(content).Validate();
+        Owner.CreateParser(content).ValidateAll();
 
         // The action applies the content that was already read, so the file is not read a second
         // time.

@@ -38,10 +38,10 @@ internal sealed class ReportCommand : CommandWithHelp
 		var selector = MatchesName(filters.SingleOrDefault());
 		new EventSubscriber
 		{
-			aqu = IsEnabled,
+			Enabled = IsEnabled,
 			Succeeded = (_, e) =>
 			{
-				Console.WriteLine(FormatTable(selector(e.Settings.ao.Exceptions).ToArray()));
+				Console.WriteLine(FormatTable(selector(e.Settings.CurrentProfile.Exceptions).ToArray()));
 			}
 		}.RunAndWait();
 	}
@@ -66,7 +66,7 @@ internal sealed class ReportCommand : CommandWithHelp
 
 		Func<AddressRule[], IOrderedEnumerable<AddressRule>> order;
 		if (field == ResourceStrings.Lookup(20170))
-			order = records => records.OrderBy(r => r.Address.at_).ThenBy(r => r.Address.ar_).ThenBy(r => r.Address.as_);
+			order = records => records.OrderBy(r => r.Address.FirstAddress).ThenBy(r => r.Address.LastAddress).ThenBy(r => r.Address.PrefixLength);
 		else if (field == ResourceStrings.Lookup(20162))
 			order = records => records.OrderBy(r => r.Description, StringComparer.CurrentCultureIgnoreCase);
 		else if (field == ResourceStrings.Lookup(20282))

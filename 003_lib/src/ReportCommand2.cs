@@ -16,7 +16,7 @@ internal sealed class ReportCommand2 : RecordMapper
 
     public override void Execute(string[] a)
     {
-        Delay.Wait(10000);
+        Delay.Pause(10000);
 
         using(CompletionGate gate = new CompletionGate(null))
         {

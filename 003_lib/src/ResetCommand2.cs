@@ -16,7 +16,7 @@ internal sealed class ResetCommand2 : PromptedCommand
     /// This command reads no arguments. It returns a reset that goes through the same Apply path as
     /// a replayed file.
     /// </summary>
-    public override Action<AppSettings2> BuildAction(string[] arguments)
+    public override Action<AppSettings2> CreateAction(string[] arguments)
     {
         return Reset;
     }

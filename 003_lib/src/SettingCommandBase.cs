@@ -7,6 +7,8 @@ internal abstract partial class SettingCommandBase : EventCommand
 
     public abstract void ApplyTo(SettingBase setting, string value);
 
+    public abstract string FormatItem(SettingBase setting);
+
     protected override CommandGroup2 Group
     {
         get

@@ -24,14 +24,14 @@ internal sealed class SettingGroup : CommandGroup2
             result[3] = new StateOption();
             result[4] = new ListingCommand
             {
-                agw = this, f = 1
+                SharedRunner = this, settingIndex = 1
             };
 
             var commands = result;
             var lastIndex = 5;
             var exportCommand = new ExportCommand
             {
-                aha = this, f = 1
+                SharedRunner = this, settingIndex = 1
             };
 
             commands[lastIndex] = exportCommand;

@@ -4,22 +4,22 @@ sealed class ProgressNotifier : EventWaiter<ProgressInfo>
 {
     protected override void Subscribe(EventHandler<ProgressInfo> action)
     {
-        EventHub.ProgressRequested += action;
-        EventHub.RequestProgress();
+        EventHub.ProfilesLoaded += action;
+        EventHub.RequestProfiles();
     }
 
     protected override void Unsubscribe(EventHandler<ProgressInfo> action)
     {
-        EventHub.ProgressRequested -= action;
+        EventHub.ProfilesLoaded -= action;
     }
 
     protected override void Prepare(EventHandler<ProgressInfo> action)
     {
-        EventHub.ProgressReported += action;
+        EventHub.ProfilesSaved += action;
     }
 
     protected override void Release(EventHandler<ProgressInfo> action)
     {
-        EventHub.ProgressReported -= action;
+        EventHub.ProfilesSaved -= action;
     }
 }

@@ -50,11 +50,11 @@ internal sealed class ShadowGroup : CommandGroup2
             };
             result[8] = new ListingCommand
             {
-                agw = this, f = 7
+                SharedRunner = this, settingIndex = 7
             };
             result[9] = new ExportCommand
             {
-                aha = this, f = 7
+                SharedRunner = this, settingIndex = 7
             };
 
             return result;

@@ -36,7 +36,7 @@ internal sealed class ShowCommand : ConvertCommandBase
 
         void Show(TextPayload payload)
         {
-            Console.WriteLine(new HostInfo(payload.Text).c());
+            Console.WriteLine(new HostInfo(payload.Text).ToNumberedText());
         }
     }
 }

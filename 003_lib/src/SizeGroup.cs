@@ -21,14 +21,14 @@ internal sealed class SizeGroup : CommandGroup2
             };
             result[1] = new ListingCommand
             {
-                agw = this, f = 11
+                SharedRunner = this, settingIndex = 11
             };
 
             var commands = result;
             var lastIndex = 2;
             var exportCommand = new ExportCommand
             {
-                aha = this, f = 11
+                SharedRunner = this, settingIndex = 11
             };
 
             commands[lastIndex] = exportCommand;

@@ -19,9 +19,9 @@ internal sealed class SourceOption : NumericSettingBase
 
   protected override string FormatItem(ToggleSettings settings)
   {
-    if (!settings.UseDefaultSource)
+    if (!settings.AllAddresses)
     {
-      return settings.Sources.FirstOrDefault();
+      return settings.Addresses.FirstOrDefault();
     }
 
     return ResourceStrings.Lookup(29451);
@@ -34,7 +34,7 @@ internal sealed class SourceOption : NumericSettingBase
       throw new ArgumentException(ResourceStrings.Lookup(29523));
     }
 
-    settings.UseDefaultSource = value == ResourceStrings.Lookup(31567);
-    settings.Sources = new[] { value == ResourceStrings.Lookup(31567) ? "" : value };
+    settings.AllAddresses = value == ResourceStrings.Lookup(31567);
+    settings.Addresses = new[] { value == ResourceStrings.Lookup(31567) ? "" : value };
   }
 }

@@ -60,7 +60,7 @@ internal sealed class StatusReportCommand : CommandWithHelp
 
   public override void Execute(string[] args)
   {
-    Delay.Wait(10000);
+    Delay.Pause(10000);
 
     UserProfile[] profiles = null;
     if (string.Equals(args[2], ResourceStrings.Lookup(28384), StringComparison.OrdinalIgnoreCase))
@@ -93,7 +93,7 @@ internal sealed class StatusReportCommand : CommandWithHelp
       return new UserProfile
       {
         IsEnabled = false,
-        ActiveProvider = ItemFactory.Create(DefaultTarget.Instance, null),
+        ActiveProvider = ItemFactory.Create(DefaultTarget.Null, null),
         Content = new EntryTarget
         {
           Name = name,

@@ -10,7 +10,7 @@ internal sealed class SubscribeCommand : FilteredCommand {
             return;
         MonitorEventSource source = new MonitorEventSource();
         // The handler is attached before RunAndWait, so no success event arrives without it.
-        source.Succeeded = (sender, args) => EventHub.x(this.a(flag, str));
+        source.Succeeded = (sender, args) => EventHub.SaveSecondaryList(this.a(flag, str));
         source.RunAndWait();
     }
 }

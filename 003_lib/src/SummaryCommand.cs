@@ -5,9 +5,9 @@ internal sealed class SummaryCommand : FilteredCommand
 	protected override CommandGroup2 NextCommand => new ListCommand();
 
 
-	public override void ShowSummary()
+	public override void PrintHelp()
 	{
-		base.ShowSummary();
+		base.PrintHelp();
 
 		Console.WriteLine(
 			$"Malware Id is an ID that identifies a group of IP addresses under one RDPGuard agent.{Environment.NewLine}"
@@ -20,10 +20,10 @@ internal sealed class SummaryCommand : FilteredCommand
 	public override void Execute(string[] args)
 	{
 		// Returns without contacting the service when the arguments do not parse.
-		if (!a(args, out var code, out var address))
+		if (!TryParseArguments(args, out var code, out var address))
 			return;
 
-		var output = a(address, code);
+		var output = ReadFile(address, code);
 
 		// The transform ignores the current list and replaces it with the computed output.
 		ListCommand.RunWatched(records => output, this.IsEnabled);

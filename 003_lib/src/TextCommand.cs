@@ -57,7 +57,7 @@ internal sealed class TextCommand : PromptedCommand
 		{
 			// The current text is read again from these settings at apply time, so the append
 			// builds on the latest stored list.
-			this.Command.Owner.Apply(attempt, this.Command.Owner.CreateParser(this.Command.Owner.ReadText(attempt)).AppendItem(this.Argument));
+			this.Command.Owner.Apply(attempt, this.Command.Owner.CreateParser(this.Command.Owner.ReadValue(attempt)).AppendItem(this.Argument));
 		}
 	}
 }

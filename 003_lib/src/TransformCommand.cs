@@ -36,7 +36,7 @@ internal sealed class TransformCommand : RecordMapper
         new ProgressNotifier()
         {
             ShouldPrepare = true,
-            Succeeded = (sender, e) => EventHub.Save(this.Transform(a[2], e.Profiles, a[3]), e.State)
+            Succeeded = (sender, e) => EventHub.SaveProfiles(this.Transform(a[2], e.Profiles, a[3]), e.State)
         }.RunAndWait();
     }
 

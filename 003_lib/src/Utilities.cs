@@ -14,7 +14,7 @@ internal sealed class Utilities
 
 		public static bool IsWithinLength(string value)
 		{
-			return qo.c(value, 8);
+			return !string.IsNullOrEmpty(value) && value.Length <= 8;
 		}
 	}
 }

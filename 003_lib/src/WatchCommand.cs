@@ -22,6 +22,34 @@ internal sealed class WatchCommand : BaseCommand {
         return true;
     }
 
+    /// <summary>
+    /// Prints the log entries the service sends until Ctrl+C, the optional number of seconds in
+    /// args[2], or the loss of the connection.
+    /// </summary>
+    public override void Execute(string[] a) {
+        ExitHandlers handlers = new ExitHandlers {
+            TimeoutSeconds = BaseCommand.ParseOptionalInt(a, 2, 0),
+            Timer = Stopwatch.StartNew()
+        };
+        Delay.Pause(10000);
+        using (handlers.Gate = new CompletionGate(null)) {
+            EventHandler<LogEventArgs> onLog = handlers.OnSessionChanged;
+            EventHandler onExit = handlers.OnProcessExit;
+            ConsoleCancelEventHandler onCancel = handlers.OnCancelKeyPress;
+            EventHub.LogReceived += onLog;
+            AppDomain.CurrentDomain.ProcessExit += onExit;
+            Console.CancelKeyPress += onCancel;
+            try {
+                using (new System.Threading.Timer(handlers.OnTimerElapsed, null, 1000, 1000))
+                    handlers.Gate.Wait(System.Threading.Timeout.Infinite);
+            } finally {
+                EventHub.LogReceived -= onLog;
+                AppDomain.CurrentDomain.ProcessExit -= onExit;
+                Console.CancelKeyPress -= onCancel;
+            }
+        }
+    }
+
     private sealed class ExitHandlers {
         internal CompletionGate Gate;
         internal int TimeoutSeconds;
@@ -35,7 +63,7 @@ internal sealed class WatchCommand : BaseCommand {
             this.Gate.RunGuarded(printer.PrintResult, false);
         }
 
-        internal void OnProcessExit(object a, EventArgs b) => this.Gate.RunGuarded(EventHub.n, false);
+        internal void OnProcessExit(object a, EventArgs b) => this.Gate.RunGuarded(EventHub.Close, false);
 
         internal void OnCancelKeyPress(object a, ConsoleCancelEventArgs b) {
             // Cancelling keeps the process alive so the gate can finish the watch itself.
@@ -44,7 +72,7 @@ internal sealed class WatchCommand : BaseCommand {
         }
 
         internal void OnTimerElapsed(object a) => this.Gate.RunGuarded(() => {
-            if (!EventHub.bm)
+            if (!EventHub.IsConnected)
                 throw new InvalidOperationException(ResourceStrings.Lookup(21983));
         }, this.TimeoutSeconds > 0 && this.Timer.Elapsed.TotalSeconds >= this.TimeoutSeconds);
     }

@@ -22,14 +22,14 @@ internal sealed class WidthGroup : CommandGroup2
             result[1] = new PatternOption();
             result[2] = new ListingCommand
             {
-                agw = this, f = 12
+                SharedRunner = this, settingIndex = 12
             };
 
             var commands = result;
             var lastIndex = 3;
             var exportCommand = new ExportCommand
             {
-                aha = this, f = 12
+                SharedRunner = this, settingIndex = 12
             };
 
             commands[lastIndex] = exportCommand;

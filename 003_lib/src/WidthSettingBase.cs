@@ -5,6 +5,8 @@ internal abstract partial class WidthSettingBase : SettingCommandBase
 {
     protected abstract void ApplyTo(ConfigEntry entry, string value);
 
+    protected abstract string FormatItem(ConfigEntry entry);
+
     protected override CommandGroup2 Group
     {
         get

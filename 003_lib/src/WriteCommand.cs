@@ -8,7 +8,7 @@ internal sealed class WriteCommand : SortedWatchCommand
 		new ConnectionEventSource
 		{
 			// Same flow as ReadCommand; only the base class differs.
-			Succeeded = (_, e) => EventHub.z(this.b(args, e.Items))
+			Succeeded = (_, e) => EventHub.SavePrimaryList(this.b(args, e.Items))
 		}.RunAndWait();
 	}
 }
