@@ -11,7 +11,7 @@ using rdpguard_svc.Properties;
 /// JSON goes through the converter below, which writes only non-default fields.
 /// </summary>
 [JsonConverter(typeof(SettingsJsonConverter))]
-public class Alert
+public partial class Alert
 {
     private string _url;
 

@@ -91,12 +91,12 @@ internal sealed class BlockMonitorService : ActiveMonitorBase
 
     private ItemCache CreateItemCache()
     {
-        var cache = new ItemCache(ServiceSettings2.Instance.DefaultHours.Value, ServiceSettings2.Instance.RetryCount.Value);
+        var cache = new ItemCache(ServiceSettings2.Instance.DefaultHours.IntValue, ServiceSettings2.Instance.RetryCount.IntValue);
 
         // These handlers copy later setting changes into the cache, so new limits take effect
         // without a restart.
-        ServiceSettings2.Instance.DefaultHours.Changed += (sender, e) => cache.MaxAgeHours = ServiceSettings2.Instance.DefaultHours.Value;
-        ServiceSettings2.Instance.RetryCount.Changed += (sender, e) => cache.MinHitCount = ServiceSettings2.Instance.RetryCount.Value;
+        ServiceSettings2.Instance.DefaultHours.Changed += (sender, e) => cache.MaxAgeHours = ServiceSettings2.Instance.DefaultHours.IntValue;
+        ServiceSettings2.Instance.RetryCount.Changed += (sender, e) => cache.MinHitCount = ServiceSettings2.Instance.RetryCount.IntValue;
 
         return cache;
     }
@@ -141,12 +141,12 @@ internal sealed class BlockMonitorService : ActiveMonitorBase
 
                 foreach (var pending in ruleCache.Flush(DateTime.Now))
                 {
-                    NotificationHub.TraceWithTime(pending.Alert, pending.Kind, pending.Time, false);
+                    NotificationHub.TraceWithTime(pending.Sample, pending.Options, pending.Timestamp, false);
                 }
 
                 // Every pass pushes the full set of active entries, not only the ones changed
                 // since the last pass.
-                NotificationHub.SyncRules(RecordHub.Instance.Entries.Where(x => x.IsActive).ToArray(), false);
+                NotificationHub.SyncRules(RecordHub.Instance.Items.Where(x => x.IsActive).ToArray(), false);
 
                 foreach (var stale in itemCache.StaleItems)
                 {

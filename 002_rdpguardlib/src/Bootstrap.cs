@@ -26,7 +26,7 @@ internal static class Bootstrap
 			try
 			{
 				CodeHelper session;
-				if (new SessionReader().a(out session))
+				if (new SessionReader().TryGetCacheOptions(out session))
 				{
 					Bootstrap.Log("v5 plugin found");
 					// Only replaces the current entries when a v5 source is found; otherwise the
@@ -53,7 +53,7 @@ internal static class Bootstrap
 			try
 			{
 				ProfileInfo profile;
-				if (new ProfileReader().a(out profile))
+				if (new ProfileReader().TryGetProxySettings(out profile))
 				{
 					Bootstrap.Log("v4 plugin found");
 					ServiceSettings2.Instance.Reference = profile;

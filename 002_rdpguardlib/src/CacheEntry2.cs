@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using static StringTable;
 
-sealed class CacheEntry2
+sealed partial class CacheEntry2
 {
     /// <summary>
     /// 999 hours, i.e. 59,940 minutes. This is the shared upper bound for TimeoutMinutes and Limit.

@@ -18,7 +18,7 @@ internal sealed class CaptureTask : Provider
 	/// In non-standalone mode the filter opens an extra parenthesis, so the caller must close it
 	/// along with the host list.
 	/// </summary>
-	internal string CaptureFilter => (base.IsStandalone ? "" : "(")
+	internal string CaptureFilter => (base.UsesPortFilter ? "" : "(")
 	                     + "ip proto \\udp and dst host (" + string.Join<ushort>(" or "
 	                     , base.Host.Ports);
 
@@ -81,6 +81,6 @@ internal sealed class CaptureTask : Provider
 	private void OnPacket(Packet packet)
 	{
 		if (EthernetIpv4Extractor.TryExtract(packet, out FlowInfo flow))
-			base.HandleFlow(flow);
+			base.Dispatch(flow);
 	}
 }

@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 /// key names therefore come from the pRegularExpression constants, not from the field names.
 /// </summary>
 [JsonConverter(typeof(CodeHelper.SettingsConverter))]
-internal sealed class CodeHelper
+internal sealed partial class CodeHelper
 {
     public int Mode = 1;
     // Options

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 
 [JsonConverter(typeof(ConfigEntryConverter))]
-internal sealed class ConfigEntry
+internal sealed partial class ConfigEntry
 {
     public AccessFlags Mode;
     public string Name = string.Empty;

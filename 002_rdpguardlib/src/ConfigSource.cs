@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 
-internal sealed class ConfigSource
+internal sealed partial class ConfigSource
 {
 	public static byte[] ToBytes(CacheEntry[] entries)
 	{

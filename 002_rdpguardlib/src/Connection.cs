@@ -8,7 +8,7 @@ using System.Threading;
 using rdpguard.lib;
 using Encoding = System.Text.Encoding;
 
-internal sealed class Connection: ServiceTask
+internal sealed partial class Connection: ServiceTask
 {
     private static readonly ExpiringStringCache urlCache = new ExpiringStringCache( UrlBuilder.AppPaths.CustomRoot, 1);
 

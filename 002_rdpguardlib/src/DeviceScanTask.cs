@@ -27,7 +27,7 @@ internal sealed class DeviceScanTask : Provider
 					return;
 				}
 
-				listener.Subscribe(base.Host.Ports, base.Host.Protocols, this.HandleFlow, base.IsStandalone);
+				listener.Subscribe(base.Host.Ports, base.Host.Protocols, this.Dispatch, base.UsesPortFilter);
 				listener.Start();
 			}
 		}

@@ -1,4 +1,4 @@
-internal sealed class Document
+internal sealed partial class Document
 {
     public string name;
 

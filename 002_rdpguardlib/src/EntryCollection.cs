@@ -74,6 +74,6 @@ internal sealed class EntryCollection
         // Entries are grouped by rule range; within each group a non-expired entry wins over an
         // expired one (false sorts before true), then the newest timestamp wins. Sources with null
         // entries are skipped, so an empty or all-null list yields an empty array.
-        Endpoints = Items.Where(source => source.Entries != null).Select(source => source.Entries).SelectMany(entries => entries).GroupBy(entry => entry.Rule.Range).Select(group => group.OrderBy(entry => entry.IsExpired).ThenByDescending(entry => entry.Timestamp).First()).ToArray();
+        Endpoints = Items.Where(source => source.Items != null).Select(source => source.Items).SelectMany(entries => entries).GroupBy(entry => entry.Rule.Range).Select(group => group.OrderBy(entry => entry.IsExpired).ThenByDescending(entry => entry.Timestamp).First()).ToArray();
     }
 }

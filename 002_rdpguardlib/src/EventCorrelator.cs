@@ -46,7 +46,7 @@ internal sealed class EventCorrelator : WorkerBase
 
   protected override void Run()
   {
-    Logger.i(((StartableBase)this).DisplayName + StringTable.bj(38));
+    Logger.i(DisplayName + StringTable.bj(38));
 
     while (true)
     {
@@ -175,7 +175,7 @@ internal sealed class EventCorrelator : WorkerBase
     }
     catch (Exception e)
     {
-      Logger.j(string.Format(StringTable.bj(113), ((StartableBase)this).DisplayName, e));
+      Logger.j(string.Format(StringTable.bj(113), DisplayName, e));
     }
 
     // A session can match by time yet hold no reversed range; that counts as no connection.
@@ -248,7 +248,7 @@ internal sealed class EventCorrelator : WorkerBase
     }
     catch (Exception e)
     {
-      Logger.j(string.Format(StringTable.bj(186), ((StartableBase)this).DisplayName, e));
+      Logger.j(string.Format(StringTable.bj(186), DisplayName, e));
     }
 
     return lastSuccessfulConnection;
@@ -299,7 +299,7 @@ internal sealed class EventCorrelator : WorkerBase
     }
     catch (Exception e)
     {
-      Logger.j(string.Format(StringTable.bj(242), ((StartableBase)this).DisplayName, e));
+      Logger.j(string.Format(StringTable.bj(242), DisplayName, e));
     }
   }
 
@@ -337,7 +337,7 @@ internal sealed class EventCorrelator : WorkerBase
           // noise.
           if (1 == m_eventsReceived || 0 == m_eventsReceived % 1000)
           {
-            Logger.j(((StartableBase)this).DisplayName + StringTable.bj(51954) +
+            Logger.j(DisplayName + StringTable.bj(51954) +
                 string.Format(StringTable.bj(52001), m_eventsReceived));
           }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-internal sealed class EventLogMonitor2 : WorkerBase
+internal sealed partial class EventLogMonitor2 : WorkerBase
 {
 	private static readonly Tuple<string, string>[] KeywordPairs;
 
@@ -19,7 +19,7 @@ internal sealed class EventLogMonitor2 : WorkerBase
 	{
 		get
 		{
-			return string.Concat(((StartableBase)this).DisplayName, StringTable.bj(8875), this.reader == null ? StringTable.bj(5977) : this.reader.RootPath);
+			return string.Concat(DisplayName, StringTable.bj(8875), this.reader == null ? StringTable.bj(5977) : this.reader.RootPath);
 		}
 	}
 
@@ -98,7 +98,7 @@ internal sealed class EventLogMonitor2 : WorkerBase
 						}
 					} catch (System.Exception ex)
 					{
-						Logger.j(string.Format(StringTable.bj(5486), ((StartableBase)this).DisplayName, item, ex));
+						Logger.j(string.Format(StringTable.bj(5486), DisplayName, item, ex));
 					}
 				}
 			}
@@ -149,7 +149,7 @@ internal sealed class EventLogMonitor2 : WorkerBase
 			this.a(awp, this.GetAddress(args.EventRecord), "", "", null);
 		} catch (System.Exception ex)
 		{
-			Logger.j(string.Format(StringTable.bj(2600), ((StartableBase)this).DisplayName, ex));
+			Logger.j(string.Format(StringTable.bj(2600), DisplayName, ex));
 			Diagnostics2.cd_.a(ex, null);
 		}
 	}

@@ -5,7 +5,7 @@ using rdpguard.lib;
 using Newtonsoft.Json;
 
 [JsonConverter(typeof(GeoIpConfig.GeoIpConfigConverter))]
-internal sealed class GeoIpConfig
+internal sealed partial class GeoIpConfig
 {
   private class GeoIpConfigConverter : JsonConverter
   {

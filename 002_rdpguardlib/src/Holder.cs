@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using rdpguard.lib;
 
 [ SuppressMessage("StyleCop.CSharp.MaintainabilityRules", "SA1401:FieldsMustBePrivate", Justification = "Reviewed.") ]
-internal sealed class Holder
+internal sealed partial class Holder
 {
     public static readonly Object SyncLock = new Object();
 
@@ -48,7 +48,7 @@ internal sealed class Holder
                 {
                     var age = clock() - new DateTime( ticks, DateTimeKind.Utc );
 
-                    var lifetime = TimeSpan.FromHours( config.Mode == rdpguard.lib.GeoIPMode.b ? 24 : 23 );
+                    var lifetime = TimeSpan.FromHours( config.Mode == rdpguard.lib.GeoIPMode.Allow ? 24 : 23 );
 
                     // A negative age means the clock went backwards, and it counts as expired.
                     if( age >= TimeSpan.Zero && age < lifetime )
@@ -126,11 +126,11 @@ internal sealed class Holder
     {
         // The cast gives both branches the common type aj, so one using block disposes either
         // source.
-        using( var source = mode != GeoIPMode.b ? new Probe() : ( aj ) new SnapshotBuilder() )
+        using( var source = mode != GeoIPMode.Allow ? new Probe() : ( aj ) new SnapshotBuilder() )
         {
             var entries = source.a_;
 
-            if( mode == GeoIPMode.b )  entries = entries.Where( entry => entry.Items.Any( item => item.aqq.g == LabelKind.c ) ).ToArray();
+            if( mode == GeoIPMode.Allow )  entries = entries.Where( entry => entry.Items.Any( item => item.aqq.g == LabelKind.c ) ).ToArray();
 
             // Each entry is hashed on its own and the hashes are sorted, so entry order does not
             // affect the key.

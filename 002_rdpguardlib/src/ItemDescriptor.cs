@@ -1,4 +1,4 @@
-sealed class ItemDescriptor
+sealed partial class ItemDescriptor
 {
     public long Timestamp;
 

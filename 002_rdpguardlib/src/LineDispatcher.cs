@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 
-internal sealed class LineDispatcher : WorkerBase
+internal sealed partial class LineDispatcher : WorkerBase
 {
     private readonly FileLineCache lineCache;
 

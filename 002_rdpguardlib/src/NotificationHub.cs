@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 
-static class NotificationHub
+static partial class NotificationHub
 { private
   static EventHandler<ItemsEventArgs>
                                      NotificationHub_SessionStartedEventHandler;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using Newtonsoft.Json.Linq;
 
-public class PageFilter
+public partial class PageFilter
 {
     public string Key
     {

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 /// A named group of PageFilter entries with labels, a mode, flags and included, excluded and option
 /// sources.
 /// </summary>
-public class PageSet : ProfileDocument
+public partial class PageSet : ProfileDocument
 {
     protected override void SerializeXml(StringBuilder a)
     {

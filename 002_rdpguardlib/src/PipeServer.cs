@@ -77,16 +77,7 @@ internal sealed class PipeServer
 		{
 			pipeSecurityDescriptor.Length = Marshal.SizeOf(typeof(NativeSecurityAttributes));
 			pipeSecurityDescriptor.SecurityDescriptor = gCHandle.AddrOfPinnedObject();
-			SafePipeHandle handle = CreateNamedPipe(pipeName, 1073741827u | (firstInstance ? 524288u : 0u), 8u, 255u, 65536u, 65536u, 0u, ref pipeSecurityDescriptor);
-			if (handle.IsInvalid)
-			{
-				// The error is read before Dispose, so the disposal cannot overwrite the last
-				// Win32 error.
-				int lastWin32Error = Marshal.GetLastWin32Error();
-				handle.Dispose();
-				throw new Win32Exception(lastWin32Error);
-			}
-			return new NamedPipeServerStream(PipeDirection.InOut, isAsync: true, isConnected: false, handle);
+			return NamedPipeStandIn.Create(pipeName, firstInstance);
 		}
 		finally
 		{

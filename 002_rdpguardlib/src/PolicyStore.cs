@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 
-internal sealed class PolicyStore : EntryStore2
+internal sealed partial class PolicyStore : EntryStore2
 {
     public static PolicyStore Instance => _instance.Value;
     private static readonly Lazy<PolicyStore> _instance = new Lazy<PolicyStore>(() => new PolicyStore());

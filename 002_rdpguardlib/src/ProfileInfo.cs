@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 /// Certificate is stored as an XML string inside the JSON.
 /// </summary>
 [JsonConverter(typeof(ProfileInfo.ProxyConfigConverter))]
-internal sealed class ProfileInfo
+internal sealed partial class ProfileInfo
 {
     public Verdict Protocol;
     public string Host;

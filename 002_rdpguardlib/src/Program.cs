@@ -27,7 +27,7 @@ internal static class ServiceLauncher
             // Manager, so only that case enters ServiceBase.Run.
             if (!Environment.UserInteractive && args_uniquified.Length == 0)
             {
-                ServiceBase.Run(new GuardService());
+                ServiceBase.Run(new ProtectionService());
 
                 return;
             }
@@ -106,7 +106,7 @@ internal static class ServiceLauncher
 
         SecureFileOps.EnsureDirectory();
 
-        new ConfigManager().Run();
+        Bootstrap.Run();
 
         backupExecutablePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
 

@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
 
-static class ProtectedStore
+static partial class ProtectedStore
 {
     /// <summary>
     /// Save and reset both lock on this object, so their writes and deletes cannot interleave.

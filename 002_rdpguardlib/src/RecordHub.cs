@@ -5,7 +5,7 @@ using System.Linq;
 /// <summary>
 /// Rule manipulator class using a singleton instance.
 /// </summary>
-internal sealed class RecordHub
+internal sealed partial class RecordHub
 {
     #region Singleton
     private static readonly Lazy<RecordHub> instance = new Lazy<RecordHub>(() => new RecordHub());
@@ -82,13 +82,13 @@ internal sealed class RecordHub
     /// count stays below batchSize. With 1000, a rule of 600 takes a chunk of 399 (999) but not 400
     /// (1000).
     /// </summary>
-    private ConfigSource FindMergeTarget(CacheEntry[] a, KeyKind? b, Placement? c, string d) => entries.Items.FirstOrDefault(x => (x.Label == d && x.Protocol == b && x.Detail == c) && (x.Items.Length + a.Length) < batchSize && x.Items.First().Target.Range.IsIPv4 == a.First().Target.Range.IsIPv4);
+    private ConfigSource FindMergeTarget(CacheEntry[] a, KeyKind? b, Placement? c, string d) => entries.Items.FirstOrDefault(x => (x.Label == d && x.Kind == b && x.Detail == c) && (x.Items.Length + a.Length) < batchSize && x.Items.First().Target.Range.IsIPv4 == a.First().Target.Range.IsIPv4);
 
     private ConfigSource CreateEntry(SnapshotBuilder a, CacheEntry[] b, KeyKind? c, Placement? d, string e) => new ConfigSource
     {
         Key = a.AddRule(b.First().Target.Range.IsIPv4, Category.Value4097, c, d, Tier.Value11, b.Select(x => x.Target.Range).ToArray(), e, ConfigSource.ToBytes(b)),
         Label = e,
-        Protocol = c,
+        Kind = c,
         ShortCode = d?.HasPort ?? false ? d.Value.Port : (ushort?)null,
         Detail = d,
         Items = b
@@ -113,7 +113,7 @@ internal sealed class RecordHub
                 var items = d.Items.Select(x => isSameSlot(x) ? a : x).ToArray();
                 builder.DeleteRule(d);
 
-                c[index] = CreateEntry(builder, items, d.Protocol, d.Detail, d.Label);
+                c[index] = CreateEntry(builder, items, d.Kind, d.Detail, d.Label);
             }
             builder.CommitTransaction();
 
@@ -138,7 +138,7 @@ internal sealed class RecordHub
                 // A rule that still holds other addresses is recreated with them. A rule left
                 // empty is only deleted.
                 if (e.Any())
-                    entries.Add(CreateEntry(builder, e, d.Protocol, d.Detail, d.Label));
+                    entries.Add(CreateEntry(builder, e, d.Kind, d.Detail, d.Label));
                 builder.DeleteRule(d);
                 entries.Remove(d);
             }

@@ -15,16 +15,16 @@ internal abstract class RelayedCollector : CollectorFactory
 		// When disabled, no handler is attached and the collector never starts.
 		if ((Host as ServiceSettings).Enabled)
 		{
-			Collector.PacketCaptured += OnPacket;
-			Collector.Start();
+			Collector.DataReceived += OnPacket;
+			Collector.Start2();
 		}
 	}
 
-	private void OnPacket(object a, PacketEventArgs b)
+	private void OnPacket(object a, DataEventArgs b)
 	{
 		if (new PacketHeader(b.Data).IsRequest)
 		{
-			RaiseAddress(Updated, b.Address, "", "", null);
+			RaiseAddress(Updated, b.Kind, "", "", null);
 		}
 	}
 }

@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 
-static class ResourceKeys
+static partial class ResourceKeys
 {
     static readonly string primaryKeyPath = StringTable.bj(13174);
     static readonly string fallbackKeyPath = StringTable.bj(13224);

@@ -5,7 +5,7 @@ using System.Threading;
 /// <summary>
 /// Получение событий RDP путем анализа строк
 /// </summary>
-sealed class ScanWorker : WorkerBase
+sealed partial class ScanWorker : WorkerBase
 {
 	/// <summary>
 	/// Префиксы стандартного запроса

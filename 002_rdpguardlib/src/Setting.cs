@@ -4,7 +4,7 @@ using System.Security;
 using System.Linq;
 using System.Xml;
 
-internal sealed class Setting
+internal sealed partial class Setting
 {
 	public string Name;
 

@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 /// <summary>
 /// Base settings profile
 /// </summary>
-internal abstract class SettingsBase
+internal abstract partial class SettingsBase
 {
     private static readonly string IsEnabledKey = StringTable.Get(1689);
     private static readonly string ModeKey = StringTable.Get(1724);

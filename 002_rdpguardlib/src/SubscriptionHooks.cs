@@ -21,8 +21,8 @@ internal static class SubscriptionHooks
     /// </summary>
     public static void Initialize()
     {
-        SubscriptionHooks.Channel.Start();
-        SubscriptionHooks.ControlChannel.Start();
+        SubscriptionHooks.Channel.Start4();
+        SubscriptionHooks.ControlChannel.Start4();
         SubscriptionHooks.Subscribe();
     }
 
@@ -88,7 +88,7 @@ internal static class SubscriptionHooks
                     // against them.
                     if (!envelope.Metadata.ContainsKey(StringTable.Get(7696)))
                     {
-                        envelope.Metadata[StringTable.Get(7696)] = alert.Address;
+                        envelope.Metadata[StringTable.Get(7696)] = alert.Address.ToString();
                     }
                     if (!envelope.Metadata.ContainsKey(StringTable.Get(7693)))
                     {
@@ -179,6 +179,6 @@ internal static class SubscriptionHooks
     public static bool Send(BackgroundTask task)
     {
         // Control messages go on their own channel so they are not queued behind ordinary tasks.
-        return ((task is ControlMessage) ? SubscriptionHooks.ControlChannel : SubscriptionHooks.Channel).Enqueue(task);
+        return ((task is ControlMessage) ? SubscriptionHooks.ControlChannel : SubscriptionHooks.Channel).TryEnqueue(task);
     }
 }

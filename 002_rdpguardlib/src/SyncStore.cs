@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-internal sealed class SyncStore : EntryStore2
+internal sealed partial class SyncStore : EntryStore2
 {
     public static SyncStore Instance => _instance.Value;
 
@@ -54,7 +54,7 @@ internal sealed class SyncStore : EntryStore2
             .Select(x => x.Binding.Range);
 
         var added = GetEntries().Select(x => x.Range).Except(bound).ToArray();
-        NotificationHub.ValidateSessions(added.Select(x => new Alert { Range = x, Kind = LabelKind.Released }).ToArray(), _key, false);
+        NotificationHub.ValidateSessions(added.Select(x => new Alert { Range = x, g = LabelKind.Released }).ToArray(), _key, false);
 
         var removed = bound.Except(GetEntries().Select(x => x.Range)).ToArray();
         NotificationHub.DropRecords(RecordHub.Instance.Records.Where(x => removed.Contains(x.Binding.Range)).ToArray(), false);

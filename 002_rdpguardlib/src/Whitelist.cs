@@ -17,7 +17,7 @@ using System.Text;
 /// 10.0.0.20 -> [10.0.0.20 - 10.0.0.20]
 /// </summary>
 [JsonConverter(typeof(IpAddressRange.IpAddressRangeJsonConverter))]
-public class IpAddressRange
+public partial class IpAddressRange
 {
     private ClientInfo mFirst;
     private ClientInfo mLast;

@@ -147,7 +147,9 @@ internal abstract class Provider : ActiveMonitorBase
 	internal Action<FlowInfo> PacketDropped;
 	private readonly bool usesPortFilter;
 
-  protected abstract void Run();
+  protected abstract void ExecuteLoop();
+	protected abstract string Title { get; }
+	protected override string DisplayName => Title;
 	protected bool UsesPortFilter => usesPortFilter;
 	internal Provider(SettingsBase a, bool b = false) : base(a) => this.usesPortFilter = b;
 
@@ -156,7 +158,7 @@ internal abstract class Provider : ActiveMonitorBase
 	protected override void Activate()
 	{
 		// A background thread never keeps the process alive at shutdown.
-		new Thread(Run)
+		new Thread(ExecuteLoop)
 		{
 			IsBackground = true
 		}.Start();

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 /// <summary>
 /// Settings for one tracked profile, stored with its kind and feature flags; defaults to port 25.
 /// </summary>
-internal sealed class TrackerSettings : SettingsBase
+internal sealed partial class TrackerSettings : SettingsBase
 {
 	private static readonly string KindKey = StringTable.Get(3473);
 

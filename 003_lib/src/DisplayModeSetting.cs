@@ -2,7 +2,7 @@
 /// On/off setting bound to settings.Enabled; text is converted both ways through BooleanSelector,
 /// so the accepted words come from there.
 /// </summary>
-internal sealed class DisplayModeSetting : SettingBase
+internal sealed class DisplayModeSetting : GuardSettingBase
 {
 	public override string Name
 	{

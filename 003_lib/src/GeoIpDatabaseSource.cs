@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using lanbezo.lib;
+using rdpguard.lib;
 
 /// <summary>
 /// Maps each database edition to its text form; Unknown is the fallback for a value outside the two

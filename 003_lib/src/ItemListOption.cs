@@ -4,7 +4,7 @@ using System.Linq;
 /// <summary>
 /// Setting whose text form is the list of rule codes held in settings.Rules, one code per rule.
 /// </summary>
-internal sealed class ItemListOption : SettingBase
+internal sealed class ItemListOption : GuardSettingBase
 {
 	public override string Name
 	{

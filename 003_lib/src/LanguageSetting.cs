@@ -2,7 +2,7 @@
 /// On/off setting bound to settings.ShowWarnings; text is converted both ways through
 /// BooleanSelector, so the accepted words come from there.
 /// </summary>
-internal sealed class LanguageSetting : SettingBase
+internal sealed class LanguageSetting : GuardSettingBase
 {
 	public override string Name
 	{

@@ -8,7 +8,7 @@ using rdpguard.lib;
 /// Shared base for settings that hold a PortSet: formats it for display, parses user text back, and
 /// enforces which modes a subclass accepts.
 /// </summary>
-internal abstract class PortsSettingBase : SettingBase
+internal abstract class PortsSettingBase : GuardSettingBase
 {
 	protected abstract PortSet GetPorts(GuardSettings settings);
 	protected abstract void SetPorts(GuardSettings settings, PortSet ports);

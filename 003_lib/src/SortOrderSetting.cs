@@ -2,7 +2,7 @@
 /// On/off setting bound to settings.AutoBlock; text is converted both ways through BooleanSelector,
 /// so the accepted words come from there.
 /// </summary>
-internal sealed class SortOrderSetting : SettingBase
+internal sealed class SortOrderSetting : GuardSettingBase
 {
 	public override string Name
 	{

@@ -2,7 +2,7 @@
 /// On/off setting bound to settings.Logging; text is converted both ways through BooleanSelector,
 /// so the accepted words come from there.
 /// </summary>
-internal sealed class ThemeSetting : SettingBase
+internal sealed class ThemeSetting : GuardSettingBase
 {
 	public override string Name
 	{

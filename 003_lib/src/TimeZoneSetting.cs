@@ -2,7 +2,7 @@
 /// On/off setting bound to settings.DebugMode; text is converted both ways through BooleanSelector,
 /// so the accepted words come from there.
 /// </summary>
-internal sealed class TimeZoneSetting : SettingBase
+internal sealed class TimeZoneSetting : GuardSettingBase
 {
 	public override string Name
 	{

@@ -1,4 +1,6 @@
+extern alias library;
 using Xunit;
+
 
 namespace Tests.P004
 {
@@ -11,21 +13,21 @@ namespace Tests.P004
         [InlineData(4)]
         public void EachVersionRoundTrips(int version)
         {
-            string secret = CipherDispatcher.Encrypt("pass wörd 123", "key-one", version);
+            string secret = library::CipherDispatcher.Encrypt("pass wörd 123", "key-one", version);
             Assert.NotEqual("pass wörd 123", secret);
-            Assert.Equal("pass wörd 123", CipherDispatcher.Decrypt(secret, "key-one", version));
+            Assert.Equal("pass wörd 123", library::CipherDispatcher.Decrypt(secret, "key-one", version));
         }
 
         [Fact]
         public void WrongKeyOrVersionDoesNotDecrypt()
         {
-            string secret = CipherDispatcher.Encrypt("text", "key-one", 4);
-            Assert.Null(CipherDispatcher.Decrypt(secret, "key-two", 4));
-            Assert.Null(CipherDispatcher.Decrypt(CipherDispatcher.Encrypt("text", "key-one", 1), "key-one", 4));
+            string secret = library::CipherDispatcher.Encrypt("text", "key-one", 4);
+            Assert.Null(library::CipherDispatcher.Decrypt(secret, "key-two", 4));
+            Assert.Null(library::CipherDispatcher.Decrypt(library::CipherDispatcher.Encrypt("text", "key-one", 1), "key-one", 4));
             // A tampered container fails its tag.
             var bytes = System.Convert.FromBase64String(secret);
             bytes[40] ^= 1;
-            Assert.Null(CipherDispatcher.Decrypt(System.Convert.ToBase64String(bytes), "key-one", 4));
+            Assert.Null(library::CipherDispatcher.Decrypt(System.Convert.ToBase64String(bytes), "key-one", 4));
         }
     }
 }

@@ -1,6 +1,11 @@
+extern alias library;
 using System.Linq;
 using System.Net;
 using Xunit;
+
+using IpRange = library::IpRange;
+using IpNumber = library::IpNumber;
+using IpBlock = library::IpBlock;
 
 namespace Tests.P004
 {
@@ -22,8 +27,8 @@ namespace Tests.P004
         public void CidrAndSingleAddressParse()
         {
             var cidr = IpRange.Parse("192.168.1.77/22");
-            Assert.Equal(IPAddress.Parse("192.168.0.0"), IpAddressConverter.ToIpAddress(cidr.Start));
-            Assert.Equal(IPAddress.Parse("192.168.3.255"), IpAddressConverter.ToIpAddress(cidr.End));
+            Assert.Equal(IPAddress.Parse("192.168.0.0"), library::IpAddressConverter.ToIpAddress(cidr.Start));
+            Assert.Equal(IPAddress.Parse("192.168.3.255"), library::IpAddressConverter.ToIpAddress(cidr.End));
             Assert.Equal(22, cidr.PrefixLength);
             Assert.True(cidr.Contains(IpRange.Parse("192.168.2.1")));
             Assert.False(cidr.Contains(IpRange.Parse("192.168.4.0")));
@@ -40,7 +45,7 @@ namespace Tests.P004
             var range = IpRange.Parse("2001:db8::/126");
             Assert.True(range.IsIpv6);
             Assert.Equal(new IpNumber(4), range.Size);
-            Assert.Equal(IPAddress.Parse("2001:db8::3"), IpAddressConverter.ToIpAddress(range.End));
+            Assert.Equal(IPAddress.Parse("2001:db8::3"), library::IpAddressConverter.ToIpAddress(range.End));
             Assert.Equal(range, IpRange.FromJson(range.ToJson()));
         }
 

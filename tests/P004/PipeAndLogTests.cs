@@ -1,8 +1,15 @@
+extern alias library;
 using System;
 using System.IO.Pipes;
 using System.Text;
 using System.Threading;
 using Xunit;
+
+using ResourceStringTable = library::ResourceStringTable;
+using FramedStreamChannel = library::FramedStreamChannel;
+using LogEntriesEventArgs = library::LogEntriesEventArgs;
+using LogEntry = library::LogEntry;
+using co = library::co;
 
 namespace Tests.P004
 {

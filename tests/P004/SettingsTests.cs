@@ -1,7 +1,21 @@
+extern alias library;
 using System;
 using System.IO;
 using System.Linq;
 using Xunit;
+
+using RuntimeSettings = library::RuntimeSettings;
+using cs = library::cs;
+using l = library::l;
+using SmtpSettings = library::SmtpSettings;
+using SmtpConnectionType = library::SmtpConnectionType;
+using ResourceStringTable = library::ResourceStringTable;
+using RdpSettings = library::RdpSettings;
+using ao = library::ao;
+using MsSqlSettings = library::MsSqlSettings;
+using MonitoringMethod = library::MonitoringMethod;
+using HttpSettings = library::HttpSettings;
+using SipSettings = library::SipSettings;
 
 namespace Tests.P004
 {
@@ -22,7 +36,7 @@ namespace Tests.P004
             string file = Directory.GetFiles(settings.DirectoryPath, "*" + ResourceStringTable.GetString(28638)).Single();
             string saved = File.ReadAllText(file);
             Assert.DoesNotContain(settings.AlignmentValueNode.Text, saved);
-            Assert.Equal(settings.SerializeFields(), CipherDispatcher.Decrypt(saved, ResourceStringTable.GetString(28577), 4));
+            Assert.Equal(settings.SerializeFields(), library::CipherDispatcher.Decrypt(saved, ResourceStringTable.GetString(28577), 4));
         }
 
         [Fact]

@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+
+// Engines that BlockMonitorService builds but whose classes are not in the source tree. What they
+// watch cannot be worked out from the code that calls them, so each one, when its settings enable it,
+// fails to start with a message saying so; BuildEngine logs that and starts the others.
+
+internal sealed class MissingEngine : ActiveMonitorBase
+{
+    private readonly string name;
+
+    public MissingEngine(SettingsBase settings, string name) : base(settings)
+    {
+        this.name = name;
+    }
+
+    protected override string DisplayName => name;
+
+    protected override void Activate()
+    {
+        throw new NotSupportedException(name + ": this engine is not part of the source tree");
+    }
+}
+
+internal static class ItemMonitorFactory
+{
+    public static ActiveMonitorBase Create(ItemOptions settings) => new MissingEngine(settings, nameof(ItemMonitorFactory));
+}
+
+internal static class KeymapMonitorFactory
+{
+    public static ActiveMonitorBase Create(KeymapSnapshot settings) => new MissingEngine(settings, nameof(KeymapMonitorFactory));
+}
+
+internal static class ConfigWorkerBase
+{
+    public static ActiveMonitorBase Create(ScanSettings settings) => new MissingEngine(settings, nameof(ConfigWorkerBase));
+}
+
+internal sealed class ThresholdMonitor : ActiveMonitorBase
+{
+    public EventHandler<PayloadEnvelope> Detected;
+
+    public ThresholdMonitor(ClientSettings settings) : base(settings)
+    {
+    }
+
+    protected override void Activate()
+    {
+        throw new NotSupportedException(nameof(ThresholdMonitor) + ": this engine is not part of the source tree");
+    }
+}
+
+internal sealed class ScopeMonitor : ActiveMonitorBase
+{
+    public ScopeMonitor(StringSetting settings) : base(settings)
+    {
+    }
+
+    protected override void Activate()
+    {
+        throw new NotSupportedException(nameof(ScopeMonitor) + ": this engine is not part of the source tree");
+    }
+}
+
+internal sealed class CounterMonitor : ActiveMonitorBase
+{
+    public EventHandler<PayloadEnvelope> PrimaryDetected;
+
+    public EventHandler<PayloadEnvelope> PrimaryCleared;
+
+    public EventHandler<PayloadEnvelope> SecondaryDetected;
+
+    public EventHandler<PayloadEnvelope> SecondaryCleared;
+
+    private CounterMonitor(SipTransport settings) : base(settings)
+    {
+    }
+
+    public static CounterMonitor Create(SipTransport settings) => new CounterMonitor(settings);
+
+    protected override void Activate()
+    {
+        throw new NotSupportedException(nameof(CounterMonitor) + ": this engine is not part of the source tree");
+    }
+}
+
+/// <summary>
+/// Plugin engines. The plugin loader is not in the source tree and no plugin is installed here, so
+/// the list is empty.
+/// </summary>
+internal static class EngineLoader
+{
+    public static IEnumerable<rdpguard_plugin_api.IExternalEngine> Engines => new rdpguard_plugin_api.IExternalEngine[0];
+}

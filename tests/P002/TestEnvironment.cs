@@ -1,0 +1,54 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Tests.P002
+{
+    /// <summary>
+    /// Points the service's settings folder, event-log stand-in and firewall stand-in at a fresh
+    /// temporary folder before any service type is used. All P002 tests share one collection, so they
+    /// run one after another in one process (the service keeps its state in static singletons).
+    /// </summary>
+    public static class TestEnvironment
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "p002-" + Guid.NewGuid().ToString("N"));
+
+        static TestEnvironment()
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "home"));
+            Environment.SetEnvironmentVariable("RDPGUARD_HOME", Path.Combine(Root, "home"));
+            Environment.SetEnvironmentVariable("RDPGUARD_EVENTLOG", Path.Combine(Root, "eventlog"));
+            Environment.SetEnvironmentVariable("RDPGUARD_FIREWALL_FILE", Path.Combine(Root, "firewall.json"));
+        }
+
+        public static void Init()
+        {
+        }
+
+        /// <summary>
+        /// A Security-log event as the event-log stand-in serves it. The event-data element and field
+        /// names are the service's hidden strings, so they come from the same accessor the service uses.
+        /// </summary>
+        public static string LogonEvent(int id, string address, DateTime time, string user = "admin")
+        {
+            return "<Event xmlns=\"http://schemas.microsoft.com/win/2004/08/events/event\"><System>" +
+                   "<Provider Name=\"Microsoft-Windows-Security-Auditing\" /><EventID>" + id + "</EventID><Level>0</Level>" +
+                   "<TimeCreated SystemTime=\"" + time.ToUniversalTime().ToString("o") + "\" /><EventRecordID>" + time.Ticks + "</EventRecordID>" +
+                   "<Channel>Security</Channel></System>" +
+                   "<" + StringTable.Get(853) + ">" +
+                   "<Data " + StringTable.Get(997) + "=\"" + StringTable.Get(836) + "\">" + address + "</Data>" +
+                   "<Data " + StringTable.Get(997) + "=\"" + StringTable.Get(816) + "\">" + user + "</Data>" +
+                   "</" + StringTable.Get(853) + "></Event>";
+        }
+
+        /// <summary>
+        /// Name of the Security log as the service asks for it (a hidden string).
+        /// </summary>
+        public static string SecurityLog => StringTable.bj(8866);
+    }
+
+    [CollectionDefinition("P002", DisableParallelization = true)]
+    public class P002Collection
+    {
+    }
+}
