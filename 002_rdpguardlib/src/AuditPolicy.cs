@@ -124,7 +124,7 @@ internal sealed class AuditPolicy
 
 	public bool FailureAuditing;
 
-	private static readonly Guid SubcategoryGuid = new Guid(StringTable.bj(31060));
+	private static readonly Guid SubcategoryGuid = StandInGuid.From(StringTable.bj(31060));
 
 	private class AuditPolicyConverter : JsonConverter
 	{

@@ -1,8 +1,8 @@
 using System;
 
-internal sealed class CacheSession : SipSessionBase
+internal sealed class CacheRelaySession : SipSessionBase
 {
-    internal CacheSession(TrackerSettings settings) : base(settings)
+    internal CacheRelaySession(TrackerSettings settings) : base(settings)
     {
     }
 

@@ -5,27 +5,60 @@ using System.Linq;
 /// <summary>
 /// Remembers when connections from which address reached the watched ports, so that EventCorrelator
 /// can give a failed logon without an address the address of the connection made at the same time
-/// (b: the newest connection seen within 1.5 s of the logon). a starts collecting; connections are
-/// reported through Add by the packet source. No packet source is joined to it in this build.
+/// (b: the newest connection seen within 1.5 s of the logon). a(settings) picks the packet source
+/// from the Kind setting (LocalSource: raw sockets, RemoteSource: packet capture); a() starts it, and
+/// each new TCP connection (SYN) it reports is added through Add.
 /// </summary>
-internal sealed class CorrelatorFactory
+internal abstract class CorrelatorFactory
 {
     private readonly List<KeyValuePair<DateTime, IpAddressRange>> connections = new List<KeyValuePair<DateTime, IpAddressRange>>();
 
-    private readonly ServiceSettings settings;
+    protected readonly ServiceSettings settings;
+
+    /// <summary>
+    /// The packet source, set by the derived constructor.
+    /// </summary>
+    protected Provider au;
 
     private bool started;
 
-    private CorrelatorFactory(ServiceSettings settings)
+    protected CorrelatorFactory(ServiceSettings settings)
     {
         this.settings = settings;
     }
 
-    public static CorrelatorFactory a(ServiceSettings settings) => new CorrelatorFactory(settings);
+    protected abstract string SourceLabel { get; }
+
+    /// <summary>
+    /// Any Kind other than Neutral or Positive throws, as in CollectorFactory.
+    /// </summary>
+    public static CorrelatorFactory a(ServiceSettings settings)
+    {
+        switch (settings.Kind)
+        {
+            case Tristate.Neutral: return new LocalSource(settings);
+            case Tristate.Positive: return new RemoteSource(settings);
+        }
+
+        throw new NotImplementedException(StringTable.Get(2959));
+    }
 
     public void a()
     {
+        if (started)
+        {
+            return;
+        }
         started = true;
+        au.ConnectionEvent += (sender, e) =>
+        {
+            if (e.IsSet)
+            {
+                Add(DateTime.Now, e.Kind);
+            }
+        };
+        Logger.Info(SourceLabel);
+        au.Start2();
     }
 
     public void Add(DateTime time, IpAddressRange address)

@@ -263,6 +263,22 @@ internal sealed class EventSourceFive : WorkerBase
 }
 
 /// <summary>
+/// Worker behind CacheRelaySession; its source is not in the tree, so starting it fails with a
+/// message saying so.
+/// </summary>
+internal sealed class NullCache : WorkerBase
+{
+    internal NullCache(SettingsBase settings) : base(settings)
+    {
+    }
+
+    protected override void OnStart()
+    {
+        throw new NotSupportedException(nameof(NullCache) + ": this worker is not part of the source tree");
+    }
+}
+
+/// <summary>
 /// Worker of the sixth log-based provider (connections, failures, warnings, lost sessions); its
 /// source is not in the tree, so starting it fails with a message saying so.
 /// </summary>

@@ -80,6 +80,25 @@ internal abstract class ActiveMonitorBase : StartableBase
 
     protected void Raise(EventHandler<PayloadEnvelope> handler, Alert alert) => RaiseOne(handler, alert);
 
+    /// <summary>
+    /// Sends the alerts of one poll together; an empty poll sends nothing.
+    /// </summary>
+    protected void RaiseAll(EventHandler<PayloadEnvelope> handler, Alert[] alerts)
+    {
+        if (alerts.Length == 0)
+        {
+            return;
+        }
+        foreach (var alert in alerts)
+        {
+            if (alert.Time == default(DateTime))
+            {
+                alert.Time = DateTime.Now;
+            }
+        }
+        Dispatch(handler, new PayloadEnvelope(alerts));
+    }
+
     protected void b(EventHandler<PayloadEnvelope> handler, Alert alert) => RaiseOne(handler, alert);
 
     protected void a(EventHandler<PayloadEnvelope> handler, IpAddressRange address, string protocol, string details, Dictionary<string, string> metadata) =>
@@ -194,7 +213,14 @@ internal abstract class WorkerBase : ActiveMonitorBase
     {
         Execute();
         ReadLoop();
+        Poll();
     }
+
+    protected virtual void Poll()
+    {
+    }
+
+    protected virtual string Summary => null;
 
     protected virtual void Execute()
     {

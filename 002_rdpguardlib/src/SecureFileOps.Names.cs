@@ -8,10 +8,10 @@ using System.IO;
 static partial class SecureFileOps
 {
 	/// <summary>
-	/// Folder under the common application data folder. The environment variable RDPGUARD_HOME, when
+	/// Folder under the common application data folder. The environment variable SERVICE_HOME, when
 	/// set to a full path, is used as the folder instead (Path.Combine keeps a rooted second part).
 	/// </summary>
-	static readonly string SERVICENAME = Environment.GetEnvironmentVariable("RDPGUARD_HOME") is string home && home.Length > 0 ? home : "RdpGuard";
+	static readonly string SERVICENAME = Environment.GetEnvironmentVariable("SERVICE_HOME") is string home && home.Length > 0 ? home : ProductInfo.Name;
 
 	const string DATADIRNAME = "data";
 	const string QUARANTINEDIRNAME = "public";
@@ -32,10 +32,10 @@ static partial class SecureFileOps
 	// Full access for SYSTEM and Administrators; read access for Users where asked.
 	const string SDDL_INHERIT = "OICI";
 	const string SDDL_PART1 = "O:BAG:SYD:PAI(A;";
-	const string SDDL_PART2 = "FA;;;SY)(A;";
-	const string SDDL_PART3 = "FA;;;BA)";
+	const string SDDL_PART2 = ";FA;;;SY)(A;";
+	const string SDDL_PART3 = ";FA;;;BA)";
 	const string SDDL_USERS_PART1 = "(A;";
-	const string SDDL_USERS_PART2 = "FR;;;BU)";
+	const string SDDL_USERS_PART2 = ";FR;;;BU)";
 
 	/// <summary>
 	/// Opens the folder's data file (created empty when missing); exists tells whether it was there.

@@ -28,8 +28,10 @@ static partial class SecureFileOps
 
 #pragma warning disable IDE1006
 
+#if !HOST_STANDINS
 	[DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
 	static extern SafeFileHandle CreateFile(string lpFileName, uint dwDesiredAccess, FileShare dwShareMode, IntPtr lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, IntPtr hTemplateFile);
+#endif
 
 	const uint FILE_LIST_DIRECTORY = 0x0001;
 	const uint FILE_READ_ATTRIBUTES = 0x0080;
@@ -42,17 +44,23 @@ static partial class SecureFileOps
 	const uint FILE_FLAG_OPEN_REPARSE_POINT = 0x00200000;
 	const uint FILE_FLAG_BACKUP_SEMANTICS = 0x02000000;
 
+#if !HOST_STANDINS
 	[DllImport("kernel32.dll", SetLastError = true)]
 	static extern bool GetFileInformationByHandle(SafeFileHandle hFile, out FileInformation lpFileInformation);
+#endif
 
+#if !HOST_STANDINS
 	[DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
 	static extern bool MoveFileEx(string lpExistingFileName, string lpNewFileName, int dwFlags);
+#endif
 
 	const int MOVEFILE_REPLACE_EXISTING = 1;
 	const int MOVEFILE_WRITE_THROUGH = 8;
 
+#if !HOST_STANDINS
 	[DllImport("kernel32.dll", SetLastError = true)]
 	static extern bool SetFileInformationByHandle(SafeFileHandle hFile, int FileInformationClass, byte[] lpFileInformation, int dwBufferSize);
+#endif
 
 	const int FILE_RENAME_INFO_EX = 22;
 
@@ -95,6 +103,7 @@ static partial class SecureFileOps
 		throw new Win32Exception(error);
 	}
 
+#if !HOST_STANDINS
 	[DllImport("advapi32.dll")]
 	static extern int GetSecurityInfo(SafeFileHandle handle, int objectType, uint securityInfo, out IntPtr ppsidOwner, out IntPtr ppsidGroup, out IntPtr ppDacl, out IntPtr ppSacl, out IntPtr ppSecurityDescriptor);
 
@@ -106,6 +115,7 @@ static partial class SecureFileOps
 
 	[DllImport("kernel32.dll")]
 	static extern IntPtr LocalFree(IntPtr hMem);
+#endif
 
 	const uint OWNER_SECURITY_INFORMATION = 0x00000001;
 	const uint DACL_SECURITY_INFORMATION = 0x00000004;

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.ServiceProcess;
 
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
@@ -10,7 +11,8 @@ internal sealed class ProtectionService : ServiceBase
 {
     public ProtectionService()
     {
-        ServiceName = "RdpGuardService";
+        // The name the installer registers the service under.
+        ServiceName = new rdpguard_svc.ProjectInstaller().Installers.OfType<ServiceInstaller>().First().ServiceName;
         CanStop = true;
         CanShutdown = true;
     }

@@ -49,6 +49,7 @@ static partial class ServiceHelper
 		public int ServiceFlags;
 	}
 
+#if !HOST_STANDINS
 	[DllImport("advapi32.dll", EntryPoint = "QueryServiceConfig", SetLastError = true, CharSet = CharSet.Unicode)]
 	private static extern bool QueryServiceConfig([In] System.Runtime.InteropServices.SafeHandle service, [In] IntPtr buffer, [In] System.Int32 bufferSize, [Out] out System.Int32 bytesNeeded);
 	
@@ -63,6 +64,7 @@ static partial class ServiceHelper
 	
 	[DllImport("kernel32.dll", EntryPoint = "QueryFullProcessImageName", SetLastError = true, CharSet = CharSet.Unicode)]
 	private static extern bool QueryFullProcessImageName([In] Microsoft.Win32.SafeHandles.SafeProcessHandle process, [In] int flags, [Out] StringBuilder exeName, [In][Out] ref int size);
+#endif
 
 	private static readonly TimeSpan startTimeout = TimeSpan.FromMinutes(2);
 
@@ -70,7 +72,7 @@ static partial class ServiceHelper
 	/// Polls every 250 ms for up to two minutes. It returns on any state other than StartPending,
 	/// including Stopped, so callers must check the final status.
 	/// </summary>
-	public static void WaitForServiceStart(System.ServiceProcess.ServiceController service)
+	public static void WaitForServiceStart(ServiceController service)
 	{
 		var sw = Stopwatch.StartNew();
 		while (true)

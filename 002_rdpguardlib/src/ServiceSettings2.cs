@@ -71,7 +71,7 @@ internal sealed class ServiceSettings2 : SettingsBase2 {
     if (!File.Exists(configpath)) {
       if (ProtectedStore.HasStoreFile)
         throw new InvalidDataException($"Svc config file was not found or is not readable");
-      return new ServiceSettings2(true) { startuperror = true };
+      return new ServiceSettings2(true) { startuperror = true, FolderPath = SecureFileOps.AppDataRoot };
     }
 
     var content = SecureFileOps.ReadText(ConfigFileName, false);

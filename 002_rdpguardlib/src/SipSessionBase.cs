@@ -22,6 +22,19 @@ abstract class SipSessionBase : ActiveMonitorBase
   }
 
   /// <summary>
+  /// Sessions that wrap one shared worker name themselves through LookupKey and attach to it in Start.
+  /// </summary>
+  protected virtual string LookupKey => null;
+
+  protected override string DisplayName => LookupKey ?? base.DisplayName;
+
+  protected new virtual void Start()
+  {
+  }
+
+  protected override void Activate() => Start();
+
+  /// <summary>
   /// Chooses the monitor first by Mode, then by the kind setting for that mode; any value not
   /// listed throws, with its number in the message.
   /// </summary>

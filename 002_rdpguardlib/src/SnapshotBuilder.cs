@@ -8,9 +8,9 @@ internal sealed class SnapshotBuilder : aj
 	/// </summary>
 	static SnapshotBuilder()
 	{
-		TypeLibGuid = new Guid(StringTable.bj(29651));
+		TypeLibGuid = StandInGuid.From(StringTable.bj(29651));
 		ComRegistration registration = new ComRegistration();
-		registration.Clsid = new Guid(StringTable.bj(28727));
+		registration.Clsid = StandInGuid.From(StringTable.bj(28727));
 		registration.Interfaces = new InterfaceRegistration[]
 		{
 			new InterfaceRegistration { IsDefault = false, Iid = ComponentIds.ComponentId45, TypeLibId = TypeLibGuid },

@@ -182,7 +182,7 @@ public partial class IpAddressRange
         IPAddress last = IpAddressConverter.ConvertToAddress(End, IsIPv4);
 
         if (!IsRange)
-            return string.Format($"{first}/128");
+            return string.Format($"{first}");
 
         return string.Format($"{first}-{last}");
     }

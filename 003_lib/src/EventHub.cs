@@ -18,8 +18,10 @@ internal static partial class EventHub
 	private static Thread reader;
 
 	/// <summary>
-	/// The pipe the service listens on. Inside the service's own program the name is taken from its
-	/// framing class, so both ends use the same text.
+	/// The pipe the service listens on. The name is taken from the service's framing class, so both
+	/// ends use the same text: from the program that was started (the service's own exe), else from
+	/// a loaded assembly that holds it (a process that hosts the service's assembly). It is looked up
+	/// again at Open while it is not known.
 	/// </summary>
 	public static string PipeName = FindPipeName();
 
@@ -27,7 +29,8 @@ internal static partial class EventHub
 	{
 		try
 		{
-			var type = System.Reflection.Assembly.GetEntryAssembly()?.GetType("FramedStream");
+			var type = System.Reflection.Assembly.GetEntryAssembly()?.GetType("FramedStream")
+				?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("FramedStream", false)).FirstOrDefault(t => t != null);
 			var field = type?.GetField("Marker", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public);
 			var name = field?.GetValue(null) as string;
 			const string prefix = @"\\.\pipe\";
@@ -60,6 +63,8 @@ internal static partial class EventHub
 		{
 			if (IsConnected)
 				return;
+			if (string.IsNullOrEmpty(PipeName))
+				PipeName = FindPipeName();
 			if (string.IsNullOrEmpty(PipeName))
 				throw new ErrorException(OrdinalSlot.Slot27, Array.Empty<string>());
 			var client = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut, PipeOptions.None);

@@ -3,31 +3,20 @@
 // through advapi32 in PipeClient. Declared in namespace Configuration, so 001's code binds to it
 // instead of the framework class, which has no service manager behind it on this machine.
 //
-// State: one file per installed service, <dir>/<service name>.json, where <dir> is the environment
-// variable SCM_STANDIN_DIR or <temp>/scm-standin. The file holds {"BinaryPath": "...",
-// "ProcessId": n}; it is written by whoever installs the service. Start runs the binary under
-// mono-service (in the foreground of a child process, so its process id is the service's) and
-// records the id; Stop sends SIGTERM, which mono-service turns into OnStop. A service whose
-// process is gone reads as Stopped.
+// State and start/stop: stubs/ScmStandIn.cs (one file per installed service in $SCM_STANDIN_DIR or
+// <temp>/scm-standin, shared with 002's install and uninstall; a placeholder name stands for the
+// installed service there).
 using System;
-using System.ComponentModel;
-using System.Diagnostics;
-using System.IO;
 using System.ServiceProcess;
-using Newtonsoft.Json;
 
 namespace Configuration
 {
     internal sealed class ServiceController : IDisposable
     {
-        private sealed class State
-        {
-            public string BinaryPath;
-            public int ProcessId;
-            public bool StopRequested;
-        }
-
         private readonly string serviceName;
+
+        // Resolved at each use: the service may be registered after this controller was made.
+        private string Name => ScmStandIn.Resolve(serviceName);
 
         private ServiceControllerStatus? status;
 
@@ -36,10 +25,7 @@ namespace Configuration
             serviceName = name;
         }
 
-        public static string StateDirectory =>
-            Environment.GetEnvironmentVariable("SCM_STANDIN_DIR") ?? Path.Combine(Path.GetTempPath(), "scm-standin");
-
-        private string StatePath => Path.Combine(StateDirectory, serviceName + ".json");
+        public static string StateDirectory => ScmStandIn.StateDirectory;
 
         /// <summary>
         /// Throws InvalidOperationException when the service is not installed, as the framework
@@ -58,92 +44,27 @@ namespace Configuration
         /// <summary>
         /// Process id of the running service, 0 when it is not running.
         /// </summary>
-        public int ProcessId
-        {
-            get
-            {
-                State state = Load();
-                return IsAlive(state.ProcessId) ? state.ProcessId : 0;
-            }
-        }
+        public int ProcessId => ScmStandIn.GetProcessId(Name);
 
         public void Refresh()
         {
-            State state = Load();
-            if (!IsAlive(state.ProcessId))
-                status = ServiceControllerStatus.Stopped;
-            else if (state.StopRequested)
-                status = ServiceControllerStatus.StopPending;
-            else
-                status = ServiceControllerStatus.Running;
+            status = ScmStandIn.GetStatus(Name);
         }
 
         public void Start()
         {
-            State state = Load();
-            if (IsAlive(state.ProcessId))
-                throw new InvalidOperationException("An instance of the service is already running.", new Win32Exception(1056));
-            var info = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Quote(Path.Combine(StateDirectory, serviceName + ".lock")) + " " + Quote(state.BinaryPath))
-            {
-                UseShellExecute = false,
-                WorkingDirectory = Path.GetDirectoryName(Path.GetFullPath(state.BinaryPath))
-            };
-            using (Process process = Process.Start(info))
-            {
-                state.ProcessId = process.Id;
-            }
-            state.StopRequested = false;
-            Save(state);
+            ScmStandIn.Start(Name);
             status = null;
         }
 
         public void Stop()
         {
-            State state = Load();
-            if (!IsAlive(state.ProcessId))
-                throw new InvalidOperationException("The service has not been started.", new Win32Exception(1062));
-            state.StopRequested = true;
-            Save(state);
-            using (Process kill = Process.Start(new ProcessStartInfo("kill", "-TERM " + state.ProcessId) { UseShellExecute = false }))
-                kill.WaitForExit();
+            ScmStandIn.Stop(Name);
             status = null;
         }
 
         public void Dispose()
         {
         }
-
-        private State Load()
-        {
-            if (!File.Exists(StatePath))
-                throw new InvalidOperationException("Service " + serviceName + " was not found on computer '.'.", new Win32Exception(1060));
-            return JsonConvert.DeserializeObject<State>(File.ReadAllText(StatePath)) ?? new State();
-        }
-
-        private void Save(State state)
-        {
-            File.WriteAllText(StatePath, JsonConvert.SerializeObject(state));
-        }
-
-        private static bool IsAlive(int processId)
-        {
-            if (processId <= 0)
-                return false;
-            try
-            {
-                using (Process process = Process.GetProcessById(processId))
-                    return !process.HasExited;
-            }
-            catch (ArgumentException)
-            {
-                return false;
-            }
-            catch (InvalidOperationException)
-            {
-                return false;
-            }
-        }
-
-        private static string Quote(string value) => "\"" + value + "\"";
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the Windows Event Log reader API (System.Diagnostics.Eventing.Reader), which Mono does not
-// have. Each log is a folder under the event-log root (environment variable RDPGUARD_EVENTLOG, default
+// have. Each log is a folder under the event-log root (environment variable EVENTLOG_STANDIN_DIR, default
 // "eventlog" in the temporary folder); each event is one XML file in the form EventRecord.ToXml gives
 // (<Event><System>...<EventID/>...</System><EventData>...</EventData></Event>). Files are read in name order.
 // A query is honoured only for the event ids it names ("EventID=n"); any other query returns every event
@@ -27,7 +27,7 @@ namespace System.Diagnostics.Eventing.Reader
         {
             get
             {
-                var root = Environment.GetEnvironmentVariable("RDPGUARD_EVENTLOG");
+                var root = Environment.GetEnvironmentVariable("EVENTLOG_STANDIN_DIR");
                 return string.IsNullOrEmpty(root) ? Path.Combine(Path.GetTempPath(), "eventlog") : root;
             }
         }

@@ -3,7 +3,7 @@
 // delete / enumerate filters), `x`/`aa`/`v` are the filter, condition and value records it hands to
 // SnapshotBuilder.BuildSnapshot, `c` holds the condition field keys, `t`/`m`/`ad` the display-data,
 // flags and sub-layer records FirewallNative.cs declares. There is no filtering engine on this
-// machine: the filters are kept in a JSON file (environment variable RDPGUARD_FIREWALL_FILE, default
+// machine: the filters are kept in a JSON file (environment variable FIREWALL_STANDIN_FILE, default
 // firewall.json in the settings folder), so a run can list which addresses are blocked. Nothing
 // filters traffic.
 using System;
@@ -40,7 +40,7 @@ internal abstract partial class aj : IDisposable
     {
         get
         {
-            var path = Environment.GetEnvironmentVariable("RDPGUARD_FIREWALL_FILE");
+            var path = Environment.GetEnvironmentVariable("FIREWALL_STANDIN_FILE");
             return string.IsNullOrEmpty(path) ? Path.Combine(SecureFileOps.AppDataRoot, "firewall.json") : path;
         }
     }

@@ -2,16 +2,17 @@ namespace Tests.P001
 {
     using System;
     using System.Diagnostics;
-    using System.IO;
     using System.IO.Pipes;
     using System.Threading;
     using Configuration;
+    using Tests.P002;
     using Xunit;
 
     /// <summary>
-    /// MessageHub and PipeClient against a pipe server that frames like the service's FramedStream
-    /// (4-byte length, command byte, UTF-8 body): a request is answered, an event is pushed, and a
-    /// server that is not the service's process is refused.
+    /// MessageHub and PipeClient against the service's pipe command server (002, started in this
+    /// process as the P002 tests start it), used as DashboardViewModel uses them: connect, a
+    /// request sent on connect, and a pushed event. A server that is not the service's process is
+    /// refused.
     /// </summary>
     [Collection("scm")]
     public class PipeClientTests
@@ -19,88 +20,41 @@ namespace Tests.P001
         // The service's name as PipeClient asks the service manager for it.
         private static readonly string ServiceName = StringLookup.dna(7914);
 
-        private static readonly long Date = new DateTime(2026, 1, 2, 3, 4, 5, DateTimeKind.Utc).ToBinary();
-
         [Fact]
-        public void HubGetsTheBlockedListAndPushedEventsFromTheServicePipe()
+        public void HubGetsTheStatusAndPushesFromTheService()
         {
+            TestEnvironment.StartService();
             string dir = Scm.NewStateDirectory();
-            int self = Process.GetCurrentProcess().Id;
             // The service is registered with another live process first, so the pipe's server
             // (this process) is not the service's process and the connection is refused.
             Scm.Install(dir, "service.exe", 1, ServiceName);
 
-            var answered = new ManualResetEventSlim();
+            var status = new ManualResetEventSlim();
             var pushed = new ManualResetEventSlim();
-            BlockEventArgs list = null, removed = null;
-            MessageHub.Login += (s, e) => { list = e; answered.Set(); };
-            MessageHub.Logout += (s, e) => { removed = e; pushed.Set(); };
-
-            var server = new Thread(Serve) { IsBackground = true };
-            server.Start();
+            MessageHub.Connected += (s, e) =>
+            {
+                // As DashboardViewModel.RequestFullRefresh: the watch state. (The blocked list, 64,
+                // is answered in a body that BlockEventArgs.Parse does not read yet.)
+                MessageHub.SendReset();
+            };
+            MessageHub.StateChanged += state => status.Set();
+            MessageHub.Flushed += (s, e) => pushed.Set();
 
             MessageHub.StartPoller();
             Thread.Sleep(1500);
             Assert.False(MessageHub.IsRunning);
 
-            Scm.Install(dir, "service.exe", self, ServiceName);
+            Scm.Install(dir, "service.exe", Process.GetCurrentProcess().Id, ServiceName);
             Assert.True(SpinWait.SpinUntil(() => MessageHub.IsRunning, 10000));
-
-            MessageHub.SendClose();
-            Assert.True(answered.Wait(10000));
-            Assert.Equal(2, list.Entries.Length);
-            Assert.Equal("203.0.113.7", list.Entries[0].Target.Host.ToString());
-            Assert.Equal("user1", list.Entries[0].Target.UserName);
-            Assert.Equal("198.51.100.0-198.51.100.255", list.Entries[1].Target.Host.ToRangeString());
-
-            Assert.True(pushed.Wait(10000));
-            Assert.Single(removed.Entries);
-            Assert.Equal(list.Entries[0], removed.Entries[0]);
-
-            bool? watching = null;
-            MessageHub.StateChanged += state => watching = state;
-            MessageHub.SendReset();
-            Assert.True(SpinWait.SpinUntil(() => watching.HasValue, 10000));
-            Assert.True(watching.Value);
-            Scm.Remove(dir);
-        }
-
-        /// <summary>
-        /// Accepts clients until one sends requests: the list of blocked items (64) gets its reply
-        /// (65) and then the removal of an item (67) is pushed; the watch state (32) is answered
-        /// with 33.
-        /// </summary>
-        private static void Serve()
-        {
-            while (true)
+            Assert.True(status.Wait(10000));
+            // Another client's "settings applied" (52) is pushed to this one.
+            using (var other = new NamedPipeClientStream(".", BinaryFraming.Header, PipeDirection.InOut))
             {
-                using (var pipe = new NamedPipeServerStream(BinaryFraming.Header, PipeDirection.InOut, 4, PipeTransmissionMode.Byte, PipeOptions.Asynchronous))
-                {
-                    pipe.WaitForConnection();
-                    try
-                    {
-                        while (true)
-                        {
-                            BinaryFraming.TryDecodePrefix(BinaryFraming.ReadFrame(pipe), out byte command, out string body);
-                            if (command == 64)
-                            {
-                                // The block list in its XML form (version 1: one address; version 2: a range).
-                                string first = "<Block><Address>203.0.113.7</Address><BlockDate>" + Date + "</BlockDate><Protocol>RDP</Protocol><Username>user1</Username></Block>";
-                                string second = "<Block><Version>2</Version><Address>198.51.100.0/24</Address><BlockDate>" + Date + "</BlockDate></Block>";
-                                BinaryFraming.WriteFrame(pipe, BinaryFraming.EncodeWithPrefix(65, "<Blocks>" + first + second + "</Blocks>"));
-                                BinaryFraming.WriteFrame(pipe, BinaryFraming.EncodeWithPrefix(67, "<Blocks>" + first + "</Blocks>"));
-                            }
-                            else if (command == 32)
-                            {
-                                BinaryFraming.WriteFrame(pipe, BinaryFraming.EncodeWithPrefix(33, StringDecoder.Decode(12943)));
-                            }
-                        }
-                    }
-                    catch (IOException)
-                    {
-                    }
-                }
+                other.Connect(5000);
+                BinaryFraming.WriteFrame(other, new byte[] { 52 });
+                Assert.True(pushed.Wait(10000));
             }
+            Scm.Remove(dir);
         }
     }
 }

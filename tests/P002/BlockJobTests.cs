@@ -85,15 +85,34 @@ namespace Tests.P002
             }
         }
 
-        [Fact(Skip = "Blocked: SnapshotBuilder/ComponentIds parse GUIDs from hidden strings; the accessor stand-in returns \"s\"+id, so their type initializers throw and RecordHub cannot be created.")]
+        [Fact]
         public void FailedLogonsPastThresholdAddAFirewallRuleThatExpires()
         {
-            var address = "192.0.2.99";
-            for (var i = 0; i < 3; i++)
+            TestEnvironment.StartService();
+            const string address = "192.0.2.99", whitelisted = "192.0.2.98";
+            PolicyStore.Instance.SetEntries(PolicyStore.Instance.GetEntries().Concat(new[] { new HostEntry { Range = IpAddressRange.Parse(whitelisted), Label = "test" } }).ToArray());
+            Assert.True(TestEnvironment.WaitFor(() => PolicyStore.Instance.Contains(IpAddressRange.Parse(whitelisted))), "whitelist");
+
+            // Below the threshold (3 failed logons by default) nothing is blocked.
+            for (var i = 0; i < 2; i++)
             {
-                NotificationHub.Trace(new Alert { Address = IpAddressRange.Parse(address), Time = DateTime.Now }, false);
+                EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, whitelisted, DateTime.Now));
+                EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
             }
-            Assert.Contains(aj.ReadAll(), f => f.Addresses.Any(a => a.StartsWith(address)));
+            Thread.Sleep(1500);
+            Assert.False(TestEnvironment.IsBlocked(address));
+
+            EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, whitelisted, DateTime.Now));
+            EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)), "blocked");
+            Assert.False(TestEnvironment.IsBlocked(whitelisted));
+
+            // The block time is whole hours in the settings; a block moved to end now is lifted by
+            // the service's expiry loop.
+            var entry = RecordHub.Instance.Items.Single(x => x.Alert.Address == IpAddressRange.Parse(address));
+            NotificationHub.TraceWithTime(entry.Alert, null, DateTime.Now.AddMilliseconds(300), false);
+            Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked(address)));
+            Assert.DoesNotContain(RecordHub.Instance.Items, x => x.Alert.Address == IpAddressRange.Parse(address));
         }
 
         private sealed class TestSession : aj

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -18,51 +19,88 @@ namespace Tests.P002
     [Collection("P002")]
     public class ServicePipeTests
     {
-        private static readonly object StartLock = new object();
-
-        private static bool started;
-
         private static string PipeName => StringTable.bj(24918);
 
         public ServicePipeTests()
         {
-            TestEnvironment.Init();
-            lock (StartLock)
-            {
-                if (!started)
-                {
-                    var service = new ProtectionService();
-                    typeof(ProtectionService).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
-                    started = true;
-                }
-            }
+            TestEnvironment.StartService();
         }
 
-        private static List<KeyValuePair<byte, string>> Call(byte code, string body = "", byte expect = 0)
+        /// <summary>
+        /// One client connection: frames are sent as FramedStream writes them and every frame the
+        /// server sends (replies and pushes) is queued for Next.
+        /// </summary>
+        private sealed class Client : IDisposable
         {
-            var replies = new List<KeyValuePair<byte, string>>();
-            using (var client = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut))
+            private readonly NamedPipeClientStream pipe = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut);
+
+            private readonly BlockingCollection<KeyValuePair<byte, string>> frames = new BlockingCollection<KeyValuePair<byte, string>>();
+
+            public Client()
             {
-                client.Connect(5000);
-                FramedStream.WriteFrame(client, new[] { code }.Concat(Encoding.UTF8.GetBytes(body)).ToArray());
+                pipe.Connect(5000);
+                new Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var frame = FramedStream.ReadFrame(pipe);
+                            frames.Add(new KeyValuePair<byte, string>(frame[0], Encoding.UTF8.GetString(frame, 1, frame.Length - 1)));
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        frames.CompleteAdding();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public Client Send(byte code, string body = "")
+            {
+                FramedStream.WriteFrame(pipe, new[] { code }.Concat(Encoding.UTF8.GetBytes(body ?? string.Empty)).ToArray());
+                return this;
+            }
+
+            /// <summary>
+            /// The next frame with one of the codes (others are skipped); code 0 when none comes in
+            /// time.
+            /// </summary>
+            public KeyValuePair<byte, string> Next(params byte[] codes)
+            {
                 var deadline = DateTime.Now.AddSeconds(5);
                 while (DateTime.Now < deadline)
                 {
-                    var frame = FramedStream.ReadFrame(client);
-                    var reply = new KeyValuePair<byte, string>(frame[0], Encoding.UTF8.GetString(frame, 1, frame.Length - 1));
-                    replies.Add(reply);
-                    // Log lines (210) are pushed to every client; the reply to the request is the
-                    // other frame.
-                    if (reply.Key != 210 || expect == 210)
+                    if (frames.TryTake(out var frame, 100) && codes.Contains(frame.Key))
+                    {
+                        return frame;
+                    }
+                    if (frames.IsCompleted)
                     {
                         break;
                     }
                 }
+                return default(KeyValuePair<byte, string>);
             }
-            return replies;
+
+            public void Dispose() => pipe.Dispose();
         }
 
-        private static KeyValuePair<byte, string> Reply(byte code, string body = "") => Call(code, body).Last();
+        /// <summary>
+        /// Sends one request on a new connection and returns the reply (the error reply 1 or the
+        /// expected code).
+        /// </summary>
+        private static KeyValuePair<byte, string> Reply(byte code, string body, byte expect)
+        {
+            using (var client = new Client())
+            {
+                return client.Send(code, body).Next(1, expect);
+            }
+        }
+
+        private static string Alerts(params Alert[] alerts) => new PayloadEnvelope(alerts).ToJson();
+
+        private static Alert NewAlert(string address, LabelKind kind = LabelKind.a) => new Alert { Address = IpAddressRange.Parse(address), Mode = kind };
 
         [Fact]
         public void ServiceStartsItsMonitorAndPipeServer()
@@ -71,33 +109,123 @@ namespace Tests.P002
             // settings) listens to the Security log.
             Assert.NotNull(BlockMonitorService.Instance);
             Assert.Contains(Logger.Entries, e => e.ToString().Contains(StringTable.Get(50622)));
-            Assert.Equal(81, Reply(80).Key);
+            Assert.Equal(81, Reply(80, "", 81).Key);
         }
 
         [Fact]
-        public void WhitelistAndBlacklistSnapshotsAnswer()
+        public void BlockListBlockAndUnblock()
         {
-            var whitelist = Reply(80);
-            Assert.Equal(81, whitelist.Key);
-            Assert.Contains("positionals", whitelist.Value);
-            Assert.Equal(97, Reply(96).Key);
+            using (var listener = new Client())
+            {
+                Assert.Equal(81, listener.Send(80).Next(81).Key);
+
+                Assert.Equal(74, Reply(66, Alerts(NewAlert("198.51.100.66")), 74).Key);
+                Assert.Contains(ItemsEventArgs.b(listener.Next(67).Value).Items, x => x.Alert.Address == IpAddressRange.Parse("198.51.100.66"));
+                Assert.True(TestEnvironment.IsBlocked("198.51.100.66"));
+
+                var list = Reply(64, "", 65);
+                Assert.Equal(65, list.Key);
+                var entry = ItemsEventArgs.b(list.Value).Items.Single(x => x.Alert.Address == IpAddressRange.Parse("198.51.100.66"));
+
+                Assert.Equal(75, Reply(68, new ItemsEventArgs(new[] { entry }).a(), 75).Key);
+                Assert.Contains(ItemsEventArgs.b(listener.Next(69).Value).Items, x => x.Alert.Address == IpAddressRange.Parse("198.51.100.66"));
+                Assert.False(TestEnvironment.IsBlocked("198.51.100.66"));
+                Assert.DoesNotContain(ItemsEventArgs.b(Reply(64, "", 65).Value).Items, x => x.Alert.Address == IpAddressRange.Parse("198.51.100.66"));
+            }
         }
 
         [Fact]
-        public void LogIsAppendedAndRead()
+        public void UnblockByKindAndAll()
         {
-            var entry = new CacheEntry4(Phase.Value0, "pipe test line " + Guid.NewGuid().ToString("N"));
-            var before = Logger.Entries.Length;
-            Call(210, new EntriesEventArgs(new[] { entry }).Render());
-            Thread.Sleep(300);
-            Assert.True(Logger.Entries.Length > before);
-            Assert.Equal(209, Reply(208).Key);
+            Assert.Equal(74, Reply(66, Alerts(NewAlert("198.51.100.70", LabelKind.b), NewAlert("198.51.100.71", LabelKind.c)), 74).Key);
+            Assert.True(TestEnvironment.IsBlocked("198.51.100.70") && TestEnvironment.IsBlocked("198.51.100.71"));
+
+            Assert.Equal(71, Reply(70, ((int)LabelKind.b).ToString(), 71).Key);
+            Assert.False(TestEnvironment.IsBlocked("198.51.100.70"));
+            Assert.True(TestEnvironment.IsBlocked("198.51.100.71"));
+
+            Assert.Equal(71, Reply(70, ((int)LabelKind.d).ToString(), 71).Key);
+            Assert.Empty(RecordHub.Instance.Items);
+            Assert.Empty(aj.ReadAll());
+        }
+
+        [Fact]
+        public void WhitelistGetSetAdd()
+        {
+            var snapshot = new HostSnapshot(new[] { new HostEntry("203.0.113.80", "first") }).ToJson();
+            Assert.Equal(83, Reply(82, snapshot, 83).Key);
+            Assert.Contains("first", Reply(80, "", 81).Value);
+
+            using (var client = new Client())
+            {
+                // 84 has no reply; the next request on the same connection is answered after it.
+                client.Send(84, IpAddressRange.Parse("203.0.113.84").ToJson());
+                Assert.Equal(81, client.Send(80).Next(81).Key);
+            }
+            var entries = HostSnapshot.Parse(Reply(80, "", 81).Value).Entries.Select(x => x.Range).ToArray();
+            Assert.Contains(IpAddressRange.Parse("203.0.113.80"), entries);
+            Assert.Contains(IpAddressRange.Parse("203.0.113.84"), entries);
+            Assert.True(TestEnvironment.WaitFor(() => PolicyStore.Instance.Contains(IpAddressRange.Parse("203.0.113.84"))));
+        }
+
+        [Fact]
+        public void BlacklistGetSetAddBlocksTheAddresses()
+        {
+            var snapshot = new HostSnapshot(new[] { new HostEntry("203.0.113.96", "listed") }).ToJson();
+            Assert.Equal(99, Reply(98, snapshot, 99).Key);
+            Assert.Contains("listed", Reply(96, "", 97).Value);
+            Assert.True(TestEnvironment.IsBlocked("203.0.113.96"));
+
+            using (var client = new Client())
+            {
+                client.Send(100, IpAddressRange.Parse("203.0.113.100").ToJson());
+                Assert.Equal(97, client.Send(96).Next(97).Key);
+            }
+            Assert.True(TestEnvironment.IsBlocked("203.0.113.100"));
+
+            var request = new ClientMessage { Id = "r1", Items = new[] { new HostEntry("203.0.113.101", "added"), new HostEntry("203.0.113.96", "again") } };
+            var response = ClientMessage.FromJson(Reply(101, request.ToJson(), 102).Value);
+            Assert.Equal("r1", response.Id);
+            Assert.Equal(1, response.Revision);
+            Assert.True(TestEnvironment.IsBlocked("203.0.113.101"));
+
+            // An empty list takes the blacklist's blocks away.
+            Assert.Equal(99, Reply(98, new HostSnapshot(new HostEntry[0]).ToJson(), 99).Key);
+            Assert.False(TestEnvironment.IsBlocked("203.0.113.96"));
+        }
+
+        [Fact]
+        public void LogIsReadAndPushed()
+        {
+            using (var listener = new Client())
+            {
+                Assert.Equal(81, listener.Send(80).Next(81).Key);
+                Logger.Info("pipe test line");
+                // Entries travel in the service's markup, made of hidden strings: under the
+                // placeholders each entry shows only as its start marker, the text is left out.
+                var marker = StringTable.bj(59773);
+                var pushed = listener.Next(210).Value;
+                Assert.Equal(1, (pushed.Length - pushed.Replace(marker, "").Length) / marker.Length);
+                var all = Reply(208, "", 209);
+                Assert.Equal(209, all.Key);
+                Assert.True(all.Value.Split(new[] { marker }, StringSplitOptions.None).Length > 1);
+            }
+        }
+
+        [Fact]
+        public void SettingsAnswerAnErrorUnderTheStringTableStandIn()
+        {
+            // ServiceSettings2.ToXml re-reads its own XML, whose element names are hidden strings;
+            // under the placeholders that text is no XML, so 48 (and 50) answer with error 1.
+            var reply = Reply(48, "", 49);
+            Assert.Equal(1, reply.Key);
+            Assert.Equal(81, Reply(80, "", 81).Key);
         }
 
         [Fact]
         public void UnknownCommandGetsAnError()
         {
-            Assert.Equal(1, Reply(250).Key);
+            Assert.Equal(1, Reply(250, "", 251).Key);
         }
 
         [Fact]
@@ -123,7 +251,7 @@ namespace Tests.P002
                 Assert.Equal(0, read);
             }
             // The server keeps serving other clients.
-            Assert.Equal(81, Reply(80).Key);
+            Assert.Equal(81, Reply(80, "", 81).Key);
         }
 
         [Fact]
@@ -151,12 +279,6 @@ namespace Tests.P002
                 process.WaitForExit(10000);
                 Assert.Equal("81 1", output);
             }
-        }
-
-        [Fact(Skip = "Blocked: the blocked list (64), block (66), unblock (68/70) and list changes (82/84/98/100) go through RecordHub, whose SnapshotBuilder cannot be created (GUIDs behind hidden strings).")]
-        public void BlockedListAnswers()
-        {
-            Assert.Equal(65, Reply(64).Key);
         }
     }
 }

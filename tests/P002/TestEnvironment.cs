@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace Tests.P002
@@ -16,14 +19,54 @@ namespace Tests.P002
         static TestEnvironment()
         {
             Directory.CreateDirectory(Path.Combine(Root, "home"));
-            Environment.SetEnvironmentVariable("RDPGUARD_HOME", Path.Combine(Root, "home"));
-            Environment.SetEnvironmentVariable("RDPGUARD_EVENTLOG", Path.Combine(Root, "eventlog"));
-            Environment.SetEnvironmentVariable("RDPGUARD_FIREWALL_FILE", Path.Combine(Root, "firewall.json"));
+            Environment.SetEnvironmentVariable("SERVICE_HOME", Path.Combine(Root, "home"));
+            Environment.SetEnvironmentVariable("EVENTLOG_STANDIN_DIR", Path.Combine(Root, "eventlog"));
+            Environment.SetEnvironmentVariable("FIREWALL_STANDIN_FILE", Path.Combine(Root, "firewall.json"));
         }
+
+        private static readonly object StartLock = new object();
+
+        private static bool started;
+
+        private static long recordId = DateTime.Now.Ticks;
 
         public static void Init()
         {
         }
+
+        /// <summary>
+        /// Starts the service once, as ServiceBase.Run would (ProtectionService.OnStart).
+        /// </summary>
+        public static void StartService()
+        {
+            lock (StartLock)
+            {
+                if (!started)
+                {
+                    var service = new ProtectionService();
+                    typeof(ProtectionService).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
+                    started = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Polls until the condition holds or the time is up; returns the last result.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
+        {
+            var deadline = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition() && DateTime.Now < deadline)
+            {
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// True when a filter in the firewall stand-in holds the address.
+        /// </summary>
+        public static bool IsBlocked(string address) => aj.ReadAll().Any(f => f.Addresses.Any(a => a == address || a.StartsWith(address + "/")));
 
         /// <summary>
         /// A Security-log event as the event-log stand-in serves it. The event-data element and field
@@ -33,8 +76,9 @@ namespace Tests.P002
         {
             return "<Event xmlns=\"http://schemas.microsoft.com/win/2004/08/events/event\"><System>" +
                    "<Provider Name=\"Microsoft-Windows-Security-Auditing\" /><EventID>" + id + "</EventID><Level>0</Level>" +
-                   "<TimeCreated SystemTime=\"" + time.ToUniversalTime().ToString("o") + "\" /><EventRecordID>" + time.Ticks + "</EventRecordID>" +
+                   "<TimeCreated SystemTime=\"" + time.ToUniversalTime().ToString("o") + "\" /><EventRecordID>" + Interlocked.Increment(ref recordId) + "</EventRecordID>" +
                    "<Channel>Security</Channel></System>" +
+                   "<" + StringTable.Get(53275) + " />" +
                    "<" + StringTable.Get(853) + ">" +
                    "<Data " + StringTable.Get(997) + "=\"" + StringTable.Get(836) + "\">" + address + "</Data>" +
                    "<Data " + StringTable.Get(997) + "=\"" + StringTable.Get(816) + "\">" + user + "</Data>" +

@@ -2,6 +2,7 @@ extern alias commands;
 
 using System;
 using System.IO;
+using Tests.P002;
 using Xunit;
 using CommandLine = commands::CommandLine;
 
@@ -106,26 +107,76 @@ namespace Tests.P003
             Assert.Contains("s21698", result.output);
         }
 
+        internal static (bool handled, int code, string output) RunCommand(params string[] args) => Run(args);
+    }
+
+    /// <summary>
+    /// The commands against the service's pipe command server, started in this process as the
+    /// P002 tests start it (the hubs find its pipe name in the loaded service assembly).
+    /// </summary>
+    [Collection("P002")]
+    public class ServiceCommandTests
+    {
+        private static readonly Type Hub = typeof(CommandLine).Assembly.GetType("EventHub");
+
+        public ServiceCommandTests()
+        {
+            TestEnvironment.StartService();
+        }
+
+        private static (bool handled, int code, string output) Run(params string[] args) => CommandLineTests.RunCommand(args);
+
         [Fact]
         public void UnreachableServiceIsAnError()
         {
-            var result = Run("s21390", "s21549", "5");
+            var pipeName = Hub.GetField("PipeName");
+            var name = pipeName.GetValue(null);
+            Hub.GetMethod("Close").Invoke(null, null);
+            pipeName.SetValue(null, "no-such-pipe-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var result = Run("s21390", "s21549", "5");
 
-            Assert.True(result.handled);
-            Assert.Equal(1, result.code);
+                Assert.True(result.handled);
+                Assert.Equal(1, result.code);
+            }
+            finally
+            {
+                pipeName.SetValue(null, name);
+            }
         }
 
-        [Fact(Skip = "needs the running service (002)")]
-        public void GeoIpExceptionAddedIsListed()
-        {
-            Assert.Equal(0, Run("main", "s19837", "s12826", "192.0.2.10").code);
-            Assert.Contains("192.0.2.10", Run("main", "s19837", "list").output);
-        }
-
-        [Fact(Skip = "needs the running service (002)")]
+        [Fact]
         public void LicenceActivationIsRefused()
         {
+            // The service is asked whether a licence is in force (16), then the licence server's
+            // stand-in, which always refuses.
             Assert.Contains("not accepted", Run("main", "reload", "ANY-KEY").output);
+        }
+
+        [Fact]
+        public void PrimaryListEntryAddedIsListed()
+        {
+            Assert.Equal(0, Run("s21065", "s12826", "203.0.113.21").code);
+            Assert.True(TestEnvironment.WaitFor(() => PolicyStore.Instance.Contains(IpAddressRange.Parse("203.0.113.21"))));
+
+            // One row per entry; the row's address text is a hidden format string (a placeholder here).
+            var list = Run("s21065", "s12495");
+            Assert.Equal(0, list.code);
+            Assert.Equal(PolicyStore.Instance.CreateSnapshot().Entries.Length, list.output.Split(new[] { "s12562" }, StringSplitOptions.None).Length - 1);
+        }
+
+        [Fact]
+        public void SecondaryListEntryAddedIsBlockedAndRemoved()
+        {
+            Assert.Equal(0, Run("s21133", "s12826", "198.51.100.33").code);
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked("198.51.100.33")));
+            Assert.Equal(SyncStore.Instance.a().Length, Run("s21133", "s12495").output.Split(new[] { "s12562" }, StringSplitOptions.None).Length - 1);
+
+            // Removing every entry takes the blocks away again.
+            Assert.Equal(0, Run("s21133", "s13848", "s14029").code);
+            Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked("198.51.100.33")));
+            Assert.Empty(SyncStore.Instance.a());
         }
     }
 }

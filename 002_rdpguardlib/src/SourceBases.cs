@@ -1,0 +1,74 @@
+using System;
+using System.Collections.Generic;
+
+// Bases and contracts that files of this folder name but that are not in the tree. Each holds only
+// the members its users call.
+
+/// <summary>
+/// One parsed log line: its named fields and the address it names (LoginRecord).
+/// </summary>
+internal interface IRecord
+{
+    IReadOnlyDictionary<string, string> Fields { get; }
+
+    IpAddressRange GetAddress(bool isExtendedIpV6Supported, bool includePort);
+}
+
+/// <summary>
+/// A source that turns the lines it has read into records (DirectoryRecordSource).
+/// </summary>
+internal interface IRecordSource
+{
+    IRecord[] GetRecords();
+}
+
+/// <summary>
+/// A log folder and the regular expression its file names must match; a subclass decides which
+/// values it lets through (ExclusionRule).
+/// </summary>
+internal abstract class LogFileFilter
+{
+    protected LogFileFilter(string folder, string filePattern)
+    {
+        Folder = folder;
+        FilePattern = filePattern;
+    }
+
+    public string Folder { get; }
+
+    public string FilePattern { get; }
+
+    protected abstract bool IsAllowed(string value);
+}
+
+/// <summary>
+/// A SIP-transport monitor that reads through one provider (Connection), as TrackerCollector does
+/// for the tracker settings: the provider's alerts are passed on and the provider is started.
+/// </summary>
+internal abstract class EventedTransport : ActiveMonitorBase
+{
+    protected EventedTransport(SipTransport transport) : base(transport)
+    {
+    }
+
+    protected abstract Provider Connection { get; }
+
+    protected abstract string Name { get; }
+
+    protected override string DisplayName => Name;
+
+    protected override void Activate()
+    {
+        Connection.Updated = (sender, e) => Dispatch(Updated, e);
+        Connection.Removed = (sender, e) => Dispatch(Removed, e);
+        Connection.Start2();
+    }
+}
+
+internal static class IpAddressText
+{
+    /// <summary>
+    /// True when the text is an IPv4 or IPv6 address.
+    /// </summary>
+    public static bool IsValid(string value) => System.Net.IPAddress.TryParse(value ?? string.Empty, out _);
+}
