@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
+using System.Xml.Linq;
 
 /// <summary>
 /// One blocked address: the alert that caused it (aqq), the time the block ends (aqr; default means
@@ -61,22 +60,21 @@ internal sealed class CacheEntry
 
     public override int GetHashCode() => (aqq.ala?.GetHashCode() ?? 0) ^ aqr.GetHashCode() ^ (aqt ?? string.Empty).GetHashCode();
 
-    internal JObject ToJObject() => new JObject
-    {
-        ["Alert"] = JToken.Parse(aqq.ToJson()),
-        ["Until"] = aqr == default(DateTime) ? null : (JToken)aqr.ToUniversalTime(),
-        ["Key"] = aqt
-    };
+    /// <summary>
+    /// One block as the configuration app reads it (Version 2 block element), with the alert's own
+    /// settings element and the end time so that FromXml gives the entry back whole.
+    /// </summary>
+    internal XElement ToXml() => new XElement("Block", new XElement("Version", 2), new XElement("BlockDate", aqq.Created.ToBinary()),
+        new XElement("RuleName", aqt), new XElement("Address", aqq.ala.ToRangeString()), new XElement("Protocol", aqq.Label),
+        new XElement("Username", aqq.Account), new XElement("Category", (int)aqq.g), new XElement("UnblockDate", aqr.ToBinary()), XElement.Parse(aqq.ToXml()));
 
-    internal static CacheEntry FromJObject(JObject o)
+    internal static CacheEntry FromXml(XElement x)
     {
-        var until = o["Until"];
-        return new CacheEntry
-        {
-            aqq = Alert.Parse(o["Alert"].ToString(Formatting.None)),
-            aqr = until == null || until.Type == JTokenType.Null ? default(DateTime) : ((DateTime)until).ToLocalTime(),
-            aqt = (string)o["Key"] ?? string.Empty
-        };
+        var alert = Alert.ParseXml(x.ToString(SaveOptions.DisableFormatting));
+        alert.Kind = IpAddressRange.Parse((string)x.Element("Address"));
+        alert.Created = DateTime.FromBinary((long)x.Element("BlockDate"));
+        alert.Mode = (LabelKind)(int)x.Element("Category");
+        return new CacheEntry { aqq = alert, aqr = DateTime.FromBinary((long)x.Element("UnblockDate")), aqt = (string)x.Element("RuleName") ?? string.Empty };
     }
 }
 
@@ -97,7 +95,7 @@ internal struct CacheTarget
 }
 
 /// <summary>
-/// Blocked entries as sent over the pipe (JSON array).
+/// Blocked entries as sent over the pipe and kept in files: an XML list of block elements.
 /// </summary>
 internal sealed class ItemsEventArgs : EventArgs
 {
@@ -110,9 +108,9 @@ internal sealed class ItemsEventArgs : EventArgs
 
     public CacheEntry[] Items => arf;
 
-    public string a() => new JArray(arf.Select(x => x.ToJObject())).ToString(Formatting.None);
+    public string a() => new XElement("Blocks", arf.Select(x => x.ToXml())).ToString(SaveOptions.DisableFormatting);
 
-    public static ItemsEventArgs b(string text) => new ItemsEventArgs(JArray.Parse(text).Cast<JObject>().Select(CacheEntry.FromJObject).ToArray());
+    public static ItemsEventArgs b(string text) => new ItemsEventArgs(XElement.Parse(text).Elements().Select(CacheEntry.FromXml).ToArray());
 }
 
 /// <summary>

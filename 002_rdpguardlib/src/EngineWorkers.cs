@@ -352,3 +352,59 @@ internal sealed class km : MissingRelay
     {
     }
 }
+
+internal partial class MessageParser
+{
+    private readonly string[] _primaryMarkers;
+
+    private readonly string[] _secondaryMarkers;
+
+    private readonly TailReader _lineSource;
+
+    /// <summary>
+    /// One event per kind of failed login the parser recognises.
+    /// </summary>
+    internal EventHandler<PayloadEnvelope> LoginRejected;
+
+    internal EventHandler<PayloadEnvelope> UnknownUser;
+
+    internal EventHandler<PayloadEnvelope> AccessDenied;
+
+    internal EventHandler<PayloadEnvelope> WrongPassword;
+
+    internal EventHandler<PayloadEnvelope> LoginFailed;
+
+    internal EventHandler<PayloadEnvelope> AccountDisabled;
+
+    internal EventHandler<PayloadEnvelope> HostRejected;
+
+    internal EventHandler<PayloadEnvelope> ConnectFailed;
+
+    internal EventHandler<PayloadEnvelope> SessionAborted;
+
+    internal EventHandler<PayloadEnvelope> ClientRejected;
+
+    private void EnqueueEvent(EventHandler<PayloadEnvelope> handler, Alert entry) => RaiseOne(handler, entry);
+}
+
+internal partial class EventBinder
+{
+    /// <summary>
+    /// The MessageParser events this part passes on, one per kind.
+    /// </summary>
+    internal EventHandler<PayloadEnvelope> UnknownUserEvent;
+
+    internal EventHandler<PayloadEnvelope> LoginFailedEvent;
+
+    internal EventHandler<PayloadEnvelope> AccountDisabledEvent;
+
+    internal EventHandler<PayloadEnvelope> HostRejectedEvent;
+
+    internal EventHandler<PayloadEnvelope> AccessDeniedEvent;
+
+    internal EventHandler<PayloadEnvelope> ClientRejectedEvent;
+
+    internal EventHandler<PayloadEnvelope> ConnectFailedEvent;
+
+    internal EventHandler<PayloadEnvelope> SessionAbortedEvent;
+}

@@ -1,6 +1,6 @@
 internal partial class EventBinder : ModuleBase
 {
-	internal EventBinder(ModuleContext context)
+	internal EventBinder(SettingsBase context)
 		: base(context)
 	{
 	}
@@ -9,7 +9,7 @@ internal partial class EventBinder : ModuleBase
 
 	private MessageParser Parser
 	{
-		get { return (MessageParser)WorkerBase.GetInstance(typeof(MessageParser), Context); }
+		get { return (MessageParser)WorkerBase.Create(typeof(MessageParser), Context); }
 	}
 
 	protected override string Name
@@ -35,42 +35,42 @@ internal partial class EventBinder : ModuleBase
 
 	#region Event handlers
 
-	private void OnUnknownUser(object sender, ItemEventArgs args)
+	private void OnUnknownUser(object sender, PayloadEnvelope args)
 	{
 		((IEventRouter)this).Route(UnknownUserEvent, args);
 	}
 
-	private void OnLoginFailed(object sender, ItemEventArgs args)
+	private void OnLoginFailed(object sender, PayloadEnvelope args)
 	{
 		((IEventRouter)this).Route(LoginFailedEvent, args);
 	}
 
-	private void OnAccountDisabled(object sender, ItemEventArgs args)
+	private void OnAccountDisabled(object sender, PayloadEnvelope args)
 	{
 		((IEventRouter)this).Route(AccountDisabledEvent, args);
 	}
 
-	private void OnHostRejected(object sender, ItemEventArgs args)
+	private void OnHostRejected(object sender, PayloadEnvelope args)
 	{
 		((IEventRouter)this).Route(HostRejectedEvent, args);
 	}
 
-	private void OnAccessDenied(object sender, ItemEventArgs args)
+	private void OnAccessDenied(object sender, PayloadEnvelope args)
 	{
 		((IEventRouter)this).Route(AccessDeniedEvent, args);
 	}
 
-	private void OnClientRejected(object sender, ItemEventArgs args)
+	private void OnClientRejected(object sender, PayloadEnvelope args)
 	{
 		((IEventRouter)this).Route(ClientRejectedEvent, args);
 	}
 
-	private void OnConnectFailed(object sender, ItemEventArgs args)
+	private void OnConnectFailed(object sender, PayloadEnvelope args)
 	{
 		((IEventRouter)this).Route(ConnectFailedEvent, args);
 	}
 
-	private void OnSessionAborted(object sender, ItemEventArgs args)
+	private void OnSessionAborted(object sender, PayloadEnvelope args)
 	{
 		((IEventRouter)this).Route(SessionAbortedEvent, args);
 	}

@@ -11,26 +11,26 @@ internal partial class MessageParser : WorkerBase
 
 	protected override string Description
 	{
-		get { return DisplayName + StringTable.Get(8554) + _lineSource.Path + StringTable.Get(8573); }
+		get { return DisplayName + StringTable.Get(8554) + _lineSource.FilePath + StringTable.Get(8573); }
 	}
 
 	#endregion
 
-	internal MessageParser(ServiceHost pluginApi)
+	internal MessageParser(SettingsBase pluginApi)
 		: base(pluginApi)
 	{
 		_primaryMarkers = new[] { StringTable.Get(8575), StringTable.Get(8454) };
 		_secondaryMarkers = new[] { StringTable.Get(8468), StringTable.Get(8491) };
-		_lineSource = new LineSource(pluginApi.Options[0]);
+		_lineSource = new TailReader(pluginApi.Hosts[0]);
 	}
 
-	protected override void RunLoop()
+	protected override void Run()
 	{
 		while (true)
 		{
 			System.Threading.Thread.Sleep(1000);
 
-			var lines = _lineSource.ReadLines();
+			var lines = _lineSource.ReadNewLines();
 
 			for (var index = 0; index < lines.Length; index++)
 			{
@@ -38,7 +38,7 @@ internal partial class MessageParser : WorkerBase
 
 				try
 				{
-					ParsedEntry entry;
+					Alert entry;
 
 					if (TryParseAfter(line, StringTable.Get(8508), out entry))
 					{
@@ -95,15 +95,15 @@ internal partial class MessageParser : WorkerBase
 				}
 				catch (Exception e)
 				{
-					ErrorLog.Write(string.Format(StringTable.Get(8602), DisplayName, e, line));
+					Logger.Error(string.Format(StringTable.Get(8602), DisplayName, e, line));
 				}
 			}
 		}
 	}
 
-	private bool TryParseAfter(string line, string marker, out ParsedEntry entry)
+	private bool TryParseAfter(string line, string marker, out Alert entry)
 	{
-		entry = new ParsedEntry();
+		entry = new Alert();
 
 		if (!line.Contains(marker))
 		{
@@ -118,7 +118,7 @@ internal partial class MessageParser : WorkerBase
 			addressEnd = line.Length;
 		}
 
-		entry.Address = NameNormalizer.Normalize(line.Substring(addressStart, addressEnd - addressStart).Trim('.').Trim(',').Trim());
+		entry.Address = IpAddressRange.Parse(line.Substring(addressStart, addressEnd - addressStart).Trim('.').Trim(',').Trim());
 
 		if (line.Contains(StringTable.Get(8637)))
 		{
@@ -129,34 +129,34 @@ internal partial class MessageParser : WorkerBase
 		return true;
 	}
 
-	private bool TryParseCommonA(string line, out ParsedEntry entry)
+	private bool TryParseCommonA(string line, out Alert entry)
 	{
 		return TryParseCommon(line, out entry) && line.Contains(StringTable.Get(9797));
 	}
 
-	private bool TryParseCommonB(string line, out ParsedEntry entry)
+	private bool TryParseCommonB(string line, out Alert entry)
 	{
 		return TryParseCommon(line, out entry) && line.Contains(StringTable.Get(9803));
 	}
 
-	private bool TryParseCommonC(string line, out ParsedEntry entry)
+	private bool TryParseCommonC(string line, out Alert entry)
 	{
 		return TryParseCommon(line, out entry) && line.Contains(StringTable.Get(9816));
 	}
 
-	private bool TryParseCommonD(string line, out ParsedEntry entry)
+	private bool TryParseCommonD(string line, out Alert entry)
 	{
 		return TryParseCommon(line, out entry) && line.Contains(StringTable.Get(9828));
 	}
 
-	private bool TryParseCommonE(string line, out ParsedEntry entry)
+	private bool TryParseCommonE(string line, out Alert entry)
 	{
 		return TryParseCommon(line, out entry) && line.Contains(StringTable.Get(9825));
 	}
 
-	private bool TryParseCommon(string line, out ParsedEntry entry)
+	private bool TryParseCommon(string line, out Alert entry)
 	{
-		entry = new ParsedEntry();
+		entry = new Alert();
 
 		var hasAltMarker = line.Contains(StringTable.Get(9838));
 		var hasPrimaryMarkers = line.Contains(_primaryMarkers[0]) && line.Contains(_primaryMarkers[1]);
@@ -164,7 +164,7 @@ internal partial class MessageParser : WorkerBase
 		if (hasPrimaryMarkers | hasAltMarker)
 		{
 			var addressStart = line.IndexOf(StringTable.Get(9731)) + StringTable.Get(9731).Length;
-			entry.Address = NameNormalizer.Normalize(line.Substring(addressStart).Trim('.').Trim());
+			entry.Address = IpAddressRange.Parse(line.Substring(addressStart).Trim('.').Trim());
 
 			var userMarker = hasPrimaryMarkers ? _primaryMarkers[0] : StringTable.Get(9838);
 
@@ -181,23 +181,23 @@ internal partial class MessageParser : WorkerBase
 		return false;
 	}
 
-	private bool TryParseAddressPair(string line, out ParsedEntry entry)
+	private bool TryParseAddressPair(string line, out Alert entry)
 	{
-		entry = new ParsedEntry();
+		entry = new Alert();
 
 		if (line.Contains(_secondaryMarkers[0]) && line.Contains(_secondaryMarkers[1]))
 		{
 			var addressStart = line.IndexOf(_secondaryMarkers[0]) + _secondaryMarkers[0].Length;
 			var addressEnd = line.IndexOf(' ', addressStart + 1);
-			entry.Address = NameNormalizer.Normalize(line.Substring(addressStart, addressEnd - addressStart).Trim(',').Trim());
+			entry.Address = IpAddressRange.Parse(line.Substring(addressStart, addressEnd - addressStart).Trim(',').Trim());
 		}
 
 		return entry.Address.IsValid;
 	}
 
-	private bool TryParseUserBetween(string line, out ParsedEntry entry)
+	private bool TryParseUserBetween(string line, out Alert entry)
 	{
-		entry = new ParsedEntry();
+		entry = new Alert();
 
 		if (!line.Contains(StringTable.Get(9764)))
 		{
@@ -206,7 +206,7 @@ internal partial class MessageParser : WorkerBase
 
 		var addressStart = line.IndexOf(StringTable.Get(9789)) + StringTable.Get(9789).Length;
 		var addressEnd = line.IndexOf(' ', addressStart + 1);
-		entry.Address = NameNormalizer.Normalize(line.Substring(addressStart, addressEnd - addressStart).Trim('.').Trim(',').Trim());
+		entry.Address = IpAddressRange.Parse(line.Substring(addressStart, addressEnd - addressStart).Trim('.').Trim(',').Trim());
 
 		var userStart = line.IndexOf(StringTable.Get(9764)) + StringTable.Get(9764).Length;
 		var userEnd = line.IndexOf(',', userStart + 1);
@@ -215,9 +215,9 @@ internal partial class MessageParser : WorkerBase
 		return true;
 	}
 
-	private bool TryParseAddressOnly(string line, out ParsedEntry entry)
+	private bool TryParseAddressOnly(string line, out Alert entry)
 	{
-		entry = new ParsedEntry();
+		entry = new Alert();
 
 		if (!line.Contains(StringTable.Get(9922)))
 		{
@@ -226,14 +226,14 @@ internal partial class MessageParser : WorkerBase
 
 		var addressStart = line.IndexOf(StringTable.Get(9974)) + StringTable.Get(9974).Length;
 		var addressEnd = line.IndexOf(' ', addressStart + 1);
-		entry.Address = NameNormalizer.Normalize(line.Substring(addressStart, addressEnd - addressStart).Trim('.').Trim(',').Trim());
+		entry.Address = IpAddressRange.Parse(line.Substring(addressStart, addressEnd - addressStart).Trim('.').Trim(',').Trim());
 
 		return true;
 	}
 
-	private bool TryParseTrailingAddress(string line, out ParsedEntry entry)
+	private bool TryParseTrailingAddress(string line, out Alert entry)
 	{
-		entry = new ParsedEntry();
+		entry = new Alert();
 
 		if (!line.Contains(StringTable.Get(9979)))
 		{
@@ -245,7 +245,7 @@ internal partial class MessageParser : WorkerBase
 		entry.UserName = line.Substring(userStart, userEnd - userStart).Trim('<', '>', '.', ',').Trim();
 
 		var addressStart = line.IndexOf(StringTable.Get(9900)) + StringTable.Get(9900).Length;
-		entry.Address = NameNormalizer.Normalize(line.Substring(addressStart).Trim('.').Trim(',').Trim());
+		entry.Address = IpAddressRange.Parse(line.Substring(addressStart).Trim('.').Trim(',').Trim());
 
 		return true;
 	}

@@ -72,3 +72,34 @@ internal static class IpAddressText
     /// </summary>
     public static bool IsValid(string value) => System.Net.IPAddress.TryParse(value ?? string.Empty, out _);
 }
+
+/// <summary>
+/// Passes an event of a worker on to this part's own listeners.
+/// </summary>
+internal interface IEventRouter
+{
+    void Route(EventHandler<PayloadEnvelope> handler, PayloadEnvelope args);
+}
+
+/// <summary>
+/// A part that listens to one shared worker (EventBinder): on start it attaches its handlers in
+/// SubscribeEvents, and they route the worker's events to its own.
+/// </summary>
+internal abstract class ModuleBase : ActiveMonitorBase, IEventRouter
+{
+    protected ModuleBase(SettingsBase context) : base(context)
+    {
+    }
+
+    protected SettingsBase Context => Host;
+
+    protected abstract string Name { get; }
+
+    protected override string DisplayName => Name;
+
+    protected abstract void SubscribeEvents();
+
+    protected override void Activate() => SubscribeEvents();
+
+    void IEventRouter.Route(EventHandler<PayloadEnvelope> handler, PayloadEnvelope args) => Dispatch(handler, args);
+}
