@@ -1,5 +1,5 @@
 // Stand-in for 001's small hidden-value tables (help links, captions, fixed names): Constants,
-// ResourceKeys, LinkBuilder, Lng and cw. The tables are not in the repository; each value is a
+// ResourceKeys, LinkBuilder, Lng, cw and FW (rdpguard_lib's address-list texts). The tables are not in the repository; each value is a
 // placeholder made from its member name.
 namespace Configuration
 {
@@ -51,5 +51,16 @@ namespace Configuration
     internal static class cw
     {
         public static string pt => "s" + nameof(pt);
+    }
+
+    internal static class FW
+    {
+        public static string RangeSeparator => "s" + nameof(RangeSeparator);
+        public static string RangeFirstPart => "s" + nameof(RangeFirstPart);
+        public static string RangeSecondPart => "s" + nameof(RangeSecondPart);
+        public static string InvalidIPMessage => "s" + nameof(InvalidIPMessage);
+        public static string InvalidRangeFormat => "s" + nameof(InvalidRangeFormat);
+        public static string XmlEntryErrorFormat => "s" + nameof(XmlEntryErrorFormat);
+        public static string JsonEntryProperty => "s" + nameof(JsonEntryProperty);
     }
 }

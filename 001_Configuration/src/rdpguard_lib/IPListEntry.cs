@@ -5,6 +5,8 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Xml;
+using Configuration;
+using IP = Configuration.IpRange;
 
 namespace rdpguard_lib {
     /// <summary>
@@ -76,7 +78,7 @@ namespace rdpguard_lib {
 
         public static IPListEntry DeserializeXml(string _xml) {
             try {
-                XmlElement dom = ChainXML.Parse(_xml).Root;
+                XmlElement dom = SafeXmlDocument.FromXml(_xml).RootElement;
                 IPListEntry ipe = new IPListEntry();
                 // The comment is read from its base64 form as UTF-8 text; a missing node leaves
                 // the comment null.
@@ -86,25 +88,25 @@ namespace rdpguard_lib {
                 // is produced by replacing the separator and parsed separately.
                 if (s.Contains(FW.RangeSeparator)) {
                     IPAddress ip1, ip2;
-                    if (!IPAddress.TryParse(s.Replace(FW.RangeSeparator, FW.RangeFirstPart), out ip1)) { Service.Log(FW.InvalidIPMessage + s); return null; }
+                    if (!IPAddress.TryParse(s.Replace(FW.RangeSeparator, FW.RangeFirstPart), out ip1)) { Logger.Log(FW.InvalidIPMessage + s, (string)null); return null; }
                     else if (IPAddress.TryParse(s.Replace(FW.RangeSeparator, FW.RangeSecondPart), out ip2)) ipe.IP = new IP(ip1, ip2);
-                    else { Service.Log(FW.InvalidIPMessage + s); return null; }
+                    else { Logger.Log(FW.InvalidIPMessage + s, (string)null); return null; }
                 } else {
-                    if (!IPAddress.TryParse(s, out IPAddress ip1)) { Service.Log(FW.InvalidIPMessage + s); return null; }
+                    if (!IPAddress.TryParse(s, out IPAddress ip1)) { Logger.Log(FW.InvalidIPMessage + s, (string)null); return null; }
                     else {
                         // The other record shape keeps the upper bound in AddressRange; without it
                         // the entry is a single address.
                         if (IPAddress.TryParse(dom["AddressRange"]?.InnerText, out IPAddress ip2)) {
-                            var l = IPTool.ToNumber(ip1);
-                            var u = IPTool.ToNumber(ip2);
+                            var l = IpAddressHelper.ToAddressValue(ip1);
+                            var u = IpAddressHelper.ToAddressValue(ip2);
                             // A reversed range is rejected instead of being swapped.
                             if (l <= u) ipe.IP = new IP(l, u);
-                            else { Service.Log(string.Format(FW.InvalidRangeFormat, ip1, ip2)); return null; }
+                            else { Logger.Log(string.Format(FW.InvalidRangeFormat, ip1, ip2), (string)null); return null; }
                         } else ipe.IP = new IP(ip1);
                     }
                 }
                 return ipe;
-            } catch (Exception ex) { Service.Log(string.Format(FW.XmlEntryErrorFormat, _xml, ex)); return null; }
+            } catch (Exception ex) { Logger.Log(string.Format(FW.XmlEntryErrorFormat, _xml, ex), (string)null); return null; }
         }
 
         private class EntryJsonConverter : JsonConverter {
