@@ -85,8 +85,9 @@ internal sealed class bo
 }
 
 /// <summary>
-/// Update checks and update messages. The update server cannot be reached from here: checking
-/// reports the version the update store last recorded, and no message or event ever arrives.
+/// Update checks and support requests. The vendor's servers cannot be reached from here: checking
+/// reports the version the update store last recorded, and a support request is never sent. The
+/// message a client asks for (pipe 211) is the service's own system report.
 /// </summary>
 internal static class UpdateChecker
 {
@@ -97,6 +98,7 @@ internal static class UpdateChecker
 
     public static void SubscribeMessages(Action<string> onMessage)
     {
+        onMessage(SystemReport.BuildReport(true));
     }
 
     public static void SubscribeEvents(ConfigDocument request, Action<string> onEvent, Action<bool> onDone)

@@ -1,10 +1,10 @@
 sealed class ArgsEventRunner : ArgsRunnerBase
 {
-	protected override ItemProvider Options
+	protected override CommandGroup2 Options
 	{
 		get
 		{
-			return new DefaultOptions();
+			return new CommandGroup();
 		}
 	}
 
@@ -16,7 +16,7 @@ sealed class ArgsEventRunner : ArgsRunnerBase
 			{
 				// Output is produced inside the completion callback, so nothing prints until the
 				// subscribed operation raises its event.
-				BindingFinalizer.q(this.a(aym, hg.cet));
+				EventHub.SavePrimaryList(this.a(aym, hg.cet));
 			}
 		}.b();
 	}

@@ -1,6 +1,6 @@
 internal sealed class ArgumentLoader : ParameterizedLoaderBase
 {
-    protected override Provider CreateHandler => new AlternateRequestHandler();
+    protected override CommandGroup2 CreateHandler => new MonitorCommandGroup();
 
     public override void Run(string[] args)
     {

@@ -1,12 +1,12 @@
 internal sealed class ChainedContentLoader : LoaderBase
 {
-    protected override Provider CreateHandler => new AlternateRequestHandler();
+    protected override CommandGroup2 CreateHandler => new MonitorCommandGroup();
 
     public override void Run(string[] args)
     {
         new ChainedLoadRunner
         {
-            Completed = (sender, e) => Hub.PrintChained(Build(args, e.Data))
+            Completed = (sender, e) => EventHub.SaveSecondaryList(Build(args, e.Data))
         }.Start();
     }
 }

@@ -4,7 +4,7 @@
 internal sealed class ChangeNotifier : ChangeNotifierBase
 {
     /// <inheritdoc />
-    protected override Job CurrentJob => new NotifyJob();
+    protected override CommandGroup2 CurrentJob => new CommandGroup();
 
     /// <inheritdoc />
     public override void ProcessChanges(string[] args)
@@ -17,7 +17,7 @@ internal sealed class ChangeNotifier : ChangeNotifierBase
         {
             // The full argument array, not parsed fields, is described together with each notified
             // value.
-            Handler = (s, e) => EventHub.Publish(this.Describe(args, e.Value)),
+            Handler = (s, e) => EventHub.SavePrimaryList(this.Describe(args, e.Value)),
         }.Run();
     }
 }

@@ -1,6 +1,6 @@
 internal sealed class CollectionLoader : SimpleLoaderBase
 {
-    protected override Provider CreateHandler => new AlternateRequestHandler();
+    protected override CommandGroup2 CreateHandler => new MonitorCommandGroup();
 
     public override void Run(string[] args)
     {
@@ -8,7 +8,7 @@ internal sealed class CollectionLoader : SimpleLoaderBase
             return;
         new ChainedLoadRunner
         {
-            Completed = (sender, e) => Hub.PrintChained(Build(first, second))
+            Completed = (sender, e) => EventHub.SaveSecondaryList(Build(first, second))
         }.Start();
     }
 }

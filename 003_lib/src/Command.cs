@@ -28,8 +28,9 @@ internal abstract class Command
 	protected virtual CommandGroup2 Host => null;
 	protected virtual CommandGroup2 Executor => null;
 	protected virtual CommandGroup2 CreateParser => null;
+	protected virtual CommandGroup2 CreateHandler => null;
 
-	internal CommandGroup2 Parent => Group ?? CommandFactory ?? NextCommand ?? Factory ?? Catalog ?? Converter ?? Runner ?? Owner ?? Host ?? Executor ?? CreateParser;
+	internal CommandGroup2 Parent => Group ?? CommandFactory ?? NextCommand ?? Factory ?? Catalog ?? Converter ?? Runner ?? Owner ?? Host ?? Executor ?? CreateParser ?? CreateHandler;
 
 	public virtual void Initialize()
 	{

@@ -1,10 +1,10 @@
 sealed class ConditionEventRunner : ConditionRunnerBase
 {
-	protected override ItemProvider Options
+	protected override CommandGroup2 Options
 	{
 		get
 		{
-			return new DefaultOptions();
+			return new CommandGroup();
 		}
 	}
 
@@ -20,7 +20,7 @@ sealed class ConditionEventRunner : ConditionRunnerBase
 			cat = false,
 			cau = delegate (object hj, ProcessEventArgs hk)
 			{
-				// Its result is not passed to BindingFinalizer.q, unlike the other runners; cat is
+				// Its result is not passed to EventHub.SavePrimaryList, unlike the other runners; cat is
 				// cleared first.
 				this.a(second, first, hk.cet);
 			}

@@ -1,12 +1,12 @@
 internal sealed class ContentLoader : LoaderBase
 {
-    protected override Provider CreateHandler => new DefaultRequestHandler();
+    protected override CommandGroup2 CreateHandler => new CommandGroup();
 
     public override void Run(string[] args)
     {
         new LoadRunner
         {
-            Completed = (sender, e) => Hub.Print(Build(args, e.Data))
+            Completed = (sender, e) => EventHub.SavePrimaryList(Build(args, e.Data))
         }.Start();
     }
 }

@@ -1,10 +1,10 @@
 sealed class CounterEventRunner : CounterRunnerBase
 {
-	protected override ItemProvider Options
+	protected override CommandGroup2 Options
 	{
 		get
 		{
-			return new DefaultOptions();
+			return new CommandGroup();
 		}
 	}
 
@@ -14,9 +14,9 @@ sealed class CounterEventRunner : CounterRunnerBase
 		{
 			cau = delegate (object hh, ProcessEventArgs hi)
 			{
-				// Same pattern as the args runner: the result is handed to BindingFinalizer.q only
+				// Same pattern as the args runner: the result is handed to EventHub.SavePrimaryList only
 				// once the event supplies cet.
-				BindingFinalizer.q(this.a(ayn, hi.cet));
+				EventHub.SavePrimaryList(this.a(ayn, hi.cet));
 			}
 		}.b();
 	}

@@ -1,12 +1,12 @@
 sealed class DirectoryListCommand : MultiCommandBase
 {
-    protected override ResultParser Parser { get => new PlainResultParser(); }
+    protected override CommandGroup2 Parser { get => new MonitorCommandGroup(); }
 
     public override void Execute(string[] args)
     {
         new ProcessRunner
         {
-            aan = (s, e) => Finisher.s(a(args, e.aet))
+            aan = (s, e) => EventHub.SaveSecondaryList(a(args, e.aet))
         }.b();
     }
 }

@@ -1,10 +1,10 @@
 sealed class DispatchEventRunner : DispatchRunnerBase
 {
-	protected override ItemProvider Options
+	protected override CommandGroup2 Options
 	{
 		get
 		{
-			return new DefaultOptions();
+			return new CommandGroup();
 		}
 	}
 
@@ -19,7 +19,7 @@ sealed class DispatchEventRunner : DispatchRunnerBase
 		{
 			cau = delegate (object hl, ProcessEventArgs hm)
 			{
-				BindingFinalizer.q(this.a(second, first));
+				EventHub.SavePrimaryList(this.a(second, first));
 			}
 		}.b();
 	}

@@ -4,7 +4,7 @@
 internal sealed class ErrorNotifier : ErrorNotifierBase
 {
     /// <inheritdoc />
-    protected override Job NextJob => new NotifyJob();
+    protected override CommandGroup2 NextJob => new CommandGroup();
 
     /// <inheritdoc />
     public override void ProcessErrors(string[] args)
@@ -16,7 +16,7 @@ internal sealed class ErrorNotifier : ErrorNotifierBase
         new NotifyTask
         {
             // The description uses only the parsed id and name, not the notified value.
-            Handler = (s, e) => EventHub.Publish(this.Describe(id, name)),
+            Handler = (s, e) => EventHub.SavePrimaryList(this.Describe(id, name)),
         }.Run();
     }
 }

@@ -1,12 +1,12 @@
 sealed class ExportAllCommand : MultiCommandBase
 {
-    protected override ResultParser Formatter { get => new DetailedResultParser(); }
+    protected override CommandGroup2 Formatter { get => new CommandGroup(); }
 
     public override void Execute(string[] args)
     {
         new ExportRunner
         {
-            aan = (s, e) => Finisher.q(a(args, e.aet))
+            aan = (s, e) => EventHub.SavePrimaryList(a(args, e.aet))
         }.b();
     }
 }

@@ -1,6 +1,6 @@
 sealed class ImportAllCommand : FilterAllCommandBase
 {
-    protected override ResultParser Formatter => new DetailedResultParser();
+    protected override CommandGroup2 Formatter => new CommandGroup();
 
     public override void Execute(string[] args)
     {
@@ -9,7 +9,7 @@ sealed class ImportAllCommand : FilterAllCommandBase
 
         new ExportRunner
         {
-            aan = (s, e) => Finisher.q(a(second, first))
+            aan = (s, e) => EventHub.SavePrimaryList(a(second, first))
         }.b();
     }
 }

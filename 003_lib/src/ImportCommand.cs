@@ -1,6 +1,6 @@
 sealed class ImportCommand : FilterCommandBase
 {
-    protected override ResultParser Formatter => new DetailedResultParser();
+    protected override CommandGroup2 Formatter => new CommandGroup();
 
     public override void Execute(string[] args)
     {

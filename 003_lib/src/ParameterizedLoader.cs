@@ -1,6 +1,6 @@
 internal sealed class ParameterizedLoader : ParameterizedLoaderBase
 {
-    protected override Provider CreateHandler => new DefaultRequestHandler();
+    protected override CommandGroup2 CreateHandler => new CommandGroup();
 
     public override void Run(string[] args)
     {

@@ -4,7 +4,7 @@
 internal sealed class ReloadNotifier : ReloadNotifierBase
 {
     /// <inheritdoc />
-    protected override Job ActiveJob => new NotifyJob();
+    protected override CommandGroup2 ActiveJob => new CommandGroup();
 
     /// <inheritdoc />
     public override void ProcessReloads(string[] args)
@@ -16,7 +16,7 @@ internal sealed class ReloadNotifier : ReloadNotifierBase
         new NotifyTask
         {
             // Each notified value is published with the full argument array as context.
-            Handler = (s, e) => EventHub.Publish(this.Describe(args, e.Value)),
+            Handler = (s, e) => EventHub.SavePrimaryList(this.Describe(args, e.Value)),
         }.Run();
     }
 }

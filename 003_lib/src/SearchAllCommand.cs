@@ -1,6 +1,6 @@
 sealed class SearchAllCommand : FilterAllCommandBase
 {
-    protected override ResultParser Parser => new PlainResultParser();
+    protected override CommandGroup2 Parser => new MonitorCommandGroup();
 
     public override void Execute(string[] args)
     {
@@ -9,7 +9,7 @@ sealed class SearchAllCommand : FilterAllCommandBase
 
         new ProcessRunner
         {
-            aan = (s, e) => Finisher.s(a(second, first))
+            aan = (s, e) => EventHub.SaveSecondaryList(a(second, first))
         }.b();
     }
 }

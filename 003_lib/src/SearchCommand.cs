@@ -1,6 +1,6 @@
 sealed class SearchCommand : FilterCommandBase
 {
-    protected override ResultParser Parser => new PlainResultParser();
+    protected override CommandGroup2 Parser => new MonitorCommandGroup();
 
     public override void Execute(string[] args)
     {

@@ -15,9 +15,8 @@ internal abstract class ServiceCommand : CommandBase5<AppConfig>
 			bool flag2 = Mode.Set == mode;
 			if (flag2)
 			{
-				// The file is saved before the change is applied.
-				AppConfig.Instance.SaveFile();
 				this.ApplyTo(AppConfig.Instance, arguments[3]);
+				AppConfig.Instance.SaveFile();
 				// The 10000 value here is the same one used before other waits.
 				Delay.Pause(10000);
 				// The tool waits up to 30 seconds for the service to confirm the applied

@@ -1,6 +1,6 @@
 internal sealed class SimpleLoader : SimpleLoaderBase
 {
-    protected override Provider CreateHandler => new DefaultRequestHandler();
+    protected override CommandGroup2 CreateHandler => new CommandGroup();
 
     public override void Run(string[] args)
     {
@@ -8,7 +8,7 @@ internal sealed class SimpleLoader : SimpleLoaderBase
             return;
         new LoadRunner
         {
-            Completed = (sender, e) => Hub.Print(Build(first, second))
+            Completed = (sender, e) => EventHub.SavePrimaryList(Build(first, second))
         }.Start();
     }
 }

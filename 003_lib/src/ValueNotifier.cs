@@ -4,7 +4,7 @@
 internal sealed class ValueNotifier : ValueNotifierBase
 {
     /// <inheritdoc />
-    protected override Job PendingJob => new NotifyJob();
+    protected override CommandGroup2 PendingJob => new CommandGroup();
 
     /// <inheritdoc />
     public override void ProcessValues(string[] args)

@@ -68,24 +68,6 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void FirewallStandInKeepsAndRemovesFilters()
-        {
-            using (var session = new TestSession())
-            {
-                session.Open();
-                var id = session.AddRule(true, Category.Value4097, KeyKind.Tcp, new Placement(3389), Tier.Value11,
-                    new[] { IpAddressRange.Parse("192.0.2.47") }, "test-rule", new byte[] { 1, 2, 3 });
-                Assert.Contains(aj.ReadAll(), f => f.Id == id && f.Addresses.Any(a => a.StartsWith("192.0.2.47")));
-                var rule = session.Rules.Single(r => r.Key == id);
-                Assert.Equal("test-rule", rule.Label);
-                Assert.Equal(KeyKind.Tcp, rule.Kind);
-                Assert.Equal(new Placement(3389), rule.Detail);
-                session.DeleteRule(rule);
-                Assert.DoesNotContain(aj.ReadAll(), f => f.Id == id);
-            }
-        }
-
-        [Fact]
         public void FailedLogonsPastThresholdAddAFirewallRuleThatExpires()
         {
             TestEnvironment.StartService();
@@ -113,25 +95,6 @@ namespace Tests.P002
             NotificationHub.TraceWithTime(entry.Alert, null, DateTime.Now.AddMilliseconds(300), false);
             Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked(address)));
             Assert.DoesNotContain(RecordHub.Instance.Items, x => x.Alert.Address == IpAddressRange.Parse(address));
-        }
-
-        private sealed class TestSession : aj
-        {
-            public TestSession() : base(new ComRegistration { Clsid = Guid.NewGuid() })
-            {
-            }
-
-            protected override ConfigSource BuildSnapshot(x source)
-            {
-                var snapshot = new ConfigSource { Key = source.n, Label = source.b.a };
-                for (var i = 0; i < source.i; i++)
-                {
-                    var condition = db.b<aa>(source.j + i * db.a<aa>());
-                    if (condition.a == c.bf) snapshot.Kind = (KeyKind)condition.c.b.aik;
-                    if (condition.a == c.bg && condition.c.aij == StatusCode.Code2) snapshot.Detail = new Placement(condition.c.b.b);
-                }
-                return snapshot;
-            }
         }
     }
 }

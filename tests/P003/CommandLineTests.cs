@@ -115,7 +115,7 @@ namespace Tests.P003
     /// P002 tests start it (the hubs find its pipe name in the loaded service assembly).
     /// </summary>
     [Collection("P002")]
-    public class ServiceCommandTests
+    public partial class ServiceCommandTests
     {
         private static readonly Type Hub = typeof(CommandLine).Assembly.GetType("EventHub");
 
