@@ -19,6 +19,7 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Linq;
 using System.ServiceProcess;
 using System.Text.RegularExpressions;
@@ -116,6 +117,10 @@ internal static class ScmStandIn
         using (Process process = Process.Start(info))
         {
             state.ProcessId = process.Id;
+            // The shell and the mono-service script exec into Mono; like the service control
+            // manager, return once the process runs its final image.
+            for (int i = 0; i < 100 && !process.HasExited && !RunsMono(process.Id); i++)
+                Thread.Sleep(100);
         }
         state.StopRequested = false;
         Save(name, state);
@@ -130,6 +135,19 @@ internal static class ScmStandIn
         Save(name, state);
         using (Process kill = Process.Start(new ProcessStartInfo("kill", "-TERM " + state.ProcessId) { UseShellExecute = false }))
             kill.WaitForExit();
+    }
+
+    private static bool RunsMono(int processId)
+    {
+        try
+        {
+            string image = File.ReadAllText("/proc/" + processId + "/cmdline").Split('\0')[0];
+            return Path.GetFileName(image).StartsWith("mono", StringComparison.Ordinal);
+        }
+        catch (IOException)
+        {
+            return false;
+        }
     }
 
     public static bool IsAlive(int processId)
