@@ -253,13 +253,15 @@ internal static class DeviceValidator
 }
 
 /// <summary>
-/// Whether protection is on: blocks, reports and notifications are made only while it is.
+/// Whether protection is on: blocks, reports and notifications are made only while it is, and it
+/// is on only while the service holds a valid licence (mq.ci_). Here the licence server refuses
+/// every key, so protection stays off; only a test's own call turns it on.
 /// </summary>
 internal sealed class FileWatcher
 {
     public static readonly FileWatcher Instance = new FileWatcher();
 
-    public bool IsWatching { get; set; } = true;
+    public bool IsWatching { get; set; } = mq.ci_.j;
 }
 
 /// <summary>

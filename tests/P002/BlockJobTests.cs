@@ -68,6 +68,25 @@ namespace Tests.P002
         }
 
         [Fact]
+        public void WithoutLicenceFailedLogonsAreNotBlocked()
+        {
+            TestEnvironment.StartService();
+            const string address = "192.0.2.97";
+            FileWatcher.Instance.IsWatching = mq.ci_.j;
+            try
+            {
+                for (var i = 0; i < 4; i++)
+                    EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
+                Thread.Sleep(2500);
+                Assert.False(TestEnvironment.IsBlocked(address));
+            }
+            finally
+            {
+                FileWatcher.Instance.IsWatching = true;
+            }
+        }
+
+        [Fact]
         public void FailedLogonsPastThresholdAddAFirewallRuleThatExpires()
         {
             TestEnvironment.StartService();

@@ -43,6 +43,8 @@ namespace Tests.P002
             {
                 if (!started)
                 {
+                    // The tests begin behind the licence check: without a licence protection is off.
+                    FileWatcher.Instance.IsWatching = true;
                     var service = new ProtectionService();
                     typeof(ProtectionService).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
                     started = true;
