@@ -245,44 +245,46 @@ internal sealed class SessionTable
 }
 
 /// <summary>
-/// Worker of the fifth log-based provider; its source is not in the tree, so starting it fails with
-/// a message saying so.
+/// Worker whose source is not in the tree: starting it fails with a message saying so.
 /// </summary>
-internal sealed class EventSourceFive : WorkerBase
+internal abstract class MissingWorker : WorkerBase
+{
+    protected MissingWorker(SettingsBase settings) : base(settings)
+    {
+    }
+
+    protected override void OnStart()
+    {
+        throw new NotSupportedException(GetType().Name + ": this worker is not part of the source tree");
+    }
+}
+
+/// <summary>
+/// Worker of the fifth log-based provider.
+/// </summary>
+internal sealed class EventSourceFive : MissingWorker
 {
     internal EventHandler<PayloadEnvelope> f;
 
     internal EventSourceFive(SettingsBase settings) : base(settings)
     {
     }
-
-    protected override void OnStart()
-    {
-        throw new NotSupportedException(nameof(EventSourceFive) + ": this worker is not part of the source tree");
-    }
 }
 
 /// <summary>
-/// Worker behind CacheRelaySession; its source is not in the tree, so starting it fails with a
-/// message saying so.
+/// Worker behind CacheRelaySession.
 /// </summary>
-internal sealed class NullCache : WorkerBase
+internal sealed class NullCache : MissingWorker
 {
     internal NullCache(SettingsBase settings) : base(settings)
     {
     }
-
-    protected override void OnStart()
-    {
-        throw new NotSupportedException(nameof(NullCache) + ": this worker is not part of the source tree");
-    }
 }
 
 /// <summary>
-/// Worker of the sixth log-based provider (connections, failures, warnings, lost sessions); its
-/// source is not in the tree, so starting it fails with a message saying so.
+/// Worker of the sixth log-based provider (connections, failures, warnings, lost sessions).
 /// </summary>
-internal sealed class EventSourceSix : WorkerBase
+internal sealed class EventSourceSix : MissingWorker
 {
     internal EventHandler<PayloadEnvelope> Connected;
 
@@ -294,11 +296,6 @@ internal sealed class EventSourceSix : WorkerBase
 
     internal EventSourceSix(SettingsBase settings) : base(settings)
     {
-    }
-
-    protected override void OnStart()
-    {
-        throw new NotSupportedException(nameof(EventSourceSix) + ": this worker is not part of the source tree");
     }
 }
 

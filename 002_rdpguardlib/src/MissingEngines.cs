@@ -5,7 +5,21 @@ using System.Collections.Generic;
 // watch cannot be worked out from the code that calls them, so each one, when its settings enable it,
 // fails to start with a message saying so; BuildEngine logs that and starts the others.
 
-internal sealed class MissingEngine : ActiveMonitorBase
+internal abstract class MissingMonitor : ActiveMonitorBase
+{
+    protected MissingMonitor(SettingsBase settings) : base(settings)
+    {
+    }
+
+    protected virtual string MissingName => GetType().Name;
+
+    protected override void Activate()
+    {
+        throw new NotSupportedException(MissingName + ": this engine is not part of the source tree");
+    }
+}
+
+internal sealed class MissingEngine : MissingMonitor
 {
     private readonly string name;
 
@@ -16,10 +30,7 @@ internal sealed class MissingEngine : ActiveMonitorBase
 
     protected override string DisplayName => name;
 
-    protected override void Activate()
-    {
-        throw new NotSupportedException(name + ": this engine is not part of the source tree");
-    }
+    protected override string MissingName => name;
 }
 
 internal static class ItemMonitorFactory
@@ -37,33 +48,23 @@ internal static class ConfigWorkerBase
     public static ActiveMonitorBase Create(ScanSettings settings) => new MissingEngine(settings, nameof(ConfigWorkerBase));
 }
 
-internal sealed class ThresholdMonitor : ActiveMonitorBase
+internal sealed class ThresholdMonitor : MissingMonitor
 {
     public EventHandler<PayloadEnvelope> Detected;
 
     public ThresholdMonitor(ClientSettings settings) : base(settings)
     {
     }
-
-    protected override void Activate()
-    {
-        throw new NotSupportedException(nameof(ThresholdMonitor) + ": this engine is not part of the source tree");
-    }
 }
 
-internal sealed class ScopeMonitor : ActiveMonitorBase
+internal sealed class ScopeMonitor : MissingMonitor
 {
     public ScopeMonitor(StringSetting settings) : base(settings)
     {
     }
-
-    protected override void Activate()
-    {
-        throw new NotSupportedException(nameof(ScopeMonitor) + ": this engine is not part of the source tree");
-    }
 }
 
-internal sealed class CounterMonitor : ActiveMonitorBase
+internal sealed class CounterMonitor : MissingMonitor
 {
     public EventHandler<PayloadEnvelope> PrimaryDetected;
 
@@ -78,11 +79,6 @@ internal sealed class CounterMonitor : ActiveMonitorBase
     }
 
     public static CounterMonitor Create(SipTransport settings) => new CounterMonitor(settings);
-
-    protected override void Activate()
-    {
-        throw new NotSupportedException(nameof(CounterMonitor) + ": this engine is not part of the source tree");
-    }
 }
 
 /// <summary>
