@@ -4,10 +4,11 @@ using Newtonsoft.Json.Linq;
 // Settings of four engines whose classes are missing from the tree. They hold the common engine
 // fields of SettingsBase (enabled, ports, hosts, mode) and nothing of their own.
 
-internal sealed class ItemOptions : SettingsBase
+/// <summary>
+/// Settings with no fields of their own.
+/// </summary>
+internal abstract class PlainSettings : SettingsBase
 {
-    public override int TypeIndex => 3;
-
     protected override void WriteFields(Dictionary<string, object> json)
     {
     }
@@ -17,13 +18,14 @@ internal sealed class ItemOptions : SettingsBase
     }
 }
 
-internal sealed class ClientSettings : SettingsBase
+/// <summary>
+/// Settings with one flag (z) and one text (aa) of their own.
+/// </summary>
+internal abstract class FlagTextSettings : SettingsBase
 {
     public bool z;
 
     public string aa = string.Empty;
-
-    public override int TypeIndex => 4;
 
     protected override void WriteFields(Dictionary<string, object> json)
     {
@@ -38,43 +40,29 @@ internal sealed class ClientSettings : SettingsBase
     }
 }
 
-internal sealed class KeymapSnapshot : SettingsBase
+internal sealed class ItemOptions : PlainSettings
 {
-    public override int TypeIndex => 6;
-
-    protected override void WriteFields(Dictionary<string, object> json)
-    {
-    }
-
-    protected override void ReadFields(JObject json)
-    {
-    }
+    public override int TypeIndex => 3;
 }
 
-internal sealed class DetailRecord : SettingsBase
+internal sealed class ClientSettings : FlagTextSettings
 {
-    public bool z;
+    public override int TypeIndex => 4;
+}
 
-    public string aa = string.Empty;
+internal sealed class KeymapSnapshot : PlainSettings
+{
+    public override int TypeIndex => 6;
+}
 
+internal sealed class DetailRecord : FlagTextSettings
+{
     /// <summary>
     /// Field patterns of events that are not reported.
     /// </summary>
     public string Conditions => aa;
 
     public override int TypeIndex => 9;
-
-    protected override void WriteFields(Dictionary<string, object> json)
-    {
-        json.Add(nameof(z), z);
-        json.Add(nameof(aa), aa);
-    }
-
-    protected override void ReadFields(JObject json)
-    {
-        z = (bool?)json[nameof(z)] ?? false;
-        aa = (string)json[nameof(aa)] ?? string.Empty;
-    }
 }
 
 /// <summary>

@@ -25,8 +25,6 @@ namespace Configuration
             serviceName = name;
         }
 
-        public static string StateDirectory => ScmStandIn.StateDirectory;
-
         /// <summary>
         /// Throws InvalidOperationException when the service is not installed, as the framework
         /// class does.
