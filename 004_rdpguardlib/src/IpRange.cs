@@ -189,9 +189,9 @@ public class IpRange
         // An end equal to the start is stored as zero, so a one-address range compares equal to
         // one built without an end and HasEnd stays false.
         End = _end == _begin ? new IpNumber(0) : _end;
-        // Single addresses keep prefix length zero; only ranges with an end get a computed first
-        // block.
-        if (!HasEnd) return;
+        // Single addresses and reversed (invalid) ranges keep prefix length zero; only ranges
+        // with an end above the start get a computed first block.
+        if (!HasEnd || End < Start) return;
         // Only the first block from IpBlock.EnumerateRange is kept, so a range that is not one aligned
         // block reports the prefix of its leading block alone.
         PrefixLength = (byte)Enumerable.First(IpBlock.EnumerateRange(IpAddressConverter.ToIpAddress(Start, IsIpv6), IpAddressConverter.ToIpAddress(End, IsIpv6))).PrefixLength;

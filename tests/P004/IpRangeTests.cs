@@ -53,6 +53,7 @@ namespace Tests.P004
         [InlineData("10.0.0.300")]
         [InlineData("10.0.0.0/33")]
         [InlineData("")]
+        [InlineData("10.0.0.50-10.0.0.10")]
         public void MalformedRangeIsInvalid(string text)
         {
             Assert.False(IpRange.Parse(text).IsValidRange);
