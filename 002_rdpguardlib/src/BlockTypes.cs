@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Xml.Linq;
+using Newtonsoft.Json.Linq;
 
 /// <summary>
 /// One blocked address: the alert that caused it (aqq), the time the block ends (aqr; default means
@@ -110,7 +111,13 @@ internal sealed class ItemsEventArgs : EventArgs
 
     public string a() => new XElement("Blocks", arf.Select(x => x.ToXml())).ToString(SaveOptions.DisableFormatting);
 
-    public static ItemsEventArgs b(string text) => new ItemsEventArgs(XElement.Parse(text).Elements().Select(CacheEntry.FromXml).ToArray());
+    /// <summary>
+    /// Reads the XML list, or the configuration app's JSON list (pipe 68): its first property
+    /// holds the entries, and an entry's source is its one object value, whose Host is the range.
+    /// </summary>
+    public static ItemsEventArgs b(string text) => new ItemsEventArgs(text.TrimStart().StartsWith("{")
+        ? ((JArray)JObject.Parse(text).Properties().First().Value).Select(x => new CacheEntry { aqq = new Alert { Kind = IpAddressRange.FromJson(((JObject)x).Properties().First(p => p.Value is JObject).Value["Host"].ToString()) } }).ToArray()
+        : XElement.Parse(text).Elements().Select(CacheEntry.FromXml).ToArray());
 }
 
 /// <summary>

@@ -24,16 +24,19 @@ internal static class em
 
 /// <summary>
 /// Pipe 101: blacklist entries to add (Items) with the request id; the reply carries the new
-/// revision or a note.
+/// revision or a note. The keys are those of the configuration app's SyncMessage.
 /// </summary>
 internal sealed class ClientMessage
 {
     public string Id;
 
+    [JsonProperty("Banned")]
     public HostEntry[] Items = new HostEntry[0];
 
-    public int Revision;
+    [JsonProperty("InitiallyBanned")]
+    public int? Revision;
 
+    [JsonProperty("ApplicationVersion")]
     public string Note;
 
     public string ToJson() => JsonConvert.SerializeObject(this);
@@ -116,7 +119,11 @@ internal sealed class ConfigDocument
 
     public string ToXml() => "<document><notes>" + System.Security.SecurityElement.Escape(Notes) + "</notes></document>";
 
-    public static ConfigDocument FromXml(string xml) => new ConfigDocument { Notes = SafeXmlDocument.FromXml(xml).DocumentRoot["notes"]?.InnerText ?? string.Empty };
+    /// <summary>
+    /// A support request (pipe 213) comes as the configuration app's JSON record; its report (ix)
+    /// becomes Notes.
+    /// </summary>
+    public static ConfigDocument FromXml(string json) => new ConfigDocument { Notes = (string)JObject.Parse(json)["ix"] ?? string.Empty };
 }
 
 /// <summary>
@@ -161,18 +168,19 @@ internal static class ClientHooks
 }
 
 /// <summary>
-/// Body of pipe 18: request id and target, separated by a line break; replies carry the id back.
+/// Body of pipe 18: request id and target, separated by a colon (as the configuration app's
+/// PairingFormat); replies carry the id back.
 /// </summary>
 internal static class mp
 {
     public static void b(string body, out Guid requestId, out string target)
     {
-        var parts = (body ?? string.Empty).Split(new[] { '\n' }, 2);
+        var parts = (body ?? string.Empty).Split(new[] { ':' }, 2);
         requestId = Guid.TryParse(parts[0].Trim(), out var id) ? id : Guid.Empty;
         target = parts.Length > 1 ? parts[1].Trim() : string.Empty;
     }
 
-    public static string a(Guid requestId, string text) => requestId + "\n" + text;
+    public static string a(Guid requestId, string text) => requestId + ":" + text;
 }
 
 

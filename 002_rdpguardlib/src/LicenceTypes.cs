@@ -364,12 +364,12 @@ internal static class av
 }
 
 /// <summary>
-/// Licence state as sent to pipe clients (j: a state flag).
+/// Licence state as sent to pipe clients (j: a valid licence, under the configuration app's key sl).
 /// </summary>
 internal sealed class ByteMixer
 {
     public bool j;
 
-    public string a() => JsonConvert.SerializeObject(new { State = j });
+    public string a() => JsonConvert.SerializeObject(new { sl = j });
 }
 

@@ -8,6 +8,8 @@ using System.Net.Mail;
 using System.Security;
 using System.Text;
 using System.Xml;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 /// <summary>
 /// Error kinds of the settings stores and pipe commands.
@@ -20,8 +22,8 @@ public enum ErrorCode
 
 /// <summary>
 /// An error with its kind (ce_) and arguments. c() gives the text sent to pipe clients and stored
-/// with a task ("code|argument|..."); d() reads it back; a() / GetReport() build one from an
-/// exception.
+/// with a task (JSON, as the configuration app's Payload reads it: errorCode, errorParams and
+/// message); d() reads it back; a() / GetReport() build one from an exception.
 /// </summary>
 public sealed class ErrorKind
 {
@@ -35,13 +37,12 @@ public sealed class ErrorKind
 
     public string[] Args;
 
-    public string c() => string.Join("|", new[] { ((int)ce_).ToString() }.Concat(Args.Select(x => (x ?? string.Empty).Replace("|", "/"))));
+    public string c() => JsonConvert.SerializeObject(new { errorCode = (int)ce_, errorParams = Args, message = string.Join(", ", Args) });
 
     public static ErrorKind d(string text)
     {
-        var parts = (text ?? string.Empty).Split('|');
-        int.TryParse(parts[0], out var code);
-        return new ErrorKind((ErrorCode)code, parts.Skip(1).ToArray());
+        var json = JObject.Parse(text);
+        return new ErrorKind((ErrorCode)(int)json["errorCode"], json["errorParams"].ToObject<string[]>());
     }
 
     public static ErrorKind a(Exception ex) => ex is StoreException store && store.b != null ? store.b : new ErrorKind(ErrorCode.a, ex?.Message);

@@ -286,11 +286,12 @@ internal static partial class EventHub
 	public static void RestartGeoIp() => Send(178);
 	public static void RequestLog() => Send(208);
 	public static void RequestDescriptor() => Send(211);
-	public static void Connect(Descriptor descriptor) => Send(213, descriptor.ToXml());
+	public static void Connect(Descriptor descriptor) => Send(213, descriptor.ToJson());
 }
 
 /// <summary>
-/// An error reply: the code of the failed request, then a separator and the service's text.
+/// An error reply: the code of the failed request, then a separator and the service's error
+/// (JSON: errorCode, errorParams, message); Text is its message.
 /// </summary>
 public sealed class ErrorInfo
 {
@@ -307,7 +308,8 @@ public sealed class ErrorInfo
 		byte code = 0;
 		if (digits > 0)
 			byte.TryParse(body.Substring(0, digits), out code);
-		return new ErrorInfo { Code = code, Text = body.Substring(digits) };
+		int brace = body.IndexOf('{', digits);
+		return new ErrorInfo { Code = code, Text = brace < 0 ? body.Substring(digits) : (string)Newtonsoft.Json.Linq.JObject.Parse(body.Substring(brace))["message"] };
 	}
 
 	public string FormattedMessage => Text;

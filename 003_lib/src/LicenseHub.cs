@@ -41,8 +41,8 @@ internal static class Hub
 			EventHub.RequestLicense,
 			30000,
 			null);
-		bool licensed;
-		bool success = bool.TryParse(reply.Text, out licensed) && licensed;
+		// The service reports the licence state as the configuration app reads it: {"sl": valid}.
+		bool success = (bool?)Newtonsoft.Json.Linq.JObject.Parse(reply.Text)["sl"] == true;
 		LicenseChecked?.Invoke(null, new LicenseResultEventArgs { Result = new LicenseResult { Success = success, ErrorState = success ? KeyState.VALID : KeyState.INVALID_KEY } });
 	}
 

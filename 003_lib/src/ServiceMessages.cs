@@ -104,14 +104,13 @@ internal sealed class Descriptor
 
 	public string Description;
 
-	public string ToXml()
+	/// <summary>
+	/// A support request (pipe 213) in the form of the configuration app's record: name (dj),
+	/// e-mail (qd), comment and report (ix).
+	/// </summary>
+	public string ToJson()
 	{
-		return "<descriptor>" + Element("Identifier", Identifier) + Element("Category", Category) + Element("Title", Title) + Element("Description", Description) + "</descriptor>";
-	}
-
-	private static string Element(string name, string value)
-	{
-		return value == null ? string.Empty : "<" + name + ">" + SecurityElement.Escape(value) + "</" + name + ">";
+		return JsonConvert.SerializeObject(new { dj = Identifier, qd = Category, Comment = Title, ix = Description });
 	}
 
 	/// <summary>
