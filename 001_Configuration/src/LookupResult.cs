@@ -9,7 +9,7 @@ namespace Configuration
     {
         public LookupResult(string body)
         {
-            qe = Record.FromJson(body);
+            qe = Record.FromXml(body);
         }
 
         public Record qe { get; }

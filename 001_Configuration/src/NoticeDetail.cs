@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.Linq;
+using System.Text;
 using System.Xml;
 
 namespace Configuration
@@ -45,22 +47,29 @@ namespace Configuration
             return level + " " + Time.ToString("G", CultureInfo.CurrentCulture) + " " + Text;
         }
 
+        /// <summary>
+        /// The entry as the service writes and reads its log entries (pipe 209/210): the level, the
+        /// text as UTF-8 Base64 and the time as ToBinary, each in a child element.
+        /// </summary>
         public string cy()
         {
             var doc = new XmlDocument();
             XmlElement element = doc.CreateElement("Entry");
-            element.SetAttribute(nameof(Type), ((int)Type).ToString(CultureInfo.InvariantCulture));
-            element.SetAttribute(nameof(Time), Time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture));
-            element.InnerText = Text;
+            element.AppendChild(doc.CreateElement(nameof(Type))).InnerText = ((int)Type).ToString(CultureInfo.InvariantCulture);
+            element.AppendChild(doc.CreateElement(nameof(Text))).InnerText = Convert.ToBase64String(Encoding.UTF8.GetBytes(Text));
+            element.AppendChild(doc.CreateElement(nameof(Time))).InnerText = Time.ToBinary().ToString(CultureInfo.InvariantCulture);
             return element.OuterXml;
         }
 
+        /// <summary>
+        /// The service's element names are hidden strings, so its children are read in the order it
+        /// writes them: level, text, time.
+        /// </summary>
         public static NoticeDetail cz(string xml)
         {
-            XmlElement element = SafeXmlDocument.FromXml(xml).DocumentElement;
-            int.TryParse(element.GetAttribute(nameof(Type)), NumberStyles.Integer, CultureInfo.InvariantCulture, out int type);
-            DateTime time = DateTime.TryParse(element.GetAttribute(nameof(Time)), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime t) ? t.ToLocalTime() : DateTime.Now;
-            return new NoticeDetail((SortOrder)type, element.InnerText, time);
+            XmlElement[] children = SafeXmlDocument.FromXml(xml).DocumentElement.ChildNodes.OfType<XmlElement>().ToArray();
+            return new NoticeDetail((SortOrder)int.Parse(children[0].InnerText, CultureInfo.InvariantCulture),
+                Encoding.UTF8.GetString(Convert.FromBase64String(children[1].InnerText)), DateTime.FromBinary(long.Parse(children[2].InnerText, CultureInfo.InvariantCulture)));
         }
     }
 }

@@ -18,6 +18,9 @@ namespace Configuration
 
         public string ToJson() => JsonConvert.SerializeObject(this);
 
-        public static Record FromJson(string json) => string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject<Record>(json);
+        /// <summary>
+        /// The service's diagnostics document (pipe 212): its notes element is the report.
+        /// </summary>
+        public static Record FromXml(string xml) => string.IsNullOrEmpty(xml) ? null : new Record { ix = SafeXmlDocument.FromXml(xml).DocumentElement["notes"]?.InnerText };
     }
 }

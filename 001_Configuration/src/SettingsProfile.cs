@@ -10,19 +10,21 @@ namespace Configuration
     /// <summary>
     /// The service's settings as the window edits them (pipe 48 reply, 49 push, 50 request):
     /// general values, exclusions, block rules, GeoIP policy, proxy, interface options and the
-    /// settings of the 13 protocols. Read from XML or JSON; sent as JSON.
+    /// settings of the 13 protocols. Read from XML or JSON; sent in the form the service reads and
+    /// writes its settings (48-50): an element per setting, named as the service names it, with the
+    /// value in its first attribute, and the service's defaults.
     /// </summary>
     internal sealed class SettingsProfile
     {
-        public ConfigNode Secure = new ConfigNode(nameof(Secure), true);
+        public ConfigNode Secure = new ConfigNode("Nologo", true);
 
-        public ConfigNode Retries = new ConfigNode(nameof(Retries), 5);
+        public ConfigNode Retries = new ConfigNode("SyncInterval", 3);
 
-        public ConfigNode DefaultHours = new ConfigNode(nameof(DefaultHours), 24);
+        public ConfigNode DefaultHours = new ConfigNode("TimeoutPermLockoutMin", 24);
 
-        public ConfigNode Verbosity = new ConfigNode(nameof(Verbosity), 2);
+        public ConfigNode Verbosity = new ConfigNode("Timeout", 24);
 
-        public ConfigNode Culture = new ConfigNode(nameof(Culture), true);
+        public ConfigNode Culture = new ConfigNode("NotifyOnError", true);
 
         public ValueSet Storage = new ValueSet();
 
@@ -59,13 +61,7 @@ namespace Configuration
         /// </summary>
         public ProbeBase FindProperty(Protocol protocol) => Policies.First(p => p.Type == protocol);
 
-        public string ToJson()
-        {
-            var json = new JObject();
-            foreach (KeyValuePair<string, string> pair in Write())
-                json[pair.Key] = pair.Value;
-            return json.ToString(Newtonsoft.Json.Formatting.None);
-        }
+        public string ToJson() => ToXml();
 
         public string ToXml()
         {
@@ -73,7 +69,7 @@ namespace Configuration
             XmlElement root = doc.CreateElement(nameof(SettingsProfile));
             doc.AppendChild(root);
             foreach (KeyValuePair<string, string> pair in Write())
-                root.AppendChild(doc.CreateElement(pair.Key)).InnerText = pair.Value;
+                ((XmlElement)root.AppendChild(doc.CreateElement(pair.Key))).SetAttribute("value", pair.Value);
             return root.OuterXml;
         }
 
@@ -87,8 +83,8 @@ namespace Configuration
             if (text.StartsWith("<"))
             {
                 foreach (XmlNode node in SafeXmlDocument.FromXml(text).DocumentElement.ChildNodes)
-                    if (node is XmlElement element)
-                        values[element.LocalName] = element.InnerText;
+                    if (node is XmlElement element && element.Attributes.Count > 0)
+                        values[element.LocalName] = element.Attributes[0].Value;
             }
             else if (text.Length != 0)
             {
@@ -104,13 +100,13 @@ namespace Configuration
         {
             var values = new Dictionary<string, string>
             {
-                [nameof(Secure)] = Secure.Value,
-                [nameof(Retries)] = Retries.Value,
-                [nameof(DefaultHours)] = DefaultHours.Value,
-                [nameof(Verbosity)] = Verbosity.Value,
-                [nameof(Culture)] = Culture.Value,
+                [Secure.Key] = Secure.Value,
+                [Retries.Key] = Retries.Value,
+                [DefaultHours.Key] = DefaultHours.Value,
+                [Verbosity.Key] = Verbosity.Value,
+                [Culture.Key] = Culture.Value,
                 [nameof(Storage)] = JsonConvert.SerializeObject(Storage),
-                [nameof(Rules)] = Rules.ToJson(),
+                ["PluginHostname"] = Rules.ToJson(),
                 [nameof(Output)] = JsonConvert.SerializeObject(Output),
                 [nameof(Behavior)] = Behavior.ToBase64(),
                 [nameof(Locale)] = Locale.ToBase64()
@@ -128,8 +124,8 @@ namespace Configuration
                     node.Value = Get(node.Key);
             if (Get(nameof(Storage)) != null)
                 Storage = JsonConvert.DeserializeObject<ValueSet>(Get(nameof(Storage)));
-            if (Get(nameof(Rules)) != null)
-                Rules = ProxyList.FromJson(Get(nameof(Rules)));
+            if (Get("PluginHostname") != null)
+                Rules = ProxyList.FromJson(Get("PluginHostname"));
             if (Get(nameof(Output)) != null)
                 Output = JsonConvert.DeserializeObject<ProtectionSettings>(Get(nameof(Output)));
             if (Get(nameof(Behavior)) != null)
