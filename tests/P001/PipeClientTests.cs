@@ -37,6 +37,78 @@ namespace Tests.P001
             }
         }
 
+        // Connects the hub to the service started in this process, as the service's own process.
+        private static string Connect()
+        {
+            TestEnvironment.StartService();
+            string dir = Scm.NewStateDirectory();
+            Scm.Install(dir, "service.exe", Process.GetCurrentProcess().Id, ServiceName);
+            MessageHub.StartPoller();
+            Assert.True(SpinWait.SpinUntil(() => MessageHub.IsRunning, 10000));
+            return dir;
+        }
+
+        [Fact]
+        public void UnblockFromTheGridLiftsTheBlock()
+        {
+            string dir = Connect();
+            Block("198.51.100.92");
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked("198.51.100.92")));
+            // The grid's rows come from the blocked list (65); unblocking sends their entries (68).
+            BlockEventArgs list = null;
+            var answered = new ManualResetEventSlim();
+            EventHandler<BlockEventArgs> onList = (s, e) => { list = e; answered.Set(); };
+            MessageHub.Login += onList;
+            MessageHub.SendClose();
+            Assert.True(answered.Wait(10000));
+            MessageHub.Login -= onList;
+            MessageHub.SendEntries(list.Entries.Where(x => x.Target.Host.ToString() == "198.51.100.92").ToArray());
+            Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked("198.51.100.92")));
+            Scm.Remove(dir);
+        }
+
+        [Fact]
+        public void EventLogWindowBlockListAddsTheAddressesToTheBlacklist()
+        {
+            string dir = Connect();
+            // As EventLogWindow sends the addresses of its block dialog (the id's format is a hidden
+            // string, so the id is formatted here), then the blacklist as its editor reads it (96).
+            MessageHub.SendFrame(new SyncMessage { RequestId = Guid.NewGuid().ToString(), Hosts = new[] { new HostEntry("203.0.113.7", null), new HostEntry("203.0.113.8", null) } });
+            HostListMessage blacklist = null;
+            var answered = new ManualResetEventSlim();
+            EventHandler<HostListMessage> onList = (s, e) => { blacklist = e; answered.Set(); };
+            MessageHub.Fetch += onList;
+            MessageHub.SendFlush();
+            Assert.True(answered.Wait(10000));
+            MessageHub.Fetch -= onList;
+            Assert.Equal(2, blacklist.Hosts.Count(x => x.Range.ToString() == "203.0.113.7" || x.Range.ToString() == "203.0.113.8"));
+            Scm.Remove(dir);
+        }
+
+        [Fact]
+        public void ErrorReplyReachesThePayloadParserAsTheServiceError()
+        {
+            string dir = Connect();
+            var client = new PipeClient();
+            byte[] reply = null;
+            var answered = new ManualResetEventSlim();
+            // Pushes (the log, 210) are passed over; the error reply is code 1.
+            client.MessageReceived += data => { if (data[0] == 1) { reply = data; answered.Set(); } };
+            client.Connect(BinaryFraming.Header);
+            // A code the service does not know.
+            client.Send(BinaryFraming.EncodeWithPrefix(250, null));
+            Assert.True(answered.Wait(10000));
+            client.Disconnect();
+            Assert.True(BinaryFraming.TryDecodePrefix(reply, out _, out string body));
+            Assert.StartsWith("250", body);
+            // MessageHub splits the request code from the error at ':', the service at its hidden
+            // separator, so the error is taken from where its JSON begins.
+            Payload error = Payload.Parse(body.Substring(body.IndexOf('{')));
+            Assert.Equal(EventCode.EventCode00, error.di);
+            Assert.Equal(StringTable.bj(19753), ErrorText.GetMessage(error));
+            Scm.Remove(dir);
+        }
+
         [Fact]
         public void HubGetsTheStatusBlockedListAndPushesFromTheService()
         {
@@ -64,6 +136,8 @@ namespace Tests.P001
             MessageHub.Flushed += (s, e) => pushed.Set();
 
             MessageHub.StartPoller();
+            // The hub is shared by the tests of this class; a connection left by another is closed.
+            MessageHub.Shutdown();
             Thread.Sleep(1500);
             Assert.False(MessageHub.IsRunning);
 
