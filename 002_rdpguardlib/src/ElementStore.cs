@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
@@ -157,8 +158,8 @@ static class ElementStore
             // ルールコレクション未初期化
             if (loaded == null)
             {
-                // 設定値からXMLを取得
-                string xml = SecureFileOps.ReadText(StringTable.Get(2444), false);
+                // 設定値からXMLを取得; a new settings folder has no store file yet, so the store starts empty
+                string xml = File.Exists(Path.Combine(SecureFileOps.AppDataRoot, StringTable.Get(2444))) ? SecureFileOps.ReadText(StringTable.Get(2444), false) : ToXml(Array.Empty<SettingsEntry>());
                 // 取得プロセスに進捗を報告
                 if (res != null) res.Stage = 1;
                 // XMLをデシリアライズ
