@@ -55,11 +55,11 @@ internal static class SubscriptionHooks
             BlockMonitorService.Instance.Removed += new EventHandler<PayloadEnvelope>(SubscriptionHooks.HandleRemoved);
             BlockMonitorService.Instance.Updated += new EventHandler<PayloadEnvelope>(delegate (object sender, PayloadEnvelope e)
             {
-                // Updated and Rechecked share one path; Rechecked passes force as true to the
-                // paged triggers.
+                // Updated and DirectUpdated (alerts of direct sources) share one path;
+                // DirectUpdated passes force as true to the paged triggers.
                 PageStore.Save(e, false);
             });
-            BlockMonitorService.Instance.Rechecked += new EventHandler<PayloadEnvelope>(delegate (object sender, PayloadEnvelope e)
+            BlockMonitorService.Instance.DirectUpdated += new EventHandler<PayloadEnvelope>(delegate (object sender, PayloadEnvelope e)
             {
                 PageStore.Save(e, true);
             });
