@@ -11,8 +11,9 @@ using System.Runtime.InteropServices;
 /// {"&lt;name&gt;": [success, failure]}.
 /// </summary>
 [JsonConverter(typeof(AuditPolicy.AuditPolicyConverter))]
-internal sealed class AuditPolicy
+internal sealed partial class AuditPolicy
 {
+#if !HOST_STANDINS
 	[DllImport("advapi32.dll", EntryPoint = "AuditQuerySystemPolicy", SetLastError = true)]
 	[return: MarshalAs(UnmanagedType.U1)]
 	private static extern bool QuerySystemPolicy(ref Guid guid, uint PolicyCount, out IntPtr pAuditPolicy);
@@ -23,6 +24,7 @@ internal sealed class AuditPolicy
 
 	[DllImport("advapi32.dll", EntryPoint = "AuditFree")]
 	private static extern void FreeBuffer(IntPtr pBuffer);
+#endif
 
 	/// <summary>
 	/// Throws Win32Exception if the native query fails.

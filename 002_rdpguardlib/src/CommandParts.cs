@@ -215,13 +215,57 @@ sealed partial class ItemDescriptor
 }
 
 /// <summary>
-/// Enables the audit privilege for this process before the audit policy is read or set. Without an
-/// audit subsystem here there is no privilege to enable.
+/// Enables the audit privilege (SeSecurityPrivilege) in this process's token before the audit policy
+/// is read or set; throws Win32Exception when the token does not hold it.
 /// </summary>
-internal static class da
+internal static partial class da
 {
+#if !HOST_STANDINS
+    [System.Runtime.InteropServices.DllImport("kernel32.dll")]
+    private static extern IntPtr GetCurrentProcess();
+
+    [System.Runtime.InteropServices.DllImport("kernel32.dll", SetLastError = true)]
+    private static extern bool CloseHandle(IntPtr handle);
+
+    [System.Runtime.InteropServices.DllImport("advapi32.dll", SetLastError = true)]
+    private static extern bool OpenProcessToken(IntPtr process, uint access, out IntPtr token);
+
+    [System.Runtime.InteropServices.DllImport("advapi32.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode, SetLastError = true)]
+    private static extern bool LookupPrivilegeValue(string system, string name, out long luid);
+
+    [System.Runtime.InteropServices.DllImport("advapi32.dll", SetLastError = true)]
+    private static extern bool AdjustTokenPrivileges(IntPtr token, bool disableAll, ref TokenPrivilege state, int length, IntPtr previous, IntPtr returnLength);
+#endif
+
+    /// <summary>
+    /// TOKEN_PRIVILEGES with one entry.
+    /// </summary>
+    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 4)]
+    private struct TokenPrivilege
+    {
+        public int Count;
+        public long Luid;
+        public int Attributes;
+    }
+
     public static void a()
     {
+        // TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY
+        if (!OpenProcessToken(GetCurrentProcess(), 0x28, out IntPtr token))
+            throw new System.ComponentModel.Win32Exception(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
+        try
+        {
+            // SE_PRIVILEGE_ENABLED; a token without the privilege leaves ERROR_NOT_ALL_ASSIGNED (1300).
+            var state = new TokenPrivilege { Count = 1, Attributes = 2 };
+            if (!LookupPrivilegeValue(null, "SeSecurityPrivilege", out state.Luid) ||
+                !AdjustTokenPrivileges(token, false, ref state, 0, IntPtr.Zero, IntPtr.Zero) ||
+                System.Runtime.InteropServices.Marshal.GetLastWin32Error() == 1300)
+                throw new System.ComponentModel.Win32Exception(System.Runtime.InteropServices.Marshal.GetLastWin32Error());
+        }
+        finally
+        {
+            CloseHandle(token);
+        }
     }
 }
 

@@ -1,6 +1,7 @@
 // The few libc calls the kernel32/advapi32 stand-ins (NativeFileOps.cs, NativeService.cs) are built
 // on: lstat, readlink, chmod, chown, rename. Errors are left in errno (SetLastError), so
-// Marshal.GetLastWin32Error reads them as the Windows callers expect.
+// Marshal.GetLastWin32Error reads them as the Windows callers expect; SetLastError leaves a Windows
+// error code there the same way (AuditPolicyNative.cs).
 #if HOST_STANDINS
 using System;
 using System.Runtime.InteropServices;
@@ -38,6 +39,22 @@ internal static class NativeLibc
 
     [DllImport("libc", EntryPoint = "rename", SetLastError = true)]
     public static extern int Rename(string oldPath, string newPath);
+
+    [DllImport("libc", EntryPoint = "__errno_location")]
+    private static extern IntPtr errno_location();
+
+    [DllImport("libc", EntryPoint = "getpid", SetLastError = true)]
+    private static extern int getpid();
+
+    /// <summary>
+    /// Leaves a Windows error code for Marshal.GetLastWin32Error: errno is set, then a call that
+    /// never changes errno is made with SetLastError, which records it.
+    /// </summary>
+    public static void SetLastError(int code)
+    {
+        Marshal.WriteInt32(errno_location(), code);
+        getpid();
+    }
 
     /// <summary>
     /// struct stat as Linux lays it out on x86-64 and on the generic (arm64) ABI.

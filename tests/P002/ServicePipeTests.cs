@@ -213,6 +213,21 @@ namespace Tests.P002
         }
 
         [Fact]
+        public void AuditPolicyIsEnforcedAndReadBack()
+        {
+            var before = AuditPolicy.Query();
+            Assert.False(before.SuccessAuditing || before.FailureAuditing);
+            using (var client = new Client())
+            {
+                // 36 has no reply; the next request on the same connection is answered after it.
+                client.Send(36);
+                Assert.Equal(81, client.Send(80).Next(81).Key);
+            }
+            var after = AuditPolicy.Query();
+            Assert.True(after.SuccessAuditing && after.FailureAuditing);
+        }
+
+        [Fact]
         public void SettingsAnswerAnErrorUnderTheStringTableStandIn()
         {
             // ServiceSettings2.ToXml re-reads its own XML, whose element names are hidden strings;
