@@ -126,22 +126,17 @@ internal sealed partial class ProfileInfo
 }
 
 /// <summary>
-/// Which SIP events raise alerts.
+/// The tracker's seven flags, in their order, as the session events whose alerts they switch on.
 /// </summary>
-internal sealed class SipTriggers
+internal sealed partial class FeatureFlags
 {
-    public bool Started;
-    public bool Stopped;
-    public bool MessageReceived;
-    public bool MessageSent;
-    public bool Ringing;
-    public bool Answered;
-    public bool Hangup;
-}
-
-internal sealed partial class TrackerSettings
-{
-    public SipTriggers Triggers = new SipTriggers();
+    public bool Started => ShowHeader;
+    public bool Stopped => ShowAuthor;
+    public bool MessageReceived => ShowDates;
+    public bool MessageSent => ShowSizes;
+    public bool Ringing => ShowCounts;
+    public bool Answered => ShowNotes;
+    public bool Hangup => ShowLinks;
 }
 
 public partial class Alert

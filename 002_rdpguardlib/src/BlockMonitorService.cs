@@ -208,7 +208,7 @@ internal sealed class BlockMonitorService : ActiveMonitorBase
     private ActiveMonitorBase BuildSipSession()
     {
         var session = SipSessionBase.Create(ServiceSettings2.Instance.Target);
-        var triggers = ServiceSettings2.Instance.Target.Triggers;
+        var triggers = ServiceSettings2.Instance.Target.Payload;
 
         if (triggers.Started)
         {

@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 
 // The parts of the mail, FTP, SIP and syslog workers that are missing from the tree: the events the
-// monitors listen to, the rules the workers raise and the per-session state they keep. Every rule
-// is raised through RaiseAlert, which also raises the worker's general event.
+// monitors listen to, the rules the workers raise and the per-session state they keep. A rule raised
+// through RaiseAlert goes to its own event and to the event that carries all of them, which only
+// the provider collectors (Events.cs) listen to.
 
 internal sealed partial class CommandWatcher
 {
@@ -59,8 +60,8 @@ internal sealed partial class SignatureScanner
     private string[] SecondaryMarkers;
 
     /// <summary>
-    /// bbn any alert; w session started, bbq stopped, bbr message sent, bj ringing, bbs message
-    /// received, bk answered, bl hang-up; bbo carries all of them.
+    /// bbn the three extra rules; w session started, bbq stopped, bbr message sent, bj ringing, bbs
+    /// message received, bk answered, bl hang-up; bbo carries all of them.
     /// </summary>
     internal EventHandler<PayloadEnvelope> bbn;
 
@@ -103,20 +104,16 @@ internal sealed partial class SignatureScanner
     private void RaiseAlert(EventHandler<PayloadEnvelope> rule, Alert alert)
     {
         RaiseOne(rule, alert);
-        if (rule != bbn)
-        {
-            RaiseOne(bbn, alert);
-        }
         RaiseOne(bbo, alert);
     }
 }
 
 internal sealed partial class EventLogMonitor2
 {
-    private readonly SessionTable sessions = new SessionTable();
-
     /// <summary>
-    /// awp failed logon, awq any alert, awr and aws the other two kinds; Detected is awp, Sent aws.
+    /// One event per check of Run, which raises a record under its first match: awp the first
+    /// keyword (and the event log's warnings), aws the second, awq the third, awr the keyword pairs.
+    /// Detected is awp, Sent aws.
     /// </summary>
     internal EventHandler<PayloadEnvelope> awp;
 
@@ -139,16 +136,6 @@ internal sealed partial class EventLogMonitor2
     }
 
     private bool bc;
-
-    /// <summary>
-    /// Remembers the user of a session.
-    /// </summary>
-    private void e(string session, string user) => sessions.SetUser(session, user);
-
-    /// <summary>
-    /// The user remembered for a session.
-    /// </summary>
-    private string f(string session) => sessions.GetUser(session);
 }
 
 internal sealed partial class ScanWorker
@@ -156,7 +143,8 @@ internal sealed partial class ScanWorker
     private ConfigReader bda;
 
     /// <summary>
-    /// bcw carries every alert; bcv, bcx, bcy, bcz the single kinds.
+    /// One event per check of Execute: bcv standard request, bcw user-list request, bcx message with
+    /// an address, bcy session event, bcz session user.
     /// </summary>
     internal EventHandler<PayloadEnvelope> bcv;
 
@@ -300,8 +288,8 @@ internal sealed class EventSourceSix : MissingWorker
 }
 
 /// <summary>
-/// Traffic relays of five tracker kinds (a, e, f, h, i) whose classes are not in the tree: starting
-/// one fails with a message saying so.
+/// Relays of the two tracker kinds (h, i) whose classes are not in the tree: starting one fails
+/// with a message saying so.
 /// </summary>
 internal abstract class MissingRelay : SipSessionBase
 {
@@ -312,27 +300,6 @@ internal abstract class MissingRelay : SipSessionBase
     protected override void Activate()
     {
         throw new NotSupportedException(GetType().Name + ": this monitor is not part of the source tree");
-    }
-}
-
-internal sealed class ke : MissingRelay
-{
-    internal ke(TrackerSettings settings) : base(settings)
-    {
-    }
-}
-
-internal sealed class ki : MissingRelay
-{
-    internal ki(TrackerSettings settings) : base(settings)
-    {
-    }
-}
-
-internal sealed class kj : MissingRelay
-{
-    internal kj(TrackerSettings settings) : base(settings)
-    {
     }
 }
 
@@ -387,21 +354,22 @@ internal partial class MessageParser
 internal partial class EventBinder
 {
     /// <summary>
-    /// The MessageParser events this part passes on, one per kind.
+    /// The eight MessageParser events this relay passes on are the session's eight events, in the
+    /// order ChannelSubscriber passes on the scanner's.
     /// </summary>
-    internal EventHandler<PayloadEnvelope> UnknownUserEvent;
+    private EventHandler<PayloadEnvelope> UnknownUserEvent => Updated;
 
-    internal EventHandler<PayloadEnvelope> LoginFailedEvent;
+    private EventHandler<PayloadEnvelope> LoginFailedEvent => Started;
 
-    internal EventHandler<PayloadEnvelope> AccountDisabledEvent;
+    private EventHandler<PayloadEnvelope> AccountDisabledEvent => Stopped;
 
-    internal EventHandler<PayloadEnvelope> HostRejectedEvent;
+    private EventHandler<PayloadEnvelope> HostRejectedEvent => MessageSent;
 
-    internal EventHandler<PayloadEnvelope> AccessDeniedEvent;
+    private EventHandler<PayloadEnvelope> AccessDeniedEvent => Ringing;
 
-    internal EventHandler<PayloadEnvelope> ClientRejectedEvent;
+    private EventHandler<PayloadEnvelope> ClientRejectedEvent => MessageReceived;
 
-    internal EventHandler<PayloadEnvelope> ConnectFailedEvent;
+    private EventHandler<PayloadEnvelope> ConnectFailedEvent => Answered;
 
-    internal EventHandler<PayloadEnvelope> SessionAbortedEvent;
+    private EventHandler<PayloadEnvelope> SessionAbortedEvent => Hangup;
 }

@@ -1,6 +1,6 @@
 internal partial class EventBinder : ModuleBase
 {
-	internal EventBinder(SettingsBase context)
+	internal EventBinder(TrackerSettings context)
 		: base(context)
 	{
 	}

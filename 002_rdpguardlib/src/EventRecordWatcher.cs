@@ -49,7 +49,7 @@ internal sealed class EventRecordWatcher : ConfigWorkerBase
 		}
 		catch (Exception eventProcessingException)
 		{
-			Logger.Error(String.Format(StringTable.Get(65527), ((StartableBase)this).DisplayName, eventProcessingException));
+			Logger.Error(String.Format(StringTable.Get(65527), DisplayName, eventProcessingException));
 			Diagnostics2.Current.Report(eventProcessingException, null);
 		}
 	}

@@ -5,7 +5,7 @@ using System.Text;
 /// Seven display switches, all on by default; ToSummary formats one line per switch, each from its
 /// own StringTable format.
 /// </summary>
-internal sealed class FeatureFlags
+internal sealed partial class FeatureFlags
 {
     public bool ShowHeader = true;
     public bool ShowAuthor = true;

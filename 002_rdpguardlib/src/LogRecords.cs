@@ -75,6 +75,11 @@ internal sealed class RecordReader
     public string Level => Get(Category3.j);
 
     public string Owner => Get(Category3.m);
+
+    /// <summary>
+    /// The reply code the line logs (ItemOptions.Names lists the failed ones).
+    /// </summary>
+    public string Reference => Get(Category3.n);
 }
 
 /// <summary>

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-// Engines that BlockMonitorService builds but whose classes are not in the source tree. What they
+// Engines that BlockMonitorService builds but whose classes are not in the source tree: ThresholdMonitor
+// (slot 4), KeymapMonitorFactory (slot 6), CounterMonitor (slot 10), ScopeMonitor (slot 12). What they
 // watch cannot be worked out from the code that calls them, so each one, when its settings enable it,
-// fails to start with a message saying so; BuildEngine logs that and starts the others.
+// fails to start with a message naming it; the start's error line carries that message and the
+// other engines start.
 
 internal abstract class MissingMonitor : ActiveMonitorBase
 {
@@ -33,19 +35,9 @@ internal sealed class MissingEngine : MissingMonitor
     protected override string MissingName => name;
 }
 
-internal static class ItemMonitorFactory
-{
-    public static ActiveMonitorBase Create(ItemOptions settings) => new MissingEngine(settings, nameof(ItemMonitorFactory));
-}
-
 internal static class KeymapMonitorFactory
 {
     public static ActiveMonitorBase Create(KeymapSnapshot settings) => new MissingEngine(settings, nameof(KeymapMonitorFactory));
-}
-
-internal static class ConfigWorkerBase
-{
-    public static ActiveMonitorBase Create(ScanSettings settings) => new MissingEngine(settings, nameof(ConfigWorkerBase));
 }
 
 internal sealed class ThresholdMonitor : MissingMonitor

@@ -33,7 +33,9 @@ internal abstract class StartableBase
         }
         catch (Exception ex)
         {
-            Logger.Error(string.Format(StringTable.Get(51577), DisplayName, ex));
+            // The message is appended because the format's placeholder drops its arguments here;
+            // a part whose class is missing names itself in it.
+            Logger.Error(string.Format(StringTable.Get(51577), DisplayName, ex) + " " + ex.Message);
         }
     }
 }
@@ -148,10 +150,28 @@ internal abstract class WorkerBase : ActiveMonitorBase
     protected override string DisplayName => Name ?? Title ?? ServiceName ?? base.DisplayName;
 
     /// <summary>
-    /// Addresses reported by this worker, so that a repeat from a log file is not counted twice in
-    /// the same second.
+    /// Attempts reported by this worker (second, address and user), so that the same attempt read
+    /// again, from another log or another read of the same line, is not counted twice.
     /// </summary>
     protected readonly HashSet<string> KnownIps = new HashSet<string>();
+
+    private readonly SessionTable sessions = new SessionTable();
+
+    protected SettingsBase Settings => Host;
+
+    /// <summary>
+    /// Remembers the user a log names for a session, for the session's later lines.
+    /// </summary>
+    protected void e(string session, string user) => sessions.SetUser(session, user);
+
+    protected void ReportEvent(string session, string user) => e(session, user);
+
+    /// <summary>
+    /// The user remembered for a session.
+    /// </summary>
+    protected string f(string session) => sessions.GetUser(session);
+
+    protected string ResolveUserName(string session) => f(session);
 
     private static readonly Dictionary<Type, WorkerBase> Shared = new Dictionary<Type, WorkerBase>();
 
@@ -230,6 +250,10 @@ internal abstract class WorkerBase : ActiveMonitorBase
     {
     }
 
+    /// <summary>
+    /// Sends a failed attempt once: the same address and user seen again within the same or the next
+    /// second is the same attempt.
+    /// </summary>
     protected void OnFailedLoginAttempt(HashSet<string> known, Alert attempt)
     {
         if (attempt?.Address == null || !attempt.Address.IsReversed)
@@ -237,6 +261,17 @@ internal abstract class WorkerBase : ActiveMonitorBase
             return;
         }
         attempt.Time = DateTime.Now;
+        var second = attempt.Time.Ticks / TimeSpan.TicksPerSecond;
+        var key = "|" + attempt.Address.Format() + "|" + attempt.UserName;
+        lock (known)
+        {
+            known.RemoveWhere(x => long.Parse(x.Substring(0, x.IndexOf('|'))) < second - 1);
+            if (known.Contains(second + key) || known.Contains(second - 1 + key))
+            {
+                return;
+            }
+            known.Add(second + key);
+        }
         Dispatch(Updated, new PayloadEnvelope(new[] { attempt }));
     }
 }

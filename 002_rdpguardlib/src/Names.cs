@@ -220,13 +220,9 @@ internal static class ProxyFactory
 }
 
 /// <summary>
-/// Version-1 stored secrets. The version-1 algorithm is not in the source tree, so such a secret
-/// cannot be read.
+/// Version-1 stored secrets: 004's PasswordCipher, whose file this assembly builds too.
 /// </summary>
 internal static class StringCipher
 {
-    public static string Decrypt(string input, string key)
-    {
-        throw new NotSupportedException("Version-1 encrypted values cannot be read: the cipher is not part of the source tree");
-    }
+    public static string Decrypt(string input, string key) => PasswordCipher.Decrypt(input, key);
 }

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
-// Settings of four engines whose classes are missing from the tree. They hold the common engine
-// fields of SettingsBase (enabled, ports, hosts, mode) and nothing of their own.
+// Settings of four engines (slots 3, 4, 6, 9). They hold the common engine fields of SettingsBase
+// (enabled, ports, hosts, mode) and at most a flag and a text of their own.
 
 /// <summary>
 /// Settings with no fields of their own.
@@ -42,6 +42,12 @@ internal abstract class FlagTextSettings : SettingsBase
 
 internal sealed class ItemOptions : PlainSettings
 {
+    /// <summary>
+    /// The FTP reply that refuses a login (530, not logged in): its workers count a logged reply with
+    /// this code as a failed login.
+    /// </summary>
+    public static readonly string[] Names = { "530" };
+
     public override int TypeIndex => 3;
 }
 

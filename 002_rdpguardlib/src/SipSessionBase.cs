@@ -69,7 +69,7 @@ abstract class SipSessionBase : ActiveMonitorBase
     switch (settings.Kind4)
     {
       case ProfileClass.a:
-        return new ke(settings);
+        return new EventBinder(settings);
       case ProfileClass.b:
         return new ChannelSubscriber(settings);
       case ProfileClass.c:
@@ -77,9 +77,9 @@ abstract class SipSessionBase : ActiveMonitorBase
       case ProfileClass.d:
         return new ProfileEventRelay(settings);
       case ProfileClass.e:
-        return new ki(settings);
+        return new CacheRelaySession(settings);
       case ProfileClass.f:
-        return new kj(settings);
+        return new UpdatesPollerSession(settings);
       case ProfileClass.g:
         return new SessionEventRelay(settings);
       case ProfileClass.h:

@@ -82,12 +82,12 @@ internal interface IEventRouter
 }
 
 /// <summary>
-/// A part that listens to one shared worker (EventBinder): on start it attaches its handlers in
-/// SubscribeEvents, and they route the worker's events to its own.
+/// A tracker relay that listens to one shared worker (EventBinder): on start it attaches its handlers
+/// in SubscribeEvents, and they route the worker's events to the session's.
 /// </summary>
-internal abstract class ModuleBase : ActiveMonitorBase, IEventRouter
+internal abstract class ModuleBase : SipSessionBase, IEventRouter
 {
-    protected ModuleBase(SettingsBase context) : base(context)
+    protected ModuleBase(TrackerSettings context) : base(context)
     {
     }
 
@@ -99,7 +99,7 @@ internal abstract class ModuleBase : ActiveMonitorBase, IEventRouter
 
     protected abstract void SubscribeEvents();
 
-    protected override void Activate() => SubscribeEvents();
+    protected override void Start() => SubscribeEvents();
 
     void IEventRouter.Route(EventHandler<PayloadEnvelope> handler, PayloadEnvelope args) => Dispatch(handler, args);
 }

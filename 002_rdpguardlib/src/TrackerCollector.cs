@@ -1,23 +1,20 @@
 /// <summary>
-/// A traffic monitor built from a packet source (Collector): it starts the source and passes on the
-/// alerts the source reports.
+/// The name under which the SMTP traffic collectors derive from ProviderSession: Collector is its
+/// packet source and Title its name; the source's records with a known reply raise the alerts.
 /// </summary>
-internal abstract class TrackerCollector : SipSessionBase
+internal abstract class TrackerCollector : ProviderSession
 {
-    protected Provider Collector;
-
     protected TrackerCollector(TrackerSettings settings) : base(settings)
     {
+    }
+
+    protected Provider Collector
+    {
+        get { return Source; }
+        set { Source = value; }
     }
 
     protected abstract string Title { get; }
 
     protected override string DisplayName => Title;
-
-    protected override void Activate()
-    {
-        Collector.Updated = (sender, e) => Dispatch(Updated, e);
-        Collector.Removed = (sender, e) => Dispatch(Removed, e);
-        Collector.Start2();
-    }
 }

@@ -56,9 +56,9 @@ internal sealed class WarningEventMonitor : ActiveMonitorBase
         num = 0;
       if (num == 0)
         return false;
-      gc gcVar = new gc(record);
-      alert = gcVar.h;
-      // The gc parse decides success, and its alert is passed out even when success is false.
-      return gcVar.g;
+      RecordBase gcVar = new RecordBase(record);
+      alert = gcVar.Details;
+      // The RecordBase parse decides success, and its alert is passed out even when success is false.
+      return gcVar.IsEnabled;
     }
 }
