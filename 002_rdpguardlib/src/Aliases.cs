@@ -130,13 +130,13 @@ internal sealed partial class ProfileInfo
 /// </summary>
 internal sealed partial class FeatureFlags
 {
-    public bool Started => ShowHeader;
-    public bool Stopped => ShowAuthor;
-    public bool MessageReceived => ShowDates;
-    public bool MessageSent => ShowSizes;
-    public bool Ringing => ShowCounts;
-    public bool Answered => ShowNotes;
-    public bool Hangup => ShowLinks;
+    [Newtonsoft.Json.JsonIgnore] public bool Started => ShowHeader;
+    [Newtonsoft.Json.JsonIgnore] public bool Stopped => ShowAuthor;
+    [Newtonsoft.Json.JsonIgnore] public bool MessageReceived => ShowDates;
+    [Newtonsoft.Json.JsonIgnore] public bool MessageSent => ShowSizes;
+    [Newtonsoft.Json.JsonIgnore] public bool Ringing => ShowCounts;
+    [Newtonsoft.Json.JsonIgnore] public bool Answered => ShowNotes;
+    [Newtonsoft.Json.JsonIgnore] public bool Hangup => ShowLinks;
 }
 
 public partial class Alert

@@ -1,5 +1,8 @@
+extern alias library;
+
 using System;
 using System.Collections.Generic;
+using System.IO;
 using EventLogStandIn = System.Diagnostics.Eventing.Reader.EventLogStandIn;
 using System.Linq;
 using System.Net;
@@ -84,6 +87,70 @@ namespace Tests.P002
             {
                 FileWatcher.Instance.IsWatching = true;
             }
+        }
+
+        /// <summary>
+        /// An FTP reply log with its header (columns date, time, client address, user, reply) as the
+        /// slot-3 worker reads it; the column names are the service's hidden strings.
+        /// </summary>
+        private static string FtpLog(string address, params string[] users)
+        {
+            return StringTable.bj(1513) + " " + string.Join(" ", new[] { 977, 908, 804, 863, 905 }.Select(StringTable.bj)) + "\n" +
+                   string.Concat(users.Select(u => DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss") + " " + address + " " + u + " 530\n"));
+        }
+
+        private static void AppendFtpLog(string folder, string text) => File.AppendAllText(Path.Combine(folder, StringTable.bj(60070)), text);
+
+        [Fact]
+        public void FtpLoginRefusalsPastThresholdReachTheBlockDecision()
+        {
+            TestEnvironment.StartService();
+            const string address = "192.0.2.150";
+            AppendFtpLog(TestEnvironment.FtpLogs, FtpLog(address, "u1", "u2", "u3"));
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)));
+        }
+
+        [Fact]
+        public void TheSameAttemptInTwoLogFoldersCountsOnce()
+        {
+            TestEnvironment.StartService();
+            const string address = "192.0.2.151";
+            var log = FtpLog(address, "u1", "u2");
+            AppendFtpLog(TestEnvironment.FtpLogs, log);
+            AppendFtpLog(TestEnvironment.FtpLogs2, log);
+            Thread.Sleep(2500);
+            Assert.False(TestEnvironment.IsBlocked(address));
+
+            AppendFtpLog(TestEnvironment.FtpLogs, FtpLog(address, "u3"));
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)));
+        }
+
+        [Fact]
+        public void FailedLogonLinesOfTheSlot8LogPastThresholdReachTheBlockDecision()
+        {
+            TestEnvironment.StartService();
+            // The worker follows the log from the end it found at its first read.
+            Thread.Sleep(1500);
+            const string address = "192.0.2.160";
+            File.AppendAllText(TestEnvironment.ScanLog, string.Concat(Enumerable.Range(1, 3).Select(i => "2024-05-01 10:00:0" + i + " Logon failed for user admin from " + address + "\n")));
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)));
+        }
+
+        [Fact]
+        public void MailLogRelayPastThresholdReachesTheBlockDecision()
+        {
+            TestEnvironment.StartService();
+            Thread.Sleep(1500);
+            const string address = "192.0.2.170";
+            File.AppendAllText(TestEnvironment.MailLog, string.Concat(Enumerable.Repeat(StringTable.Get(8651) + " " + address + "\n", 3)));
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)));
+        }
+
+        [Fact]
+        public void VersionOneStoredPasswordDecrypts()
+        {
+            var stored = library::CipherDispatcher.Encrypt("pass wörd 123", "key-one", 1);
+            Assert.Equal("pass wörd 123", CipherDispatcher.Decrypt(stored, "key-one", 1));
         }
 
         [Fact]

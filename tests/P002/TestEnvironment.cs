@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using Newtonsoft.Json.Linq;
 using System.Threading;
 using Xunit;
 
@@ -45,11 +47,48 @@ namespace Tests.P002
                 {
                     // The tests begin behind the licence check: without a licence protection is off.
                     FileWatcher.Instance.IsWatching = true;
+                    EnableLogEngines();
                     var service = new ProtectionService();
                     typeof(ProtectionService).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
                     started = true;
                 }
             }
+        }
+
+        /// <summary>
+        /// Log folders and files of the engines the tests feed: FTP replies (slot 3, two folders), the
+        /// slot-8 log and a mail log (slot 5, kind a).
+        /// </summary>
+        public static readonly string FtpLogs = Path.Combine(Root, "ftp1"), FtpLogs2 = Path.Combine(Root, "ftp2"),
+            ScanLog = Path.Combine(Root, "scan.log"), MailLog = Path.Combine(Root, "mail.log");
+
+        /// <summary>
+        /// A run can't enable these engines (the settings file's markup is hidden strings), so the
+        /// tests' setup does, pointing them at their log folders and files.
+        /// </summary>
+        private static void EnableLogEngines()
+        {
+            Directory.CreateDirectory(FtpLogs);
+            Directory.CreateDirectory(FtpLogs2);
+            File.WriteAllText(ScanLog, "");
+            File.WriteAllText(MailLog, "");
+            Enable(ServiceSettings2.Instance.Option2, new ItemOptions { Hosts = new[] { FtpLogs, FtpLogs2 } });
+            Enable(ServiceSettings2.Instance.Option7, new ScanSettings { Mode2 = OptionKind.windows, Hosts = new[] { ScanLog } });
+            Enable(ServiceSettings2.Instance.Option4, new TrackerSettings { Mode = ModeKind.b, Kind4 = ProfileClass.a, Hosts = new[] { MailLog } });
+        }
+
+        /// <summary>
+        /// Stores an engine's settings, enabled and with its own hosts. ConfigEntry (the settings'
+        /// format field) writes its fields under other hidden names than it reads them, so the stored
+        /// text names them as the service reads them.
+        /// </summary>
+        private static void Enable(Setting option, SettingsBase settings)
+        {
+            settings.IsEnabled = true;
+            settings.UseDefaultHosts = false;
+            var json = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(settings.Serialize())));
+            json[StringTable.Get(1723)] = new JObject { [StringTable.bj(11628)] = "", [StringTable.bj(11624)] = "", [StringTable.bj(11626)] = 0 };
+            option.Text = Convert.ToBase64String(Encoding.UTF8.GetBytes(json.ToString()));
         }
 
         /// <summary>
