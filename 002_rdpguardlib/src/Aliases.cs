@@ -126,22 +126,17 @@ internal sealed partial class ProfileInfo
 }
 
 /// <summary>
-/// Which SIP events raise alerts.
+/// The tracker's seven flags, in their order, as the session events whose alerts they switch on.
 /// </summary>
-internal sealed class SipTriggers
+internal sealed partial class FeatureFlags
 {
-    public bool Started;
-    public bool Stopped;
-    public bool MessageReceived;
-    public bool MessageSent;
-    public bool Ringing;
-    public bool Answered;
-    public bool Hangup;
-}
-
-internal sealed partial class TrackerSettings
-{
-    public SipTriggers Triggers = new SipTriggers();
+    [Newtonsoft.Json.JsonIgnore] public bool Started => ShowHeader;
+    [Newtonsoft.Json.JsonIgnore] public bool Stopped => ShowAuthor;
+    [Newtonsoft.Json.JsonIgnore] public bool MessageReceived => ShowDates;
+    [Newtonsoft.Json.JsonIgnore] public bool MessageSent => ShowSizes;
+    [Newtonsoft.Json.JsonIgnore] public bool Ringing => ShowCounts;
+    [Newtonsoft.Json.JsonIgnore] public bool Answered => ShowNotes;
+    [Newtonsoft.Json.JsonIgnore] public bool Hangup => ShowLinks;
 }
 
 public partial class Alert
