@@ -175,7 +175,7 @@ internal struct Placement : IEquatable<Placement>
     /// </summary>
     public static Placement[] FromFilter(PortFilter filter)
     {
-        if (filter == null || filter.MatchesAll)
+        if (filter == null || filter.Mode == rdpguard.lib.PortsMode.AllPorts)
         {
             return null;
         }

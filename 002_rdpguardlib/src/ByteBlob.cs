@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// Size in bytes and a pointer to the data; the pointer is not owned by this struct.
 /// </summary>
-public struct ByteBlob
+public partial struct ByteBlob
 {
     public uint Size;
 

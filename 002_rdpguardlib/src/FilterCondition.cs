@@ -4,14 +4,14 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// A condition value tagged by ValueType, which decides which union member is valid.
 /// </summary>
-public struct FilterCondition
+public partial struct FilterCondition
 {
     /// <summary>
     /// Every member sits at offset zero, so the union is pointer-sized and writing one member
     /// overwrites the others.
     /// </summary>
     [StructLayout(LayoutKind.Explicit)]
-    public struct ValueUnion
+    public partial struct ValueUnion
     {
         [FieldOffset(0)]
         public byte ByteValue;

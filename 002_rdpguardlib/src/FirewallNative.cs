@@ -4,8 +4,9 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// P/Invoke declarations for the Windows Filtering Platform user-mode client library.
 /// </summary>
-internal static class FirewallNative
+internal static partial class FirewallNative
 {
+#if !HOST_STANDINS
     /// <summary>
     /// Frees memory the engine returned through an out pointer, such as the results of the GetByKey
     /// and Enum calls.
@@ -84,4 +85,5 @@ internal static class FirewallNative
 
     [DllImport("FWPUCLNT.DLL", CharSet = CharSet.Unicode)]
     public static extern EngineStatus FwpmTransactionCommit0(IntPtr engineHandle);
+#endif
 }

@@ -146,7 +146,7 @@ namespace Tests.P002
 
             Assert.Equal(71, Reply(70, ((int)LabelKind.d).ToString(), 71).Key);
             Assert.Empty(RecordHub.Instance.Items);
-            Assert.Empty(aj.ReadAll());
+            Assert.Empty(TestEnvironment.Filters());
         }
 
         [Fact]

@@ -2,14 +2,16 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests.P002
 {
     /// <summary>
-    /// Points the service's settings folder, event-log stand-in and firewall stand-in at a fresh
-    /// temporary folder before any service type is used. All P002 tests share one collection, so they
+    /// Points the service's settings folder, event-log stand-in, firewall stand-in and capture file at
+    /// a fresh temporary folder before any service type is used. All P002 tests share one collection, so they
     /// run one after another in one process (the service keeps its state in static singletons).
     /// </summary>
     public static class TestEnvironment
@@ -22,7 +24,10 @@ namespace Tests.P002
             Environment.SetEnvironmentVariable("SERVICE_HOME", Path.Combine(Root, "home"));
             Environment.SetEnvironmentVariable("EVENTLOG_STANDIN_DIR", Path.Combine(Root, "eventlog"));
             Environment.SetEnvironmentVariable("FIREWALL_STANDIN_FILE", Path.Combine(Root, "firewall.json"));
+            Environment.SetEnvironmentVariable("CAPTURE_STANDIN_FILE", CaptureFile);
         }
+
+        public static string CaptureFile => Path.Combine(Root, "capture.pcap");
 
         private static readonly object StartLock = new object();
 
@@ -66,9 +71,61 @@ namespace Tests.P002
         }
 
         /// <summary>
-        /// True when a filter in the firewall stand-in holds the address.
+        /// True when a filter of the firewall file blocks the address (equal to or in one of its
+        /// remote addresses).
         /// </summary>
-        public static bool IsBlocked(string address) => aj.ReadAll().Any(f => f.Addresses.Any(a => a == address || a.StartsWith(address + "/")));
+        public static bool IsBlocked(string address) => Filters().Any(f => (int)f["Action"] == (int)Category.Value4097 &&
+            f["Addresses"].Any(a => IpAddressRange.Parse((string)a) == IpAddressRange.Parse(address) || IpAddressRange.Parse((string)a).Includes(IpAddressRange.Parse(address))));
+
+        public static JToken[] Filters()
+        {
+            var file = Environment.GetEnvironmentVariable("FIREWALL_STANDIN_FILE");
+            return File.Exists(file) ? JObject.Parse(File.ReadAllText(file))["Filters"].ToArray() : new JToken[0];
+        }
+
+        /// <summary>
+        /// Adds an event file to a log's folder of the event-log stand-in, as the README's example does.
+        /// </summary>
+        public static void WriteEvent(string log, string xml)
+        {
+            var folder = Path.Combine(Environment.GetEnvironmentVariable("EVENTLOG_STANDIN_DIR"), log);
+            Directory.CreateDirectory(folder);
+            var file = Path.Combine(folder, DateTime.UtcNow.Ticks.ToString("D20") + "-" + Guid.NewGuid().ToString("N"));
+            File.WriteAllText(file + ".tmp", xml);
+            File.Move(file + ".tmp", file + ".xml");
+        }
+
+        /// <summary>
+        /// Appends TCP packets from the address to the port, each with the payload, to the capture
+        /// file (a libpcap file of Ethernet frames).
+        /// </summary>
+        public static void Capture(string address, ushort port, string payload, int count)
+        {
+            using (var file = new BinaryWriter(File.Open(CaptureFile, FileMode.Append)))
+            {
+                if (file.BaseStream.Position == 0)
+                {
+                    file.Write(new uint[] { 0xa1b2c3d4, 0x00040002, 0, 0, 65535, 1 }.SelectMany(BitConverter.GetBytes).ToArray());
+                }
+                var data = Encoding.ASCII.GetBytes(payload);
+                var frame = new byte[14 + 40 + data.Length];
+                frame[12] = 0x08;
+                new byte[] { 0x45, 0, 0, (byte)(40 + data.Length), 0, 0, 0x40, 0, 64, 6, 0, 0 }.CopyTo(frame, 14);
+                System.Net.IPAddress.Parse(address).GetAddressBytes().CopyTo(frame, 26);
+                new byte[] { 192, 0, 2, 1, 0x9c, 0x40, (byte)(port >> 8), (byte)port }.CopyTo(frame, 30);
+                frame[46] = 0x50;
+                frame[47] = 0x18;
+                data.CopyTo(frame, 54);
+                for (var i = 0; i < count; i++)
+                {
+                    file.Write((uint)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
+                    file.Write(0u);
+                    file.Write(frame.Length);
+                    file.Write(frame.Length);
+                    file.Write(frame);
+                }
+            }
+        }
 
         /// <summary>
         /// A Security-log event as the event-log stand-in serves it. The event-data element and field
