@@ -15,12 +15,12 @@ internal sealed class CaptureTask : Provider
 	internal CaptureTask(SettingsBase lib, bool standalone = false) : base(lib, standalone){}
 
 	/// <summary>
-	/// In non-standalone mode the filter opens an extra parenthesis, so the caller must close it
-	/// along with the host list.
+	/// The watched protocols to the watched ports; in standalone mode also from them, as Dispatch
+	/// reports both directions there.
 	/// </summary>
-	internal string CaptureFilter => (base.UsesPortFilter ? "" : "(")
-	                     + "ip proto \\udp and dst host (" + string.Join<ushort>(" or "
-	                     , base.Host.Ports);
+	internal string CaptureFilter => "(" + string.Join(" or ", base.Host.Protocols.Select(p => p.ToString().ToLowerInvariant())) + ") and "
+	                     + (base.UsesPortFilter ? "" : "dst ") + "port (" + string.Join<ushort>(" or "
+	                     , base.Host.Ports) + ")";
 
 	protected override void ExecuteLoop()
 	{
