@@ -48,7 +48,7 @@ internal sealed partial class Holder
                 {
                     var age = clock() - new DateTime( ticks, DateTimeKind.Utc );
 
-                    var lifetime = TimeSpan.FromHours( config.Mode == rdpguard.lib.GeoIPMode.Allow ? 24 : 23 );
+                    var lifetime = TimeSpan.FromHours( config.Mode == rdpguard.lib.GeoIPMode.Deny ? 24 : 23 );
 
                     // A negative age means the clock went backwards, and it counts as expired.
                     if( age >= TimeSpan.Zero && age < lifetime )
@@ -126,11 +126,11 @@ internal sealed partial class Holder
     {
         // The cast gives both branches the common type aj, so one using block disposes either
         // source.
-        using( var source = mode != GeoIPMode.Allow ? new Probe() : ( aj ) new SnapshotBuilder() )
+        using( var source = mode != GeoIPMode.Deny ? new Probe() : ( aj ) new SnapshotBuilder() )
         {
             var entries = source.a_;
 
-            if( mode == GeoIPMode.Allow )  entries = entries.Where( entry => entry.Items.Any( item => item.aqq.g == LabelKind.c ) ).ToArray();
+            if( mode == GeoIPMode.Deny )  entries = entries.Where( entry => entry.Items.Any( item => item.aqq.g == LabelKind.c ) ).ToArray();
 
             // Each entry is hashed on its own and the hashes are sorted, so entry order does not
             // affect the key.

@@ -88,8 +88,11 @@ internal sealed class CleanupTask
 
 /// <summary>
 /// Allow-only GeoIP mode: the allowed ranges per country key and the timed host entries, kept in
-/// journal.json of the settings folder. j_ is the instance; l_ the blocks it holds (none: it only
-/// allows); m_ the licence server named in reports (none is configured).
+/// journal.json of the settings folder (read back at start, so the last lists hold until the next
+/// download). Save also writes the mode's firewall rules (FirewallRules.Apply): while the mode is
+/// on they block every address outside what is allowed, otherwise they are removed. j_ is the
+/// instance; l_ the blocks those rules hold, listed with the other blocks; m_ the licence server
+/// named in reports (none is configured).
 /// </summary>
 internal sealed class Journal
 {
@@ -101,15 +104,51 @@ internal sealed class Journal
 
     private HostEntry[] hosts = new HostEntry[0];
 
+    private CacheEntry[] blocks;
+
+    private Journal()
+    {
+        if (System.IO.File.Exists(FilePath))
+        {
+            var saved = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(FilePath));
+            foreach (var list in saved["Lists"].ToObject<System.Collections.Generic.Dictionary<string, string[]>>())
+            {
+                lists[list.Key] = list.Value.Select(IpAddressRange.Parse).ToArray();
+            }
+            hosts = saved["Hosts"].ToObject<HostEntry[]>();
+        }
+    }
+
     public static Journal Instance => instance.Value;
 
     public static Journal j_ => Instance;
 
-    public CacheEntry[] l_ => new CacheEntry[0];
+    /// <summary>
+    /// The blocks of the mode's rules, as the firewall holds them until Save first writes them.
+    /// </summary>
+    public CacheEntry[] l_
+    {
+        get
+        {
+            lock (sync)
+            {
+                if (blocks == null)
+                {
+                    using (var probe = new Probe())
+                    {
+                        blocks = probe.Rules.SelectMany(rule => rule.Items).Distinct().ToArray();
+                    }
+                }
+                return blocks;
+            }
+        }
+    }
 
     public string m_ => null;
 
     public bool HasChanges { get; private set; }
+
+    private static string FilePath => System.IO.Path.Combine(SecureFileOps.AppDataRoot, "journal.json");
 
     public void Update(GeoIpConfig config, ValueTuple<string, IpAddressRange[]>[] received)
     {
@@ -136,14 +175,11 @@ internal sealed class Journal
         }
     }
 
-    public void Invalidate()
-    {
-        lock (sync)
-        {
-            lists.Clear();
-            HasChanges = true;
-        }
-    }
+    /// <summary>
+    /// Removes the rules (the mode was switched off, or settings its rules are made from changed);
+    /// the lists stay for the next Synchronize.
+    /// </summary>
+    public void Invalidate() => Write(null);
 
     public void Clear()
     {
@@ -183,7 +219,7 @@ internal sealed class Journal
             }
             HasChanges = true;
         }
-        Save();
+        Write(config);
     }
 
     public void ApplyTimedEntries()
@@ -195,23 +231,10 @@ internal sealed class Journal
         }
     }
 
-    public void Save()
-    {
-        lock (sync)
-        {
-            var path = System.IO.Path.Combine(SecureFileOps.AppDataRoot, "journal.json");
-            System.IO.Directory.CreateDirectory(SecureFileOps.AppDataRoot);
-            System.IO.File.WriteAllText(path, Newtonsoft.Json.JsonConvert.SerializeObject(new
-            {
-                Lists = lists.ToDictionary(x => x.Key, x => x.Value.Select(r => r.ToString()).ToArray()),
-                Hosts = hosts.Select(h => h.ToString()).ToArray()
-            }));
-            HasChanges = false;
-        }
-    }
+    public void Save() => Write(ServiceSettings2.Instance.CurrentPage);
 
     /// <summary>
-    /// Forgets everything (uninstall).
+    /// Forgets everything and removes the rules with their sub-layer (uninstall).
     /// </summary>
     public void p()
     {
@@ -220,16 +243,77 @@ internal sealed class Journal
             lists.Clear();
             hosts = new HostEntry[0];
         }
-        Save();
+        Write(null);
+        using (var probe = new Probe())
+        {
+            probe.Flush();
+        }
+    }
+
+    private void Write(GeoIpConfig config)
+    {
+        lock (sync)
+        {
+            System.IO.Directory.CreateDirectory(SecureFileOps.AppDataRoot);
+            System.IO.File.WriteAllText(FilePath, Newtonsoft.Json.JsonConvert.SerializeObject(new
+            {
+                Lists = lists.ToDictionary(x => x.Key, x => x.Value.Select(r => r.ToRangeString()).ToArray()),
+                Hosts = hosts
+            }));
+            HasChanges = false;
+            var allowed = config != null && config.AllowOnly ? lists.Values.SelectMany(x => x).Concat(hosts.Select(h => h.Range)).ToArray() : null;
+            blocks = FirewallRules.Apply(allowed, config?.TertiaryRule);
+        }
     }
 }
 
 /// <summary>
-/// Writes the allow-only lists after a change.
+/// The firewall rules of the allow-only mode, in the Probe session's sub-layer.
 /// </summary>
 internal static class FirewallRules
 {
+    private const string RuleName = "GeoIP allow-only";
+
     public static void Commit() => Journal.Instance.Save();
 
     public static void ApplyTimedEntries() => Journal.Instance.ApplyTimedEntries();
+
+    /// <summary>
+    /// Replaces the rules. With allowed ranges, every IPv4 address outside them, the whitelist and
+    /// this machine's addresses is blocked on the given ports, as the other rules are made (a TCP
+    /// and a UDP rule per port or port range, or one rule for all ports; at most 1000 addresses a
+    /// rule, one on Windows 7); without, no rule is left. Returns the blocks made.
+    /// </summary>
+    public static CacheEntry[] Apply(IpAddressRange[] allowed, PortFilter ports)
+    {
+        var blocks = new CacheEntry[0];
+        if (allowed != null)
+        {
+            var open = allowed.Concat(PolicyStore.Instance.Rules).Concat(DeviceValidator.LocalAddresses).Where(r => r != null && r.IsReversed && !r.IsIPv4).OrderBy(r => r.Start.Low).ToArray();
+            blocks = RangeSubtractor.SubtractRanges(new[] { new IpAddressRange(1u, uint.MaxValue) }, open)
+                .Select(range => new CacheEntry { aqq = new Alert { ala = range, g = LabelKind.c, i = RuleName }, aqt = RuleName }).ToArray();
+        }
+        var placements = Placement.FromFilter(ports);
+        var slots = placements == null
+            ? new[] { new System.Collections.Generic.KeyValuePair<KeyKind?, Placement?>(null, null) }
+            : placements.SelectMany(p => new[] { new System.Collections.Generic.KeyValuePair<KeyKind?, Placement?>(KeyKind.Tcp, p), new System.Collections.Generic.KeyValuePair<KeyKind?, Placement?>(KeyKind.Udp, p) }).ToArray();
+        using (var probe = new Probe())
+        {
+            probe.BeginTransaction();
+            foreach (var rule in probe.Rules)
+            {
+                probe.DeleteRule(rule);
+            }
+            foreach (var batch in EnumerableExtensions.Batch(blocks, OsVersion.IsWindows7 ? 1 : 1000))
+            {
+                var chunk = batch.ToArray();
+                foreach (var slot in slots)
+                {
+                    probe.AddRule(false, Category.Value4097, slot.Key, slot.Value, Tier.Value11, chunk.Select(x => x.Target.Range).ToArray(), RuleName, ConfigSource.ToBytes(chunk));
+                }
+            }
+            probe.CommitTransaction();
+        }
+        return blocks;
+    }
 }
