@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using EventLogStandIn = System.Diagnostics.Eventing.Reader.EventLogStandIn;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -17,25 +16,16 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void FailedLogonEventIsReadWithItsAddress()
+        public void SecurityMonitorReportsFailedLogonsWithTheirAddress()
         {
-            var file = EventLogStandIn.Write("parse-test", TestEnvironment.LogonEvent(4625, "203.0.113.7", DateTime.Now));
-            var info = new LogonEventInfo(EventLogStandIn.Read("parse-test").Single());
-            Assert.True(info.IsFailedLogon);
-            Assert.True(info.IsRecent);
-            Assert.Equal(IpAddressRange.Parse("203.0.113.7"), info.Level);
-            Assert.Equal("admin", info.TargetAccount);
-        }
-
-        [Fact]
-        public void SecurityMonitorReportsFailedLogonsFromTheWatchedLog()
-        {
-            var seen = new List<int>();
-            SecurityEventMonitor.Instance.RecordWritten += (s, e) => { lock (seen) seen.Add(e.EventRecord.Id); };
+            var seen = new List<LogonEventInfo>();
+            SecurityEventMonitor.Instance.RecordWritten += (s, e) => { lock (seen) seen.Add(new LogonEventInfo(e.EventRecord)); };
             Thread.Sleep(500);
-            EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, "198.51.100.20", DateTime.Now));
-            for (var i = 0; i < 40 && seen.Count == 0; i++) Thread.Sleep(100);
-            lock (seen) Assert.Contains(4625, seen);
+            TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, "198.51.100.20", DateTime.Now));
+            Assert.True(TestEnvironment.WaitFor(() => { lock (seen) return seen.Any(x => x.Level == IpAddressRange.Parse("198.51.100.20")); }, 4000));
+            var info = seen.First(x => x.Level == IpAddressRange.Parse("198.51.100.20"));
+            Assert.True(info.IsFailedLogon && info.IsRecent);
+            Assert.Equal("admin", info.TargetAccount);
         }
 
         [Fact]
@@ -76,7 +66,7 @@ namespace Tests.P002
             try
             {
                 for (var i = 0; i < 4; i++)
-                    EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
+                    TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
                 Thread.Sleep(2500);
                 Assert.False(TestEnvironment.IsBlocked(address));
             }
@@ -97,14 +87,14 @@ namespace Tests.P002
             // Below the threshold (3 failed logons by default) nothing is blocked.
             for (var i = 0; i < 2; i++)
             {
-                EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, whitelisted, DateTime.Now));
-                EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
+                TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, whitelisted, DateTime.Now));
+                TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
             }
             Thread.Sleep(1500);
             Assert.False(TestEnvironment.IsBlocked(address));
 
-            EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, whitelisted, DateTime.Now));
-            EventLogStandIn.Write(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
+            TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, whitelisted, DateTime.Now));
+            TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
             Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)), "blocked");
             Assert.False(TestEnvironment.IsBlocked(whitelisted));
 
@@ -115,5 +105,63 @@ namespace Tests.P002
             Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked(address)));
             Assert.DoesNotContain(RecordHub.Instance.Items, x => x.Alert.Address == IpAddressRange.Parse(address));
         }
-    }
+    
+        [Fact]
+        public void ReplayedFtpCommandsBeforeLoginFromTheCaptureAreBlocked()
+        {
+            TestEnvironment.StartService();
+            // The FTP engine (slot 7) on the capture device, joined to the block decision as the
+            // service joins the engines it builds (its device setting does not survive the settings'
+            // hidden-string keys here).
+            var engine = ProviderFactory.Create(new ProviderState { IsEnabled = true, Mode = ModeKind.windows, Kind = Tristate.Positive, Ports = new ushort[] { 21 }, Format = new ConfigEntry { Name = "replay0" } });
+            engine.Updated = (s, e) => BlockMonitorService.Instance.HandleAlerts(e, "ftp");
+            engine.Start2();
+            // Commands an FTP client sends before logging in; only those to port 21 count.
+            TestEnvironment.Capture("198.51.100.122", 22, "PWD\r\n", 3);
+            TestEnvironment.Capture("198.51.100.121", 21, "PWD\r\n", 3);
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked("198.51.100.121")), "blocked");
+            Assert.False(TestEnvironment.IsBlocked("198.51.100.122"));
+        }
+
+        [Fact]
+        public void BlockOnSelectedPortsIsReadBackFromTheFirewallAndLifted()
+        {
+            TestEnvironment.StartService();
+            var address = IpAddressRange.Parse("198.51.100.123");
+            RecordHub.Instance.InsertItemsAt(new[] { new CacheEntry { aqq = new Alert { Address = address } } }, "ports", new IPFilterConfig { Mode = IPFilterMode.SelectedOnly, ValuesV6 = new ushort[] { 3389 } });
+            var filters = TestEnvironment.Filters().Where(f => f["Addresses"].Any(a => (string)a == "198.51.100.123")).ToArray();
+            Assert.Equal(new[] { 6, 17 }, filters.Select(f => (int)f["Protocol"]).OrderBy(x => x));
+            Assert.All(filters, f => Assert.Equal("3389", (string)f["LocalPort"]));
+            using (var builder = new SnapshotBuilder())
+            {
+                Assert.Equal(2, builder.FindRules("ports").Count(r => r.Detail == new Placement(3389) && r.Items.Single().Alert.Address == address));
+            }
+            RecordHub.Instance.RemoveByName("ports");
+            Assert.False(TestEnvironment.IsBlocked("198.51.100.123"));
+        }
+
+        [Fact]
+        public void AllowOnlyModeBlocksTheAddressesOutsideTheAllowedCountries()
+        {
+            TestEnvironment.StartService();
+            // One country's ranges in the form the country database's files give them.
+            var country = new PageFilter { Title = "s1", Tags = new[] { "198.18.0.0/15" } };
+            var config = Newtonsoft.Json.JsonConvert.DeserializeObject<GeoIpConfig>("{\"Active\":true,\"GeoIPMode\":1}");
+            config.Countries = new[] { country };
+            ServiceSettings2.Instance.CurrentPage = config;
+            try
+            {
+                Journal.Instance.Update(config, new[] { (country.Key, country.Tags.Select(IpAddressRange.Parse).ToArray()) });
+                FirewallRules.Commit();
+                Assert.True(TestEnvironment.IsBlocked("203.0.113.150"));
+                Assert.False(TestEnvironment.IsBlocked("198.19.0.7"));
+            }
+            finally
+            {
+                ServiceSettings2.Instance.CurrentPage = new GeoIpConfig();
+                Journal.Instance.Synchronize(new GeoIpConfig());
+            }
+            Assert.False(TestEnvironment.IsBlocked("203.0.113.150"));
+        }
+}
 }
