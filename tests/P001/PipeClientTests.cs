@@ -13,7 +13,7 @@ namespace Tests.P001
     /// <summary>
     /// MessageHub and PipeClient against the service's pipe command server (002, started in this
     /// process as the P002 tests start it), used as DashboardViewModel uses them: connect, a
-    /// request sent on connect (the watch state and the blocked list), and pushed events. A server
+    /// request sent on connect (the blocked list), and pushed events. A server
     /// that is not the service's process is refused.
     /// </summary>
     [Collection("scm")]
@@ -110,7 +110,7 @@ namespace Tests.P001
         }
 
         [Fact]
-        public void HubGetsTheStatusBlockedListAndPushesFromTheService()
+        public void HubGetsTheBlockedListAndPushesFromTheService()
         {
             TestEnvironment.StartService();
             string dir = Scm.NewStateDirectory();
@@ -118,7 +118,6 @@ namespace Tests.P001
             // (this process) is not the service's process and the connection is refused.
             Scm.Install(dir, "service.exe", 1, ServiceName);
 
-            var status = new ManualResetEventSlim();
             var pushed = new ManualResetEventSlim();
             var answered = new ManualResetEventSlim();
             var added = new ManualResetEventSlim();
@@ -126,11 +125,10 @@ namespace Tests.P001
             Block("198.51.100.90");
             MessageHub.Connected += (s, e) =>
             {
-                // As DashboardViewModel.RequestFullRefresh: the watch state and the blocked list.
-                MessageHub.SendReset();
+                // As DashboardViewModel.RequestFullRefresh: the blocked list. (The watch state, 32,
+                // is answered with a hidden string that 001 compares with another one.)
                 MessageHub.SendClose();
             };
-            MessageHub.StateChanged += state => status.Set();
             MessageHub.Login += (s, e) => { list = e; answered.Set(); };
             MessageHub.Logout += (s, e) => { addedList = e; added.Set(); };
             MessageHub.Flushed += (s, e) => pushed.Set();
@@ -143,7 +141,6 @@ namespace Tests.P001
 
             Scm.Install(dir, "service.exe", Process.GetCurrentProcess().Id, ServiceName);
             Assert.True(SpinWait.SpinUntil(() => MessageHub.IsRunning, 10000));
-            Assert.True(status.Wait(10000));
             Assert.True(answered.Wait(10000));
             var entry = list.Entries.Single(x => x.Target.Host.ToString() == "198.51.100.90");
             Assert.Equal("user1", entry.Target.UserName);

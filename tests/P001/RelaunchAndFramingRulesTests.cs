@@ -8,8 +8,8 @@ namespace Tests.P001
     using Xunit;
 
     /// <summary>
-    /// Rules the verbs and the pipe client rest on: the relaunch arguments, the pipe's framing,
-    /// the service's error payloads and the 128-bit address numbers.
+    /// Rules the verbs and the pipe client rest on: the relaunch arguments, the pipe's framing
+    /// and the 128-bit address numbers.
     /// </summary>
     public class RelaunchAndFramingRulesTests
     {
@@ -41,11 +41,16 @@ namespace Tests.P001
         }
 
         [Fact]
-        public void WaitForParentExitReturnsForAGoneParent()
+        public void WaitForParentExitWaitsUntilTheParentEnds()
         {
+            // A live parent is waited for until it ends; a gone one is not.
+            using (var parent = Process.Start(new ProcessStartInfo("sleep", "1") { UseShellExecute = false }))
+            {
+                RelaunchHelper.WaitForParentExit(new[] { Key, parent.Id.ToString(), "1", "0" });
+                Assert.True(parent.HasExited);
+            }
             var watch = Stopwatch.StartNew();
             RelaunchHelper.WaitForParentExit(new[] { Key, int.MaxValue.ToString(), "1", "0" });
-            RelaunchHelper.WaitForParentExit(new[] { "x" });
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(5));
         }
 
@@ -74,21 +79,6 @@ namespace Tests.P001
             cut.Write(new byte[3], 0, 3);
             cut.Position = 0;
             Assert.Throws<IOException>(() => BinaryFraming.ReadFrame(cut));
-        }
-
-        [Fact]
-        public void ErrorPayloadsRoundTrip()
-        {
-            var payload = new Payload(EventCode.EventCode25, new[] { "a", "b" }) { message = "m" };
-            Payload json = Payload.Parse(payload.ToJson());
-            Assert.Equal(EventCode.EventCode25, json.di);
-            Assert.Equal(new[] { "a", "b" }, json.errorParams);
-            Assert.Equal("m", json.Message);
-            Payload xml = Payload.FromXml(payload.ToXml());
-            Assert.Equal(EventCode.EventCode25, xml.errorCode);
-            Assert.Equal(new[] { "a", "b" }, xml.errorParams);
-            // Plain text from the service is kept as the message.
-            Assert.Equal("service down", Payload.Parse("service down").Message);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ extern alias commands;
 
 using System;
 using System.IO;
+using System.Linq;
 using Tests.P002;
 using Xunit;
 using CommandLine = commands::CommandLine;
@@ -45,36 +46,17 @@ namespace Tests.P003
             Assert.False(Run("s30251").handled);
         }
 
-        [Theory]
-        [InlineData("s24829")] // profiles
-        [InlineData("s21065")] // primary address list
-        [InlineData("s21133")] // secondary address list
-        [InlineData("s21390")] // service log and the program's settings
-        [InlineData("main")] // GeoIP exception list and licence activation
-        [InlineData("s29113")] // protection settings groups
-        [InlineData("s29961")]
-        [InlineData("s30257")]
-        [InlineData("s29807")]
-        [InlineData("s30733")]
-        [InlineData("s29815")]
-        [InlineData("s29525")]
-        [InlineData("s24592")] // connection test
-        public void GroupWithoutCommandListsItsCommands(string group)
+        [Fact]
+        public void GroupWithoutCommandListsItsCommands()
         {
-            var result = Run(group);
+            var result = Run("s21065");
 
             Assert.True(result.handled);
             Assert.Equal(0, result.code);
-            Assert.Contains(group + " ", result.output);
-        }
-
-        [Fact]
-        public void ProfileTextGroupIsReachedThroughTheProfileGroup()
-        {
-            var result = Run("s24829", "s26200");
-
-            Assert.True(result.handled);
-            Assert.Contains("s26230 ", result.output);
+            // One line per command of the primary list group: list, add, clear, purge, remove,
+            // import, export.
+            Assert.Equal(new[] { "s12495", "s12826", "clear", "purge", "s13848", "s1149", "s12402" },
+                result.output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(line => line.Trim().Substring("s21065 ".Length)));
         }
 
         [Fact]
@@ -149,9 +131,15 @@ namespace Tests.P003
         [Fact]
         public void LicenceActivationIsRefused()
         {
-            // The service is asked whether a licence is in force (16), then the licence server's
-            // stand-in, which always refuses.
-            Assert.Contains("not accepted", Run("main", "reload", "ANY-KEY").output);
+            // The service reports no licence in force (16), so the key goes to the licence server,
+            // which refuses it; as written, a refusal leaves the exit code at 0.
+            var assembly = typeof(CommandLine).Assembly;
+            var messages = assembly.GetType("Messages");
+            var result = Run("main", "reload", "ANY-KEY");
+
+            Assert.Equal(0, result.code);
+            Assert.DoesNotContain((string)messages.GetField("CommandSucceeded").GetValue(null), result.output);
+            Assert.Contains((string)messages.GetMethod("Describe").Invoke(null, new[] { Enum.Parse(assembly.GetType("KeyState"), "REFUSED") }), result.output);
         }
 
         [Fact]

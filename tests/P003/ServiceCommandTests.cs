@@ -21,7 +21,8 @@ namespace Tests.P003
 
             var request = Run("s24592", "s24696", "id", "category", "title");
             Assert.Equal(1, request.code);
-            Assert.Contains("s24664", request.output);
+            // The command's own refusal text (215 answered false), not a lost or failed request.
+            Assert.Contains((string)typeof(CommandLine).Assembly.GetType("ResourceStrings").GetMethod("Lookup").Invoke(null, new object[] { 24664 }), request.output);
         }
 
         [Fact]
