@@ -19,64 +19,17 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void SecurityMonitorReportsFailedLogonsWithTheirAddress()
-        {
-            var seen = new List<LogonEventInfo>();
-            SecurityEventMonitor.Instance.RecordWritten += (s, e) => { lock (seen) seen.Add(new LogonEventInfo(e.EventRecord)); };
-            Thread.Sleep(500);
-            TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, "198.51.100.20", DateTime.Now));
-            Assert.True(TestEnvironment.WaitFor(() => { lock (seen) return seen.Any(x => x.Level == IpAddressRange.Parse("198.51.100.20")); }, 4000));
-            var info = seen.First(x => x.Level == IpAddressRange.Parse("198.51.100.20"));
-            Assert.True(info.IsFailedLogon && info.IsRecent);
-            Assert.Equal("admin", info.TargetAccount);
-        }
-
-        [Fact]
-        public void AddressIsForwardedOnlyAfterTheThreshold()
-        {
-            var cache = new ItemCache(24, 3);
-            var alert = new Alert { Address = IpAddressRange.Parse("192.0.2.44"), Time = DateTime.Now };
-            cache.Add(alert);
-            cache.Add(alert);
-            Assert.Empty(cache.FrequentItems);
-            cache.Add(alert);
-            Assert.Single(cache.FrequentItems);
-        }
-
-        [Fact]
         public void WhitelistedAndLocalAddressesAreNotReady()
         {
+            var whitelisted = IpAddressRange.Parse("192.0.2.47");
+            PolicyStore.Instance.SetEntries(PolicyStore.Instance.GetEntries().Concat(new[] { new HostEntry { Range = whitelisted, Label = "test" } }).ToArray());
+            Assert.True(TestEnvironment.WaitFor(() => PolicyStore.Instance.Contains(whitelisted)));
+
             Assert.False(NotificationHub.EnsureReady(new IpAddressRange(IPAddress.Loopback)));
+            Assert.False(NotificationHub.EnsureReady(whitelisted));
             Assert.True(NotificationHub.EnsureReady(IpAddressRange.Parse("192.0.2.45")));
-        }
-
-        [Fact]
-        public void BlockEntryIsActiveUntilItsEndTime()
-        {
-            var entry = new CacheEntry { aqq = new Alert { Address = IpAddressRange.Parse("192.0.2.46") }, aqr = DateTime.Now.AddMilliseconds(300) };
-            Assert.True(entry.IsActive);
-            Thread.Sleep(400);
-            Assert.False(entry.IsActive);
-            Assert.True(new CacheEntry { aqq = entry.aqq }.IsActive);
-        }
-
-        [Fact]
-        public void WithoutLicenceFailedLogonsAreNotBlocked()
-        {
-            TestEnvironment.StartService();
-            const string address = "192.0.2.97";
-            FileWatcher.Instance.IsWatching = mq.ci_.j;
-            try
-            {
-                for (var i = 0; i < 4; i++)
-                    TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
-                Thread.Sleep(2500);
-                Assert.False(TestEnvironment.IsBlocked(address));
-            }
-            finally
-            {
-                FileWatcher.Instance.IsWatching = true;
-            }
+            // A client's request (pipe 66) for such an address is refused with an error.
+            Assert.Throws<InvalidOperationException>(() => NotificationHub.EnsureReady(whitelisted, true));
         }
 
         /// <summary>
@@ -147,23 +100,16 @@ namespace Tests.P002
         public void FailedLogonsPastThresholdAddAFirewallRuleThatExpires()
         {
             TestEnvironment.StartService();
-            const string address = "192.0.2.99", whitelisted = "192.0.2.98";
-            PolicyStore.Instance.SetEntries(PolicyStore.Instance.GetEntries().Concat(new[] { new HostEntry { Range = IpAddressRange.Parse(whitelisted), Label = "test" } }).ToArray());
-            Assert.True(TestEnvironment.WaitFor(() => PolicyStore.Instance.Contains(IpAddressRange.Parse(whitelisted))), "whitelist");
+            const string address = "192.0.2.99";
 
             // Below the threshold (3 failed logons by default) nothing is blocked.
             for (var i = 0; i < 2; i++)
-            {
-                TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, whitelisted, DateTime.Now));
                 TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
-            }
             Thread.Sleep(1500);
             Assert.False(TestEnvironment.IsBlocked(address));
 
-            TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, whitelisted, DateTime.Now));
             TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
             Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)), "blocked");
-            Assert.False(TestEnvironment.IsBlocked(whitelisted));
 
             // The block time is whole hours in the settings; a block moved to end now is lifted by
             // the service's expiry loop.

@@ -31,6 +31,8 @@ namespace Tests.P002
             info.EnvironmentVariables["TMPDIR"] = Directory.CreateDirectory(Path.Combine(root, "tmp")).FullName;
             info.EnvironmentVariables["SERVICE_HOME"] = Path.Combine(root, "home");
             info.EnvironmentVariables["SCM_STANDIN_DIR"] = StateDirectory;
+            info.EnvironmentVariables["EVENTLOG_STANDIN_DIR"] = Path.Combine(root, "eventlog");
+            info.EnvironmentVariables["FIREWALL_STANDIN_FILE"] = Path.Combine(root, "firewall.json");
             using (Process process = Process.Start(info))
             {
                 string errors = process.StandardError.ReadToEnd();
@@ -81,6 +83,32 @@ namespace Tests.P002
             {
                 if (pid > 0 && IsAlive(pid))
                     Process.GetProcessById(pid).Kill();
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void WithoutLicenceFailedLogonsAreNotBlocked()
+        {
+            // The installed service in its own process: protection follows its licence state, which
+            // the licence server's stand-in never grants, and nothing here turns it on.
+            var firewall = Path.Combine(root, "firewall.json");
+            try
+            {
+                Run(StringTable.bj(30251), 0);
+                Thread.Sleep(3000);
+                for (var i = 0; i < 4; i++)
+                    TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, "192.0.2.97", DateTime.Now), Path.Combine(root, "eventlog"));
+                // A blacklist entry needs no licence: it reaches the service's firewall file, the
+                // failed logons do not.
+                Run("s21133 s12826 192.0.2.96", 0);
+                Assert.True(TestEnvironment.WaitFor(() => File.Exists(firewall) && File.ReadAllText(firewall).Contains("192.0.2.96")));
+                Thread.Sleep(2000);
+                Assert.DoesNotContain("192.0.2.97", File.ReadAllText(firewall));
+            }
+            finally
+            {
+                Run(StringTable.bj(32522), 0);
                 Directory.Delete(root, true);
             }
         }

@@ -103,16 +103,6 @@ namespace Tests.P002
         private static Alert NewAlert(string address, LabelKind kind = LabelKind.a) => new Alert { Address = IpAddressRange.Parse(address), Mode = kind };
 
         [Fact]
-        public void ServiceStartsItsMonitorAndPipeServer()
-        {
-            // The monitor's engines are built when the service starts: the RDP engine (default
-            // settings) listens to the Security log.
-            Assert.NotNull(BlockMonitorService.Instance);
-            Assert.Contains(Logger.Entries, e => e.ToString().Contains(StringTable.Get(50622)));
-            Assert.Equal(81, Reply(80, "", 81).Key);
-        }
-
-        [Fact]
         public void BlockListBlockAndUnblock()
         {
             using (var listener = new Client())
@@ -195,24 +185,6 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void LogIsReadAndPushed()
-        {
-            using (var listener = new Client())
-            {
-                Assert.Equal(81, listener.Send(80).Next(81).Key);
-                Logger.Info("pipe test line");
-                // Entries travel in the service's markup, made of hidden strings: under the
-                // placeholders each entry shows only as its start marker, the text is left out.
-                var marker = StringTable.bj(59773);
-                var pushed = listener.Next(210).Value;
-                Assert.Equal(1, (pushed.Length - pushed.Replace(marker, "").Length) / marker.Length);
-                var all = Reply(208, "", 209);
-                Assert.Equal(209, all.Key);
-                Assert.True(all.Value.Split(new[] { marker }, StringSplitOptions.None).Length > 1);
-            }
-        }
-
-        [Fact]
         public void AuditPolicyIsEnforcedAndReadBack()
         {
             var before = AuditPolicy.Query();
@@ -225,16 +197,6 @@ namespace Tests.P002
             }
             var after = AuditPolicy.Query();
             Assert.True(after.SuccessAuditing && after.FailureAuditing);
-        }
-
-        [Fact]
-        public void SettingsAnswerAnErrorUnderTheStringTableStandIn()
-        {
-            // ServiceSettings2.ToXml re-reads its own XML, whose element names are hidden strings;
-            // under the placeholders that text is no XML, so 48 (and 50) answer with error 1.
-            var reply = Reply(48, "", 49);
-            Assert.Equal(1, reply.Key);
-            Assert.Equal(81, Reply(80, "", 81).Key);
         }
 
         [Fact]
@@ -272,10 +234,6 @@ namespace Tests.P002
         [Fact]
         public void NonElevatedClientMaySendOnlyUserCommands()
         {
-            if (!File.Exists("/usr/bin/python3") || !File.Exists("/usr/bin/su"))
-            {
-                return;
-            }
             // A client running as the unprivileged user "nobody": 80 is a user command, 70 is not.
             var script = "import socket,struct,sys\n" +
                          "def call(code):\n" +

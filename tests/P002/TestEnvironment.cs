@@ -123,9 +123,9 @@ namespace Tests.P002
         /// <summary>
         /// Adds an event file to a log's folder of the event-log stand-in, as the README's example does.
         /// </summary>
-        public static void WriteEvent(string log, string xml)
+        public static void WriteEvent(string log, string xml, string root = null)
         {
-            var folder = Path.Combine(Environment.GetEnvironmentVariable("EVENTLOG_STANDIN_DIR"), log);
+            var folder = Path.Combine(root ?? Environment.GetEnvironmentVariable("EVENTLOG_STANDIN_DIR"), log);
             Directory.CreateDirectory(folder);
             var file = Path.Combine(folder, DateTime.UtcNow.Ticks.ToString("D20") + "-" + Guid.NewGuid().ToString("N"));
             File.WriteAllText(file + ".tmp", xml);
