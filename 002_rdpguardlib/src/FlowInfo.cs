@@ -5,8 +5,10 @@ using System.Text;
 
 /// <summary>
 /// One IPv4 packet of TCP or UDP: addresses (as numbers, most significant byte first), ports, TCP
-/// flags and payload. Short names: l source address, m destination port, n source port, o protocol,
-/// p SYN flag, t payload length, c() payload text, d() payload stream.
+/// flags, sequence number and payload. Short names: l source address, m destination port, n source
+/// port, o protocol, p SYN flag, t payload length, c() payload text, d() payload stream. SipMessageRouter
+/// and SegmentReassembler read q (SYN) and s (sequence number) too; the other letters stand for other
+/// fields there, so they read those by their full names.
 /// </summary>
 internal struct FlowInfo
 {
@@ -18,6 +20,7 @@ internal struct FlowInfo
     public bool IsSyn;
     public bool IsFin;
     public bool IsRst;
+    public uint SequenceNumber;
     public byte[] Payload;
 
     public int PayloadLength => Payload?.Length ?? 0;
@@ -36,6 +39,10 @@ internal struct FlowInfo
     public ProtocolType o => Protocol;
 
     public bool p => IsSyn;
+
+    public bool q => IsSyn;
+
+    public uint s => SequenceNumber;
 
     public int t => PayloadLength;
 
@@ -77,6 +84,7 @@ internal struct FlowInfo
             flow.IsFin = (flags & 0x01) != 0;
             flow.IsSyn = (flags & 0x02) != 0;
             flow.IsRst = (flags & 0x04) != 0;
+            flow.SequenceNumber = ReadUInt32(buffer, at + 4);
         }
         else if (flow.Protocol == ProtocolType.Udp)
         {

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 
 // Engines that BlockMonitorService builds but whose classes are not in the source tree: ThresholdMonitor
-// (slot 4), KeymapMonitorFactory (slot 6), CounterMonitor (slot 10), ScopeMonitor (slot 12). What they
-// watch cannot be worked out from the code that calls them, so each one, when its settings enable it,
-// fails to start with a message naming it; the start's error line carries that message and the
-// other engines start.
+// (slot 4), KeymapMonitorFactory (slot 6), ScopeMonitor (slot 12). What they watch cannot be worked
+// out from the code that calls them, so each one, when its settings enable it, fails to start with a
+// message naming it; the start's error line carries that message and the other engines start.
 
 internal abstract class MissingMonitor : ActiveMonitorBase
 {
@@ -54,23 +53,6 @@ internal sealed class ScopeMonitor : MissingMonitor
     public ScopeMonitor(StringSetting settings) : base(settings)
     {
     }
-}
-
-internal sealed class CounterMonitor : MissingMonitor
-{
-    public EventHandler<PayloadEnvelope> PrimaryDetected;
-
-    public EventHandler<PayloadEnvelope> PrimaryCleared;
-
-    public EventHandler<PayloadEnvelope> SecondaryDetected;
-
-    public EventHandler<PayloadEnvelope> SecondaryCleared;
-
-    private CounterMonitor(SipTransport settings) : base(settings)
-    {
-    }
-
-    public static CounterMonitor Create(SipTransport settings) => new CounterMonitor(settings);
 }
 
 /// <summary>

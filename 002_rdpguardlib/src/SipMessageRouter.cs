@@ -54,8 +54,8 @@ sealed class SipMessageRouter
   {
     // If the destination address + port is considered, it's a request
     // Otherwise it's a response
-    bool toLocal = localAddresses.Contains(flow.l) && localPorts.Contains(flow.n);
-    bool fromLocal = localAddresses.Contains(flow.k) && localPorts.Contains(flow.m);
+    bool toLocal = localAddresses.Contains(flow.DestinationAddress) && localPorts.Contains(flow.DestinationPort);
+    bool fromLocal = localAddresses.Contains(flow.SourceAddress) && localPorts.Contains(flow.SourcePort);
 
     if (toLocal == fromLocal)
       return; // Incoming and outgoing source==destination is too much to bother with here
@@ -92,13 +92,13 @@ sealed class SipMessageRouter
       {
         // Works on TCP packets only
 
-        (uint, ushort, uint, ushort) forwardKey = (flow.k, flow.m, flow.l, flow.n);
-        (uint, ushort, uint, ushort) reverseKey = (flow.l, flow.n, flow.k, flow.m);
+        (uint, ushort, uint, ushort) forwardKey = (flow.SourceAddress, flow.SourcePort, flow.DestinationAddress, flow.DestinationPort);
+        (uint, ushort, uint, ushort) reverseKey = (flow.DestinationAddress, flow.DestinationPort, flow.SourceAddress, flow.SourcePort);
 
-        // On teardown both directions are dropped, since either side may send FIN or RST first.
-        if (flow.p)
+        // On a FIN both directions are dropped, since either side may close first.
+        if (flow.IsFin)
         {
-          // FIN or RST
+          // FIN
           reassemblers.Remove(forwardKey);
           reassemblers.Remove(reverseKey);
           return;
@@ -144,9 +144,9 @@ sealed class SipMessageRouter
         reassembler.ProcessSegment(flow, new Action<ResponseHeader>(segmentMessage => HandleMessage(flow, segmentMessage, toLocal, time)));
 
         // Forward state only is dropped here; the reverse direction keeps its own reassembler.
-        if (flow.r)
+        if (flow.IsRst)
         {
-          // Forget any unfinished messages of this flow
+          // RST: forget any unfinished messages of this flow
           reassemblers.Remove(forwardKey);
         }
 
@@ -252,10 +252,10 @@ sealed class SipMessageRouter
 
     return
     (
-      isResponse ? flow.l : flow.k,
-      isResponse ? flow.n : flow.m,
-      isResponse ? flow.k : flow.l,
-      isResponse ? flow.m : flow.n,
+      isResponse ? flow.DestinationAddress : flow.SourceAddress,
+      isResponse ? flow.DestinationPort : flow.SourcePort,
+      isResponse ? flow.SourceAddress : flow.DestinationAddress,
+      isResponse ? flow.SourcePort : flow.DestinationPort,
       flow.o,
       message.q,
       message.p,

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 // Bases and contracts that files of this folder name but that are not in the tree. Each holds only
 // the members its users call.
@@ -42,10 +43,12 @@ internal abstract class LogFileFilter
 }
 
 /// <summary>
-/// A SIP-transport monitor that reads through one provider (Connection), as TrackerCollector does
-/// for the tracker settings: the provider's alerts are passed on and the provider is started.
+/// A SIP engine that reads both directions of the SIP ports' traffic through one provider
+/// (Connection, started with its port filter on): each packet goes to a SipMessageRouter for the
+/// listening addresses (this machine's, or the settings' rules when AutoStart is off) and the SIP
+/// ports, which reports each request's result with its client's address.
 /// </summary>
-internal abstract class EventedTransport : ActiveMonitorBase
+internal abstract class EventedTransport : CounterMonitor
 {
     protected EventedTransport(SipTransport transport) : base(transport)
     {
@@ -59,8 +62,10 @@ internal abstract class EventedTransport : ActiveMonitorBase
 
     protected override void Activate()
     {
-        Connection.Updated = (sender, e) => Dispatch(Updated, e);
-        Connection.Removed = (sender, e) => Dispatch(Removed, e);
+        // The router takes IPv4 addresses (IsIPv4 is true for IPv6 ones).
+        var addresses = (Host.AutoStart ? DeviceValidator.LocalAddresses : Host.Rules).Where(r => !r.IsIPv4 && !r.IsRange).Select(r => (uint)r.Start.Low);
+        var router = new SipMessageRouter(addresses, Host.Ports, Report);
+        Connection.PacketDropped = flow => router.ProcessIncoming(flow, DateTime.Now);
         Connection.Start2();
     }
 }

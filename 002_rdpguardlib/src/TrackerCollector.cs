@@ -1,6 +1,7 @@
 /// <summary>
 /// The name under which the SMTP traffic collectors derive from ProviderSession: Collector is its
-/// packet source and Title its name; the source's records with a known reply raise the alerts.
+/// packet source and Title its name; its records (the text of each packet to the watched ports)
+/// that start with a known prefix raise the alerts (ProviderSession).
 /// </summary>
 internal abstract class TrackerCollector : ProviderSession
 {
