@@ -191,6 +191,51 @@ namespace Tests.P002
         }
 
         [Fact]
+        public void ReplayedSmtpAuthCommandsFromTheCaptureAreBlocked()
+        {
+            TestEnvironment.StartService();
+            // Slot 5 runs its log relay here, so its traffic collector (mode a, on the capture device)
+            // is built and joined to the block decision as the service joins the engines it builds.
+            var engine = SipSessionBase.Create(new TrackerSettings { IsEnabled = true, Mode = ModeKind.a, Kind = Tristate.Positive, Format = new ConfigEntry { Name = "replay0" } });
+            engine.Updated = (s, e) => BlockMonitorService.Instance.HandleAlerts(e, "smtp");
+            engine.Start2();
+            // Client commands to port 25: those with one of the collector's (hidden) prefixes count.
+            TestEnvironment.Capture("198.51.100.126", 25, "EHLO client\r\n", 3);
+            TestEnvironment.Capture("198.51.100.125", 25, StringTable.Get(3169) + " LOGIN\r\n", 3);
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked("198.51.100.125")), "blocked");
+            Assert.False(TestEnvironment.IsBlocked("198.51.100.126"));
+        }
+
+        /// <summary>
+        /// A REGISTER from the client's port 5070 to this machine's SIP port over UDP, with Digest
+        /// credentials when a nonce is given, and the server's final response to it, into the capture.
+        /// </summary>
+        private static void CaptureRegister(string client, int cseq, string nonce, string status)
+        {
+            var headers = "Via: SIP/2.0/UDP " + client + ":5070;branch=z9hG4bK" + cseq + "\r\nFrom: <sip:100@example.test>;tag=a1\r\nTo: <sip:100@example.test>\r\n" +
+                          "Call-ID: c1@" + client + "\r\nCSeq: " + cseq + " REGISTER\r\n";
+            var credentials = nonce == null ? "" : "Authorization: Digest username=\"100\", realm=\"example.test\", nonce=\"" + nonce + "\", uri=\"sip:example.test\", response=\"0f\"\r\n";
+            TestEnvironment.Capture(client, 5060, "REGISTER sip:example.test SIP/2.0\r\n" + headers + credentials + "Content-Length: 0\r\n\r\n", 1, "127.0.0.1", 5070, true);
+            TestEnvironment.Capture("127.0.0.1", 5070, "SIP/2.0 " + status + "\r\n" + headers + "WWW-Authenticate: Digest realm=\"example.test\", nonce=\"n" + (cseq + 1) + "\"\r\nContent-Length: 0\r\n\r\n", 1, client, 5060, true);
+        }
+
+        [Fact]
+        public void FailedSipRegistrationsFromTheCapturePastThresholdReachTheBlockDecision()
+        {
+            TestEnvironment.StartService();
+            const string client = "198.51.100.130";
+            // The challenge to a REGISTER without credentials is no failure; a challenge to the
+            // credentials of its realm and a refusal are.
+            CaptureRegister(client, 1, null, "401 Unauthorized");
+            CaptureRegister(client, 2, "n2", "401 Unauthorized");
+            CaptureRegister(client, 3, "n3", "401 Unauthorized");
+            Thread.Sleep(1500);
+            Assert.False(TestEnvironment.IsBlocked(client));
+            CaptureRegister(client, 4, "n4", "403 Forbidden");
+            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(client)));
+        }
+
+        [Fact]
         public void BlockOnSelectedPortsIsReadBackFromTheFirewallAndLifted()
         {
             TestEnvironment.StartService();

@@ -60,7 +60,7 @@ namespace Tests.P002
 
         /// <summary>
         /// Log folders and files of the engines the tests feed: FTP replies (slot 3, two folders), the
-        /// slot-8 log and a mail log (slot 5, kind a).
+        /// slot-8 log and a mail log (slot 5, kind a); SIP (slot 10) reads the capture device.
         /// </summary>
         public static readonly string FtpLogs = Path.Combine(Root, "ftp1"), FtpLogs2 = Path.Combine(Root, "ftp2"),
             ScanLog = Path.Combine(Root, "scan.log"), MailLog = Path.Combine(Root, "mail.log");
@@ -78,19 +78,20 @@ namespace Tests.P002
             Enable(ServiceSettings2.Instance.Option2, new ItemOptions { Hosts = new[] { FtpLogs, FtpLogs2 } });
             Enable(ServiceSettings2.Instance.Option7, new ScanSettings { Mode2 = OptionKind.windows, Hosts = new[] { ScanLog } });
             Enable(ServiceSettings2.Instance.Option4, new TrackerSettings { Mode = ModeKind.b, Kind4 = ProfileClass.a, Hosts = new[] { MailLog } });
+            Enable(ServiceSettings2.Instance.Option11, new SipTransport { Kind = Tristate.Positive }, "replay0");
         }
 
         /// <summary>
         /// Stores an engine's settings, enabled and with its own hosts. ConfigEntry (the settings'
-        /// format field) writes its fields under other hidden names than it reads them, so the stored
-        /// text names them as the service reads them.
+        /// format field, with the capture device's name) writes its fields under other hidden names
+        /// than it reads them, so the stored text names them as the service reads them.
         /// </summary>
-        private static void Enable(Setting option, SettingsBase settings)
+        private static void Enable(Setting option, SettingsBase settings, string device = "")
         {
             settings.IsEnabled = true;
             settings.UseDefaultHosts = false;
             var json = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(settings.Serialize())));
-            json[StringTable.Get(1723)] = new JObject { [StringTable.bj(11628)] = "", [StringTable.bj(11624)] = "", [StringTable.bj(11626)] = 0 };
+            json[StringTable.Get(1723)] = new JObject { [StringTable.bj(11628)] = device, [StringTable.bj(11624)] = "", [StringTable.bj(11626)] = 0 };
             option.Text = Convert.ToBase64String(Encoding.UTF8.GetBytes(json.ToString()));
         }
 
@@ -133,26 +134,36 @@ namespace Tests.P002
         }
 
         /// <summary>
-        /// Appends TCP packets from the address to the port, each with the payload, to the capture
-        /// file (a libpcap file of Ethernet frames).
+        /// Appends packets from the address (port fromPort) to the port of address to, each with the
+        /// payload, to the capture file (a libpcap file of Ethernet frames): TCP, or UDP when udp is set.
         /// </summary>
-        public static void Capture(string address, ushort port, string payload, int count)
+        public static void Capture(string address, ushort port, string payload, int count, string to = "192.0.2.1", ushort fromPort = 40000, bool udp = false)
         {
-            using (var file = new BinaryWriter(File.Open(CaptureFile, FileMode.Append)))
+            using (var file = new BinaryWriter(File.Open(CaptureFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
             {
                 if (file.BaseStream.Position == 0)
                 {
                     file.Write(new uint[] { 0xa1b2c3d4, 0x00040002, 0, 0, 65535, 1 }.SelectMany(BitConverter.GetBytes).ToArray());
                 }
                 var data = Encoding.ASCII.GetBytes(payload);
-                var frame = new byte[14 + 40 + data.Length];
+                var header = udp ? 8 : 20;
+                var frame = new byte[34 + header + data.Length];
                 frame[12] = 0x08;
-                new byte[] { 0x45, 0, 0, (byte)(40 + data.Length), 0, 0, 0x40, 0, 64, 6, 0, 0 }.CopyTo(frame, 14);
+                new byte[] { 0x45, 0, (byte)((frame.Length - 14) >> 8), (byte)(frame.Length - 14), 0, 0, 0x40, 0, 64, (byte)(udp ? 17 : 6), 0, 0 }.CopyTo(frame, 14);
                 System.Net.IPAddress.Parse(address).GetAddressBytes().CopyTo(frame, 26);
-                new byte[] { 192, 0, 2, 1, 0x9c, 0x40, (byte)(port >> 8), (byte)port }.CopyTo(frame, 30);
-                frame[46] = 0x50;
-                frame[47] = 0x18;
-                data.CopyTo(frame, 54);
+                System.Net.IPAddress.Parse(to).GetAddressBytes().CopyTo(frame, 30);
+                new byte[] { (byte)(fromPort >> 8), (byte)fromPort, (byte)(port >> 8), (byte)port }.CopyTo(frame, 34);
+                if (udp)
+                {
+                    frame[38] = (byte)((8 + data.Length) >> 8);
+                    frame[39] = (byte)(8 + data.Length);
+                }
+                else
+                {
+                    frame[46] = 0x50;
+                    frame[47] = 0x18;
+                }
+                data.CopyTo(frame, 34 + header);
                 for (var i = 0; i < count; i++)
                 {
                     file.Write((uint)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds);
