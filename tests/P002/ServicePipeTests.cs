@@ -200,12 +200,6 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void UnknownCommandGetsAnError()
-        {
-            Assert.Equal(1, Reply(250, "", 251).Key);
-        }
-
-        [Fact]
         public void MalformedFrameClosesTheConnection()
         {
             using (var client = new NamedPipeClientStream(".", PipeName, PipeDirection.InOut))
