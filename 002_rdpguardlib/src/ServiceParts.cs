@@ -295,8 +295,8 @@ internal static class FirewallRules
         }
         var placements = Placement.FromFilter(ports);
         var slots = placements == null
-            ? new[] { new System.Collections.Generic.KeyValuePair<KeyKind?, Placement?>(null, null) }
-            : placements.SelectMany(p => new[] { new System.Collections.Generic.KeyValuePair<KeyKind?, Placement?>(KeyKind.Tcp, p), new System.Collections.Generic.KeyValuePair<KeyKind?, Placement?>(KeyKind.Udp, p) }).ToArray();
+            ? new (KeyKind? Kind, Placement? Placement)[] { (null, null) }
+            : placements.SelectMany(p => new (KeyKind? Kind, Placement? Placement)[] { (KeyKind.Tcp, p), (KeyKind.Udp, p) }).ToArray();
         using (var probe = new Probe())
         {
             probe.BeginTransaction();
@@ -309,7 +309,7 @@ internal static class FirewallRules
                 var chunk = batch.ToArray();
                 foreach (var slot in slots)
                 {
-                    probe.AddRule(false, Category.Value4097, slot.Key, slot.Value, Tier.Value11, chunk.Select(x => x.Target.Range).ToArray(), RuleName, ConfigSource.ToBytes(chunk));
+                    probe.AddRule(false, Category.Value4097, slot.Kind, slot.Placement, Tier.Value11, chunk.Select(x => x.Target.Range).ToArray(), RuleName, ConfigSource.ToBytes(chunk));
                 }
             }
             probe.CommitTransaction();

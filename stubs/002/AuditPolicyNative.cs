@@ -27,9 +27,6 @@ internal static partial class da
 
     private static readonly HashSet<long> Enabled = new HashSet<long>();
 
-    [DllImport("libc", EntryPoint = "geteuid")]
-    private static extern uint geteuid();
-
     private static readonly IntPtr ProcessToken = new IntPtr(0x7000);
 
     internal static bool IsEnabled(long luid)
@@ -69,7 +66,11 @@ internal static partial class da
             NativeLibc.SetLastError(6);
             return false;
         }
-        bool held = geteuid() == 0;
+        bool held;
+        using (var identity = System.Security.Principal.WindowsIdentity.GetCurrent())
+        {
+            held = new System.Security.Principal.WindowsPrincipal(identity).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+        }
         lock (Enabled)
         {
             if (disableAll)

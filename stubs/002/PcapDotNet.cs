@@ -445,6 +445,8 @@ namespace PcapDotNet.Core
         /// </summary>
         private Func<Fields, bool> Value(string value)
         {
+            var wanted = proto == null || proto == "ip" ? -1 : ProtocolNumber(proto);
+            var dir = direction;
             switch (type)
             {
                 case "proto":
@@ -455,8 +457,6 @@ namespace PcapDotNet.Core
                     {
                         throw Error();
                     }
-                    var wanted = proto == null || proto == "ip" ? -1 : ProtocolNumber(proto);
-                    var dir = direction;
                     return f => f.HasPorts && (wanted < 0 || f.Protocol == wanted) && ((dir != "dst" && f.SourcePort == port) || (dir != "src" && f.DestinationPort == port));
                 case "host":
                     if (!IPAddress.TryParse(value, out var address) || address.GetAddressBytes().Length != 4)
@@ -464,9 +464,7 @@ namespace PcapDotNet.Core
                         throw Error();
                     }
                     var host = BitConverter.ToUInt32(address.GetAddressBytes().Reverse().ToArray(), 0);
-                    var hostDirection = direction;
-                    var hostProto = proto == null || proto == "ip" ? -1 : ProtocolNumber(proto);
-                    return f => (hostProto < 0 || f.Protocol == hostProto) && ((hostDirection != "dst" && f.Source == host) || (hostDirection != "src" && f.Destination == host));
+                    return f => (wanted < 0 || f.Protocol == wanted) && ((dir != "dst" && f.Source == host) || (dir != "src" && f.Destination == host));
                 default:
                     throw Error();
             }

@@ -512,11 +512,7 @@ static partial class FirewallNative
 		{
 			var path = Path.GetFullPath(StoreFile);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			File.WriteAllText(path + ".tmp", JsonConvert.SerializeObject(store, Formatting.Indented));
-			if (NativeLibc.Rename(path + ".tmp", path) != 0)
-			{
-				throw new IOException(path, Marshal.GetLastWin32Error());
-			}
+			AtomicFileWriter.WriteAllTextAtomic(path, JsonConvert.SerializeObject(store, Formatting.Indented));
 		}
 	}
 
