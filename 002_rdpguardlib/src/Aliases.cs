@@ -72,14 +72,14 @@ internal sealed partial class RecordHub
     public void c(CacheEntry[] entries, string name, PortFilter filter) => InsertItemsAt(entries, name, filter);
 
     /// <summary>
-    /// Writes the firewall's rules.
+    /// Each change writes its rules as it is made, so the firewall already holds the listed rules;
+    /// committing makes sure their provider and sub-layer are in place.
     /// </summary>
     public void Commit()
     {
         using (var builder = new SnapshotBuilder())
         {
             builder.Open();
-            builder.Flush();
         }
     }
 }

@@ -50,8 +50,6 @@ internal abstract class ActiveMonitorBase : StartableBase
 
     public EventHandler<PayloadEnvelope> Removed;
 
-    public EventHandler<PayloadEnvelope> Rechecked;
-
     protected ActiveMonitorBase(SettingsBase settings)
     {
         Host = settings;

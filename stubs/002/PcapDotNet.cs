@@ -5,16 +5,15 @@
 // from its header, Ethernet when the file does not exist yet). An open device delivers the file's
 // packets from its start and then those appended to it; a file replaced by another (a new inode)
 // or cut short is read again from its start. SetFilter compiles the subset of the BPF filter
-// language the capture code uses: "ip", "tcp", "udp", "ip proto N|\tcp|\udp", "[src|dst] port N",
-// "[src|dst] host A.B.C.D", and, or, not and parentheses, with a bare value taking the qualifiers
-// of the last primitive ("tcp dst port 21 or 990", "port (21 or 990)"); other text throws as a
-// failed pcap_compile does. Packet parses an Ethernet frame given as bytes.
+// language the capture code builds, "(tcp or udp) and [dst] port (21 or 990)": the protocols
+// "tcp" and "udp", "[dst] port N", and, or and parentheses, with a bare value taking the last
+// port primitive's qualifier; other text throws as a failed pcap_compile does. Packet parses an
+// Ethernet frame given as bytes.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Threading;
 
 namespace PcapDotNet.Packets
@@ -37,16 +36,13 @@ namespace PcapDotNet.Packets
 
     public sealed class Packet
     {
-        public Packet(byte[] data, DateTime timestamp, DataLinkKind kind)
+        public Packet(byte[] data, DataLinkKind kind)
         {
             Buffer = data;
-            Timestamp = timestamp;
             DataLink = new PcapDataLink(kind);
         }
 
         public byte[] Buffer { get; }
-
-        public DateTime Timestamp { get; }
 
         public PcapDataLink DataLink { get; }
 
@@ -78,8 +74,7 @@ namespace PcapDotNet.Packets.Ethernet
     public enum EthernetType : ushort
     {
         None = 0,
-        IpV4 = 0x0800,
-        IpV6 = 0x86DD
+        IpV4 = 0x0800
     }
 }
 
@@ -138,8 +133,6 @@ namespace PcapDotNet.Core
 
     public sealed class PacketCommunicator : IDisposable
     {
-        private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-
         private readonly string path;
 
         private readonly int snapshotLength;
@@ -153,8 +146,6 @@ namespace PcapDotNet.Core
         private ulong inode;
 
         private bool swapped;
-
-        private bool nanoseconds;
 
         private DataLinkKind kind = DataLinkKind.Ethernet;
 
@@ -230,8 +221,7 @@ namespace PcapDotNet.Core
                     var data = Read(UInt32(header, 8));
                     if (data != null)
                     {
-                        var time = Epoch.AddSeconds(UInt32(header, 0)).AddTicks(nanoseconds ? UInt32(header, 4) / 100 : UInt32(header, 4) * 10L);
-                        return new Packet(data.Length > snapshotLength ? data.Take(snapshotLength).ToArray() : data, time.ToLocalTime(), kind);
+                        return new Packet(data.Length > snapshotLength ? data.Take(snapshotLength).ToArray() : data, kind);
                     }
                 }
                 stream.Position = start;
@@ -262,8 +252,7 @@ namespace PcapDotNet.Core
             }
             var magic = BitConverter.ToUInt32(header, 0);
             swapped = magic == 0xd4c3b2a1 || magic == 0x4d3cb2a1;
-            nanoseconds = magic == 0xa1b23c4d || magic == 0x4d3cb2a1;
-            if (!swapped && !nanoseconds && magic != 0xa1b2c3d4)
+            if (!swapped && magic != 0xa1b2c3d4 && magic != 0xa1b23c4d)
             {
                 stream.Dispose();
                 stream = null;
@@ -305,11 +294,10 @@ namespace PcapDotNet.Core
 
         private int position;
 
-        private string proto;
-
-        private string direction;
-
-        private string type;
+        /// <summary>
+        /// The last port primitive's qualifier: true for "dst port", null before the first one.
+        /// </summary>
+        private bool? destination;
 
         public FilterCompiler(string text)
         {
@@ -321,10 +309,6 @@ namespace PcapDotNet.Core
 
         public Func<byte[], bool> Compile()
         {
-            if (tokens.Count == 0)
-            {
-                return frame => true;
-            }
             var test = Expression();
             if (Peek != null)
             {
@@ -336,7 +320,7 @@ namespace PcapDotNet.Core
         private Func<Fields, bool> Expression()
         {
             var test = Term();
-            while (Peek == "or" || Peek == "||")
+            while (Peek == "or")
             {
                 position++;
                 var left = test;
@@ -349,7 +333,7 @@ namespace PcapDotNet.Core
         private Func<Fields, bool> Term()
         {
             var test = Unary();
-            while (Peek == "and" || Peek == "&&")
+            while (Peek == "and")
             {
                 position++;
                 var left = test;
@@ -359,18 +343,16 @@ namespace PcapDotNet.Core
             return test;
         }
 
+        /// <summary>
+        /// A parenthesized expression, a protocol, a port primitive (its value may be a
+        /// parenthesized list) or a bare port value.
+        /// </summary>
         private Func<Fields, bool> Unary()
         {
             var token = Peek ?? throw Error();
-            if (token == "not" || token == "!")
-            {
-                position++;
-                var inner = Unary();
-                return f => !inner(f);
-            }
+            position++;
             if (token == "(")
             {
-                position++;
                 var inner = Expression();
                 if (Peek != ")")
                 {
@@ -379,108 +361,26 @@ namespace PcapDotNet.Core
                 position++;
                 return inner;
             }
-            if (token == "ip" || token == "tcp" || token == "udp" || token == "proto" || token == "src" || token == "dst" || token == "host" || token == "port")
+            if (token == "tcp" || token == "udp")
             {
-                return Primitive();
+                var number = token == "tcp" ? 6 : 17;
+                return f => f.Protocol == number;
             }
-            position++;
-            return Value(token);
-        }
-
-        /// <summary>
-        /// Qualifiers, then a value or a parenthesized list of values; a protocol alone tests the
-        /// protocol.
-        /// </summary>
-        private Func<Fields, bool> Primitive()
-        {
-            string newProto = null, newDirection = null, newType = null;
-            if (Peek == "ip" || Peek == "tcp" || Peek == "udp")
+            if (token == "dst" || token == "port")
             {
-                newProto = tokens[position++];
-            }
-            if (Peek == "proto")
-            {
-                position++;
-                newType = "proto";
-            }
-            else
-            {
-                if (Peek == "src" || Peek == "dst")
+                if (token == "dst" && tokens.ElementAtOrDefault(position++) != "port")
                 {
-                    newDirection = tokens[position++];
+                    throw Error();
                 }
-                if (Peek == "host" || Peek == "port")
-                {
-                    newType = tokens[position++];
-                }
-            }
-            if (newDirection == null && newType == null)
-            {
-                return ProtocolTest(newProto);
-            }
-            proto = newProto;
-            direction = newDirection;
-            type = newType ?? "host";
-            if (Peek == "(")
-            {
+                destination = token == "dst";
                 return Unary();
             }
-            var value = Peek ?? throw Error();
-            position++;
-            return Value(value);
-        }
-
-        private Func<Fields, bool> ProtocolTest(string name)
-        {
-            if (name == "ip")
+            if (destination == null || !ushort.TryParse(token, out var port))
             {
-                return f => true;
+                throw Error();
             }
-            var number = ProtocolNumber(name);
-            return f => f.Protocol == number;
-        }
-
-        /// <summary>
-        /// A value with the qualifiers of the last primitive.
-        /// </summary>
-        private Func<Fields, bool> Value(string value)
-        {
-            var wanted = proto == null || proto == "ip" ? -1 : ProtocolNumber(proto);
-            var dir = direction;
-            switch (type)
-            {
-                case "proto":
-                    var number = ProtocolNumber(value.TrimStart('\\'));
-                    return f => f.Protocol == number;
-                case "port":
-                    if (!ushort.TryParse(value, out var port))
-                    {
-                        throw Error();
-                    }
-                    return f => f.HasPorts && (wanted < 0 || f.Protocol == wanted) && ((dir != "dst" && f.SourcePort == port) || (dir != "src" && f.DestinationPort == port));
-                case "host":
-                    if (!IPAddress.TryParse(value, out var address) || address.GetAddressBytes().Length != 4)
-                    {
-                        throw Error();
-                    }
-                    var host = BitConverter.ToUInt32(address.GetAddressBytes().Reverse().ToArray(), 0);
-                    return f => (wanted < 0 || f.Protocol == wanted) && ((dir != "dst" && f.Source == host) || (dir != "src" && f.Destination == host));
-                default:
-                    throw Error();
-            }
-        }
-
-        private int ProtocolNumber(string name)
-        {
-            switch (name)
-            {
-                case "tcp":
-                    return 6;
-                case "udp":
-                    return 17;
-                default:
-                    return byte.TryParse(name, out var number) ? number : throw Error();
-            }
+            var dst = destination.Value;
+            return f => f.HasPorts && ((!dst && f.SourcePort == port) || f.DestinationPort == port);
         }
 
         private InvalidOperationException Error() =>
@@ -492,8 +392,6 @@ namespace PcapDotNet.Core
         private struct Fields
         {
             public int Protocol;
-            public uint Source;
-            public uint Destination;
             public bool HasPorts;
             public ushort SourcePort;
             public ushort DestinationPort;
@@ -508,8 +406,6 @@ namespace PcapDotNet.Core
                     return false;
                 }
                 fields.Protocol = frame[at + 9];
-                fields.Source = Number(frame, at + 12, 4);
-                fields.Destination = Number(frame, at + 16, 4);
                 var transport = at + (frame[at] & 0x0f) * 4;
                 fields.HasPorts = (fields.Protocol == 6 || fields.Protocol == 17) && frame.Length >= transport + 4;
                 if (fields.HasPorts)

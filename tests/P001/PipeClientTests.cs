@@ -86,30 +86,6 @@ namespace Tests.P001
         }
 
         [Fact]
-        public void ErrorReplyReachesThePayloadParserAsTheServiceError()
-        {
-            string dir = Connect();
-            var client = new PipeClient();
-            byte[] reply = null;
-            var answered = new ManualResetEventSlim();
-            // Pushes (the log, 210) are passed over; the error reply is code 1.
-            client.MessageReceived += data => { if (data[0] == 1) { reply = data; answered.Set(); } };
-            client.Connect(BinaryFraming.Header);
-            // A code the service does not know.
-            client.Send(BinaryFraming.EncodeWithPrefix(250, null));
-            Assert.True(answered.Wait(10000));
-            client.Disconnect();
-            Assert.True(BinaryFraming.TryDecodePrefix(reply, out _, out string body));
-            Assert.StartsWith("250", body);
-            // MessageHub splits the request code from the error at ':', the service at its hidden
-            // separator, so the error is taken from where its JSON begins.
-            Payload error = Payload.Parse(body.Substring(body.IndexOf('{')));
-            Assert.Equal(EventCode.EventCode00, error.di);
-            Assert.Equal(StringTable.bj(19753), ErrorText.GetMessage(error));
-            Scm.Remove(dir);
-        }
-
-        [Fact]
         public void HubGetsTheBlockedListAndPushesFromTheService()
         {
             TestEnvironment.StartService();

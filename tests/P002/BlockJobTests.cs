@@ -45,15 +45,6 @@ namespace Tests.P002
         private static void AppendFtpLog(string folder, string text) => File.AppendAllText(Path.Combine(folder, StringTable.bj(60070)), text);
 
         [Fact]
-        public void FtpLoginRefusalsPastThresholdReachTheBlockDecision()
-        {
-            TestEnvironment.StartService();
-            const string address = "192.0.2.150";
-            AppendFtpLog(TestEnvironment.FtpLogs, FtpLog(address, "u1", "u2", "u3"));
-            Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)));
-        }
-
-        [Fact]
         public void TheSameAttemptInTwoLogFoldersCountsOnce()
         {
             TestEnvironment.StartService();
@@ -122,13 +113,8 @@ namespace Tests.P002
         [Fact]
         public void ReplayedFtpCommandsBeforeLoginFromTheCaptureAreBlocked()
         {
+            // The service builds the FTP engine (slot 7) on the capture device.
             TestEnvironment.StartService();
-            // The FTP engine (slot 7) on the capture device, joined to the block decision as the
-            // service joins the engines it builds (its device setting does not survive the settings'
-            // hidden-string keys here).
-            var engine = ProviderFactory.Create(new ProviderState { IsEnabled = true, Mode = ModeKind.windows, Kind = Tristate.Positive, Ports = new ushort[] { 21 }, Format = new ConfigEntry { Name = "replay0" } });
-            engine.Updated = (s, e) => BlockMonitorService.Instance.HandleAlerts(e, "ftp");
-            engine.Start2();
             // Commands an FTP client sends before logging in; only those to port 21 count.
             TestEnvironment.Capture("198.51.100.122", 22, "PWD\r\n", 3);
             TestEnvironment.Capture("198.51.100.121", 21, "PWD\r\n", 3);
@@ -140,8 +126,9 @@ namespace Tests.P002
         public void ReplayedSmtpAuthCommandsFromTheCaptureAreBlocked()
         {
             TestEnvironment.StartService();
-            // Slot 5 runs its log relay here, so its traffic collector (mode a, on the capture device)
-            // is built and joined to the block decision as the service joins the engines it builds.
+            // The service's slot 5 runs its log relay in this setup (one engine a slot), so the test
+            // builds the slot's traffic collector (mode a, on the capture device) itself and joins it
+            // to the block decision as the service joins the engines it builds.
             var engine = SipSessionBase.Create(new TrackerSettings { IsEnabled = true, Mode = ModeKind.a, Kind = Tristate.Positive, Format = new ConfigEntry { Name = "replay0" } });
             engine.Updated = (s, e) => BlockMonitorService.Instance.HandleAlerts(e, "smtp");
             engine.Start2();

@@ -142,6 +142,7 @@ namespace Tests.P002
         [Fact]
         public void WhitelistGetSetAdd()
         {
+            Assert.Equal(74, Reply(66, Alerts(NewAlert("198.51.100.84"), NewAlert("203.0.113.84")), 74).Key);
             var snapshot = new HostSnapshot(new[] { new HostEntry("203.0.113.80", "first") }).ToJson();
             Assert.Equal(83, Reply(82, snapshot, 83).Key);
             Assert.Contains("first", Reply(80, "", 81).Value);
@@ -156,6 +157,13 @@ namespace Tests.P002
             Assert.Contains(IpAddressRange.Parse("203.0.113.80"), entries);
             Assert.Contains(IpAddressRange.Parse("203.0.113.84"), entries);
             Assert.True(TestEnvironment.WaitFor(() => PolicyStore.Instance.Contains(IpAddressRange.Parse("203.0.113.84"))));
+            // The change lifts the block the whitelist now covers and keeps the other one in the
+            // firewall; the lock is taken once the service has finished handling the change.
+            Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked("203.0.113.84")));
+            lock (Holder.SyncRoot)
+            {
+                Assert.True(TestEnvironment.IsBlocked("198.51.100.84"));
+            }
         }
 
         [Fact]

@@ -60,7 +60,8 @@ namespace Tests.P002
 
         /// <summary>
         /// Log folders and files of the engines the tests feed: FTP replies (slot 3, two folders), the
-        /// slot-8 log and a mail log (slot 5, kind a); SIP (slot 10) reads the capture device.
+        /// slot-8 log and a mail log (slot 5, kind a); FTP (slot 7, port 21) and SIP (slot 10) read the
+        /// capture device.
         /// </summary>
         public static readonly string FtpLogs = Path.Combine(Root, "ftp1"), FtpLogs2 = Path.Combine(Root, "ftp2"),
             ScanLog = Path.Combine(Root, "scan.log"), MailLog = Path.Combine(Root, "mail.log");
@@ -78,6 +79,7 @@ namespace Tests.P002
             Enable(ServiceSettings2.Instance.Option2, new ItemOptions { Hosts = new[] { FtpLogs, FtpLogs2 } });
             Enable(ServiceSettings2.Instance.Option7, new ScanSettings { Mode2 = OptionKind.windows, Hosts = new[] { ScanLog } });
             Enable(ServiceSettings2.Instance.Option4, new TrackerSettings { Mode = ModeKind.b, Kind4 = ProfileClass.a, Hosts = new[] { MailLog } });
+            Enable(ServiceSettings2.Instance.Option6, new ProviderState { Mode = ModeKind.windows, Kind = Tristate.Positive, Ports = new ushort[] { 21 } }, "replay0");
             Enable(ServiceSettings2.Instance.Option11, new SipTransport { Kind = Tristate.Positive }, "replay0");
         }
 
