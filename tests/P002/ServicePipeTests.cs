@@ -158,7 +158,7 @@ namespace Tests.P002
             Assert.Contains(IpAddressRange.Parse("203.0.113.84"), entries);
             Assert.True(TestEnvironment.WaitFor(() => PolicyStore.Instance.Contains(IpAddressRange.Parse("203.0.113.84"))));
             // The change lifts the block the whitelist now covers and keeps the other one in the
-            // firewall; the lock is taken once the service has finished handling the change.
+            // firewall; taking the service's lock waits until it has finished handling the change.
             Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked("203.0.113.84")));
             lock (Holder.SyncRoot)
             {
