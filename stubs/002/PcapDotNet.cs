@@ -7,13 +7,15 @@
 // or cut short is read again from its start. SetFilter compiles the subset of the BPF filter
 // language the capture code builds, "(tcp or udp) and [dst] port (21 or 990)": the protocols
 // "tcp" and "udp", "[dst] port N", and, or and parentheses, with a bare value taking the last
-// port primitive's qualifier; other text throws as a failed pcap_compile does. Packet parses an
-// Ethernet frame given as bytes.
+// port primitive's qualifier; other text throws as a failed pcap_compile does. The filter tests the
+// TCP or UDP flow the program's EthernetIpv4Extractor reads from a packet, so a packet it can't read
+// never passes. Packet parses an Ethernet frame given as bytes.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Threading;
 
 namespace PcapDotNet.Packets
@@ -81,7 +83,6 @@ namespace PcapDotNet.Packets.Ethernet
 namespace PcapDotNet.Core
 {
     using PcapDotNet.Packets;
-    using PcapDotNet.Packets.Ethernet;
 
     [Flags]
     public enum PacketDeviceOpenAttributes
@@ -139,7 +140,10 @@ namespace PcapDotNet.Core
 
         private readonly int readTimeout;
 
-        private Func<byte[], bool> filter = frame => true;
+        /// <summary>
+        /// The compiled filter; null (no filter set) passes every packet.
+        /// </summary>
+        private Func<FlowInfo, bool> filter;
 
         private FileStream stream;
 
@@ -188,7 +192,7 @@ namespace PcapDotNet.Core
                 {
                     Thread.Sleep(Math.Min(readTimeout, 100));
                 }
-                else if (packet.DataLink.Kind == DataLinkKind.Ethernet && filter(packet.Buffer))
+                else if (packet.DataLink.Kind == DataLinkKind.Ethernet && (filter == null || (EthernetIpv4Extractor.TryExtract(packet, out var flow) && filter(flow))))
                 {
                     callback(packet);
                     received++;
@@ -284,7 +288,7 @@ namespace PcapDotNet.Core
     }
 
     /// <summary>
-    /// Compiles a filter expression into a test of an Ethernet frame (see the file's top comment).
+    /// Compiles a filter expression into a test of a packet's flow (see the file's top comment).
     /// </summary>
     internal sealed class FilterCompiler
     {
@@ -307,17 +311,17 @@ namespace PcapDotNet.Core
 
         private string Peek => position < tokens.Count ? tokens[position] : null;
 
-        public Func<byte[], bool> Compile()
+        public Func<FlowInfo, bool> Compile()
         {
             var test = Expression();
             if (Peek != null)
             {
                 throw Error();
             }
-            return frame => Fields.TryRead(frame, out var fields) && test(fields);
+            return test;
         }
 
-        private Func<Fields, bool> Expression()
+        private Func<FlowInfo, bool> Expression()
         {
             var test = Term();
             while (Peek == "or")
@@ -330,7 +334,7 @@ namespace PcapDotNet.Core
             return test;
         }
 
-        private Func<Fields, bool> Term()
+        private Func<FlowInfo, bool> Term()
         {
             var test = Unary();
             while (Peek == "and")
@@ -347,7 +351,7 @@ namespace PcapDotNet.Core
         /// A parenthesized expression, a protocol, a port primitive (its value may be a
         /// parenthesized list) or a bare port value.
         /// </summary>
-        private Func<Fields, bool> Unary()
+        private Func<FlowInfo, bool> Unary()
         {
             var token = Peek ?? throw Error();
             position++;
@@ -363,8 +367,8 @@ namespace PcapDotNet.Core
             }
             if (token == "tcp" || token == "udp")
             {
-                var number = token == "tcp" ? 6 : 17;
-                return f => f.Protocol == number;
+                var protocol = token == "tcp" ? ProtocolType.Tcp : ProtocolType.Udp;
+                return f => f.Protocol == protocol;
             }
             if (token == "dst" || token == "port")
             {
@@ -380,51 +384,10 @@ namespace PcapDotNet.Core
                 throw Error();
             }
             var dst = destination.Value;
-            return f => f.HasPorts && ((!dst && f.SourcePort == port) || f.DestinationPort == port);
+            return f => (!dst && f.SourcePort == port) || f.DestinationPort == port;
         }
 
         private InvalidOperationException Error() =>
             new InvalidOperationException("An error has occured when compiling the filter <" + text + ">: syntax error near '" + (Peek ?? "end") + "'");
-
-        /// <summary>
-        /// The IPv4 fields of an Ethernet frame the filters test.
-        /// </summary>
-        private struct Fields
-        {
-            public int Protocol;
-            public bool HasPorts;
-            public ushort SourcePort;
-            public ushort DestinationPort;
-
-            public static bool TryRead(byte[] frame, out Fields fields)
-            {
-                fields = default(Fields);
-                var ethernet = new EthernetDatagram(frame);
-                var at = ethernet.HeaderLength;
-                if (ethernet.EtherType != EthernetType.IpV4 || frame.Length < at + 20)
-                {
-                    return false;
-                }
-                fields.Protocol = frame[at + 9];
-                var transport = at + (frame[at] & 0x0f) * 4;
-                fields.HasPorts = (fields.Protocol == 6 || fields.Protocol == 17) && frame.Length >= transport + 4;
-                if (fields.HasPorts)
-                {
-                    fields.SourcePort = (ushort)Number(frame, transport, 2);
-                    fields.DestinationPort = (ushort)Number(frame, transport + 2, 2);
-                }
-                return true;
-            }
-
-            private static uint Number(byte[] data, int at, int length)
-            {
-                uint value = 0;
-                for (var index = 0; index < length; index++)
-                {
-                    value = (value << 8) | data[at + index];
-                }
-                return value;
-            }
-        }
     }
 }
