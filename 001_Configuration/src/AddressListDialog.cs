@@ -27,7 +27,7 @@ namespace Configuration
 
 		private void InitializeView()
 		{
-			Title = pickEndpoint ? rdpguard_ui.Strings.Localize("intro_exchange_title") : "BUILTIN_PROXY_WINDOW_TITLE";
+			Title = pickEndpoint ? rdpguard_ui.Strings.Localize("intro_exchange_title") : rdpguard_ui.Strings.Localize("BUILTIN_PROXY_WINDOW_TITLE");
 			HeaderBlock.Text = pickEndpoint ? Title : rdpguard_ui.Strings.Localize("no_exchange_title");
 			DescriptionBlock.Text = rdpguard_ui.Strings.Localize(pickEndpoint ? "exchange_search" : "no_exchange_cause");
 			MinWidth = pickEndpoint ? 550 : 560;
