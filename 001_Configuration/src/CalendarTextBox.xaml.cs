@@ -436,7 +436,7 @@ namespace Configuration
         {
             var formatters = new List<char>();
             var pattern = new StringBuilder(@"");
-            foreach (Match match in Regex.Matches(this.DateFormat, ("%?[dMyHms]+")))
+            foreach (Match match in Regex.Matches(this.DateFormat, ("'[^']*'|%?[dMyHms]+|[^dMyHms%']+")))
             {
                 var item = match.Value;
 
