@@ -58,19 +58,19 @@ namespace Configuration {
         }
 
         /// <summary>
-        /// Absent keys leave the field null; present values are converted with ToString.
+        /// Absent keys or null values leave the field null; other values are converted with ToString.
         /// </summary>
         protected override void FromHRDictInternal(Dictionary<string, object> dict) {
             if (dict.TryGetValue(StringDecoder.Decode(1892), out var to))
-                To = to.ToString();
+                To = to?.ToString();
             if (dict.TryGetValue(StringDecoder.Decode(1917), out var subject))
-                Subject = subject.ToString();
+                Subject = subject?.ToString();
             if (dict.TryGetValue(StringDecoder.Decode(1910), out var body))
-                Body = body.ToString();
+                Body = body?.ToString();
             if (dict.TryGetValue(StringDecoder.Decode(1806), out var cc))
-                Cc = cc.ToString();
+                Cc = cc?.ToString();
             if (dict.TryGetValue(StringDecoder.Decode(1796), out var attachment))
-                Attachment = attachment.ToString();
+                Attachment = attachment?.ToString();
         }
     }
 }
