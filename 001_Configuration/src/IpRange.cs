@@ -168,9 +168,9 @@ namespace Configuration
         /// <returns>TRUE if contains</returns>
         public bool Contains(IpRange set)
         {
-            // Only the start of the given set is compared against this span. A single address here
-            // matches only an equal start.
-            return set.Start >= this.Start && set.Start <= (IsRange ? this.End : this.Start);
+            // Both ends of the given set are compared against this span. A single address here
+            // matches only an equal single address.
+            return set.Start >= this.Start && (set.IsRange ? set.End : set.Start) <= (IsRange ? this.End : this.Start);
         }
 
         /// <summary>
@@ -456,6 +456,9 @@ namespace Configuration
         /// <returns>IP set apply to this uri</returns>
         public static IpRange ParseHost(string uri)
         {
+            if (TryParseCidr(uri, out var firstIpAddress, out var lastIpAddress))
+                return new IpRange(firstIpAddress, lastIpAddress);
+
             if (Uri.TryCreate("http://" + uri, UriKind.Absolute, out var uri2))
             {
                 if (IPAddress.TryParse(uri2.Host, out var ip4))
