@@ -174,7 +174,7 @@ namespace Configuration
             // it was deleted while running.
             System.IO.Directory.CreateDirectory(this.directory);
 
-            byte[] data = Encoding.GetBytes(line);
+            byte[] data = Encoding.GetBytes(line + Environment.NewLine);
 
             string current = Path.Combine(this.directory, "ui.log");
             if (File.Exists(current))
