@@ -46,7 +46,7 @@ internal sealed partial class ConfigurationWindow : BaseDialog
     private LogSeverity SelectedSeverity => ActionNames.Instance[SelectedName ?? string.Empty];
 
     /// <summary>
-    /// Info, Warning and Verbose sources name a single log file, so Browse opens a file picker for
+    /// Debug, Info, Notice and Warning sources name a single log file, so Browse opens a file picker for
     /// them; every other source is treated as a folder.
     /// </summary>
     private bool IsFileSource
@@ -59,7 +59,8 @@ internal sealed partial class ConfigurationWindow : BaseDialog
             {
                 case LogSeverity.Info:
                 case LogSeverity.Warning:
-                case LogSeverity.Verbose:
+                case LogSeverity.Debug:
+                case LogSeverity.Notice:
                     isFile = true;
                     break;
                 default:
