@@ -61,7 +61,10 @@ namespace Configuration
 					{
 						CryptoStream cs = new CryptoStream(ms, cTransform, CryptoStreamMode.Read);
 						byte[] decrypted = new byte[bToDecrypt.Length];
-						int decryptedCount = cs.Read(decrypted, 0, decrypted.Length);
+						int decryptedCount = 0;
+						int read;
+						while (decryptedCount < decrypted.Length && (read = cs.Read(decrypted, decryptedCount, decrypted.Length - decryptedCount)) > 0)
+							decryptedCount += read;
 						return (decryptedCount > 0 ? Encoding.Unicode.GetString(decrypted, 0, decryptedCount) : null);
 					}
 				}
