@@ -55,7 +55,9 @@ namespace Configuration
 			byte[] pt;
 			// A wrong password gives a different key and so a different expected tag; it cannot be
 			// told apart from altered data, and both return null.
-			if (!GcmDecrypt(DeriveKey(pass, salt), nonce, salt, ct, tag, out pt)) { return null; } // wrong password or tampering -> reject
+			byte[] key;
+			try { key = DeriveKey(pass, salt); } catch (OverflowException) { return null; } // a password character above 255 -> reject
+			if (!GcmDecrypt(key, nonce, salt, ct, tag, out pt)) { return null; } // wrong password or tampering -> reject
 			return Encoding.UTF8.GetString(pt);
 		}
 
