@@ -75,20 +75,27 @@ internal partial class EventLogLoginSuccess : WorkerBase
 		{
 			try
 			{
+				bool dequeued = false;
+				EventRecordItem next = default(EventRecordItem);
 				lock (_CountList)
 				{
-					// Queued logon events are drained before any expiry work, so a pending logon
-					// can claim a connection group before that group is reported on its own.
 					if (_CountList.Count > 0)
 					{
-						HandleLoginSuccess(_CountList.Dequeue());
+						next = _CountList.Dequeue();
+						dequeued = true;
 					}
-					else
-					{
-						ReportExpiredConnections();
-						PurgeStaleConnections();
-						Thread.Sleep(2000);
-					}
+				}
+				// Queued logon events are drained before any expiry work, so a pending logon
+				// can claim a connection group before that group is reported on its own.
+				if (dequeued)
+				{
+					HandleLoginSuccess(next);
+				}
+				else
+				{
+					ReportExpiredConnections();
+					PurgeStaleConnections();
+					Thread.Sleep(2000);
 				}
 			}
 			catch (Exception e)
