@@ -295,11 +295,11 @@ internal sealed class HostEntry
 
             if (subnetMask.Contains("/"))
             {
-                IPAddress ip, maskip;
+                IpAddressRange range = IpAddressRange.Parse(subnetMask);
 
-                if (IPAddress.TryParse(subnetMask.Replace("/", ""), out ip) && IPAddress.TryParse(subnetMask.Replace("/", ""), out maskip))
+                if (range.IsReversed)
                 {
-                    set.Range = new IpAddressRange(ip, maskip);
+                    set.Range = range;
                     return set;
                 }
 
