@@ -3,7 +3,7 @@ using System.Collections.Generic;
 sealed class MessageLookup
     : StrictLookup<int>
 {
-    public static readonly MessageLookup Default;
+    public static readonly MessageLookup Default = new MessageLookup();
 
     public MessageLookup() : base(new Dictionary<int, string>
     {
