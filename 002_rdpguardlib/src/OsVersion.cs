@@ -22,7 +22,7 @@ static class OsVersion
 	{
 		// Environment.OSVersion reflects the version the process is manifested for, so later
 		// releases may report 6.2.
-		get { return MajorVersion >= 6 && MinorVersion >= 2; }
+		get { return MajorVersion > 6 || (MajorVersion == 6 && MinorVersion >= 2); }
 	}
 	
 	#region Privates
