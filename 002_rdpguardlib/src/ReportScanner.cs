@@ -190,6 +190,10 @@ internal partial class ReportScanner : ServiceMonitorBase
 		{
 			int start = line.IndexOf(this.an[0]) + this.an[0].Length;
 			int end = line.IndexOf(' ', start + 1);
+			if (end == -1)
+			{
+				end = line.Length;
+			}
 			entry.cni = line.Substring(start, end - start).Trim(',').Trim();
 		}
 		// Accepts the line only if a non-empty address came out of it.
