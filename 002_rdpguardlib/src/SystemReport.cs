@@ -388,10 +388,10 @@ internal static class SystemReport
 				}
 				continue;
 			}
-			// Reads the first attribute before the name checks below run, so a child node without
-			// attributes throws here and aborts the whole settings section. The Attributes.Count
-			// check in the last branch comes too late to prevent this.
-			string value = xmlNode.Attributes[0].Value;
+			// Reads the first attribute before the name checks below run; a child node without
+			// attributes yields null here, and the Attributes.Count check in the last branch
+			// skips it.
+			string value = xmlNode.Attributes.Count > 0 ? xmlNode.Attributes[0].Value : null;
 			string text2 = xmlNode.Name;
 			if (text2 == StringTable.bj(47798))
 			{
