@@ -22,7 +22,7 @@ internal sealed class TransitionTable : CaptureWorkerBase
 		get
 		{
 			// With the flag set and ports 3389 and 3390, this yields "tcp dst port 3389 or 3390".
-			return (this.w_ ? "" : "(") + "tcp dst port " + string.Join(" or ", this.ah_.v);
+			return (this.w_ ? "" : "(") + "tcp dst port " + string.Join(" or ", this.ah_.v) + (this.w_ ? "" : ")");
 		}
 	}
 
@@ -44,6 +44,7 @@ internal sealed class TransitionTable : CaptureWorkerBase
 			catch (Exception ex)
 			{
                 Logger.j(string.Format("{0}: Thread_DoWork exception: {1}", this.DisplayName, ex));
+				Thread.Sleep(3000);
 			}
 		}
 	}
