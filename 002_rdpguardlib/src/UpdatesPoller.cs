@@ -32,7 +32,7 @@ internal sealed class UpdatesPoller : WorkerBase
         IEnumerable<ParsedLine> lines = System.Linq.Enumerable.Select(this.reader.ReadNewLines(), line => new ParsedLine(line));
         // Only lines containing both "active" and " rdp", case-insensitively, become alerts.
         return System.Linq.Enumerable.ToArray<Alert>(
-            System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(lines, line => line.IsActive && line.IsEnabled), line => line.Item));
+            System.Linq.Enumerable.Where(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(lines, line => line.IsActive && line.IsEnabled), line => line.Item), alert => !Equals(alert, default(Alert))));
     }
 }
 
@@ -53,7 +53,7 @@ internal sealed class ParsedLine
 
     /// <summary>
     /// Expects at least two words after "id:": account, then an address, optionally in square
-    /// brackets.
+    /// brackets; with fewer there is no alert (null).
     /// </summary>
     internal Alert Item
     {
@@ -61,6 +61,10 @@ internal sealed class ParsedLine
         {
             Alert alert = default;
             var words = StringExtensions.SplitWords(this.Remainder);
+            if (System.Linq.Enumerable.Count(words) < 2)
+            {
+                return alert;
+            }
             alert = new Alert();
             alert.Account = words[0];
             alert.Address = IpAddressRange.Parse(words[1].TrimStart('[').TrimEnd(']'));
