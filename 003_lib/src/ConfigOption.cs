@@ -89,10 +89,10 @@ internal sealed class ConfigOption
          throw new ErrorException(OrdinalSlot.Slot5);
       ConfigOption _config = new ConfigOption
       {
-         Kind = _eo, IsRequired = _el.GetAttribute("auto") == "on",
-         Label = _el.GetAttribute("log")
+         Kind = _eo, IsRequired = _el["log"]?.GetAttribute("auto") == "on",
+         Label = _el["log"]?.InnerText ?? string.Empty
       };
-      _auto = _el.GetAttribute("ipset");
+      _auto = _el["ipset"]?.InnerText;
       // Only keep or reject are recognised; anything else, including absence, gives 0.
       _config.Status = (_auto == "keep") ? 1 : ((_auto == "reject") ? 2 : 0);
 
