@@ -20,9 +20,9 @@ internal abstract class Entry
     }
 
     /// <summary>
-    /// Any "!" in the text, not only a leading "!=", makes an exclude entry.
+    /// Any "!=" in the text makes an exclude entry.
     /// </summary>
-    public static Entry Create(string text) => text.Contains("!") ? (Entry)new ExcludeEntry(text) : new IncludeEntry(text);
+    public static Entry Create(string text) => text.Contains("!=") ? (Entry)new ExcludeEntry(text) : new IncludeEntry(text);
 
     protected abstract bool Accepts(string value);
 
