@@ -61,7 +61,7 @@ internal sealed class GlobPattern
         {
             OtherDataRuleMax = Data.Substring(0, Data.Length - 1);
         }
-        else if (BiggestValue == 0 && OtherDataMaxSet == Data.Length - 1)
+        else if (BiggestValue == 0 && OtherDataMaxSet == Data.Length - 1 && Data.IndexOf('*', 1) == OtherDataMaxSet)
         {
             if (Data.Length >= 2)
             {
