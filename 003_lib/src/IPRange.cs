@@ -163,10 +163,9 @@ public class IpRange
     /// </summary>
     public bool Contains(IpRange range)
     {
-        // Only the first address of the given range is tested. Against a single-address range the
-        // last address is 0, so only an address equal to the first address does not yield false,
-        // and only when that first address is 0.
-        return range.FirstAddress >= FirstAddress && range.FirstAddress <= LastAddress;
+        // Only the first address of the given range is tested. A single-address range stores a
+        // last address of 0, so its first address serves as the upper bound.
+        return range.FirstAddress >= FirstAddress && range.FirstAddress <= (IsRange ? LastAddress : FirstAddress);
     }
 
     /// <summary>
