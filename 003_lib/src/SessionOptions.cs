@@ -38,7 +38,7 @@ internal sealed class SessionOptions : SettingBase
     protected override void Deserialize(Newtonsoft.Json.Linq.JObject obj)
     {
         this.IsEnabled = (bool)obj[EnabledKey];
-        this.Note = (string)obj[NoteKey];
+        this.Note = (string)obj[NoteKey] ?? string.Empty;
     }
 
     public string BuildSummary()
