@@ -18,7 +18,7 @@ internal class TextEditor
 			// Each match is one line: group 1 holds the content without its terminator, group 2
 			// holds the CRLF, CR or LF ending (empty on the last line). Zero-length matches at the
 			// end of the text are dropped.
-			return Enumerable.Cast<Match>(Regex.Matches(this.text, "^((?:[^\\r\\n]|\\r(?!\\n))*)((?:\\r\\n|\\r|\\n)|$)")).Where(m => m.Length > 0).ToArray<Match>();
+			return Enumerable.Cast<Match>(Regex.Matches(this.text, "^((?:[^\\r\\n]|\\r(?!\\n))*)((?:\\r\\n|\\r|\\n)|$)", RegexOptions.Multiline)).Where(m => m.Length > 0).ToArray<Match>();
 		}
 	}
 
