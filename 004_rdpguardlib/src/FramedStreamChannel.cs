@@ -58,6 +58,15 @@ public class FramedStreamChannel
                     int bytesRead = pipeStream.Read(buffer, 0, 4);
                     if (bytesRead == 0)
                         break;
+                    while (bytesRead < 4)
+                    {
+                        int headerRead = pipeStream.Read(buffer, bytesRead, 4 - bytesRead);
+                        if (headerRead == 0)
+                            break;
+                        bytesRead += headerRead;
+                    }
+                    if (bytesRead < 4)
+                        break;
 
                     int bytesToRead = BitConverter.ToInt32(buffer, 0);
                     do
