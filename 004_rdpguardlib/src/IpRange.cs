@@ -203,9 +203,11 @@ public class IpRange
     /// <param name="_point">Specify ip address.</param>
     public bool Contains(IpRange _point)
     {
-        // Only the other range's start is tested, not its end, and a range with no end has an
-        // upper bound of zero, so it never contains any other value.
-        return _begin <= _point.Start && _point.Start <= _end;
+        // Both bounds of the other range are tested; a range with no end has its start as its
+        // upper bound.
+        var upper = HasEnd ? _end : _begin;
+        var pointUpper = _point.HasEnd ? _point.End : _point.Start;
+        return _begin <= _point.Start && pointUpper <= upper;
     }
 
     /// <summary>
