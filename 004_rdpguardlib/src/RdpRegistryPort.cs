@@ -5,8 +5,8 @@ using Microsoft.Win32;
 /// </summary>
 internal static class RdpRegistryPort
 {
-  private static readonly string SERVER_REGISTRY_PATH = "SYSTEM\\CurrentControlSet\\Control\\Terminal Server\\WinStations\\RDP-Tcp";
-  private static readonly string WS_SERVER_REGISTRY_PATH = "SYSTEM\\CurrentControlSet\\Control\\Terminal Server\\Wds\\rdpwd\\Tds\\tcp";
+  private static readonly string SERVER_REGISTRY_PATH = "HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Terminal Server\\WinStations\\RDP-Tcp";
+  private static readonly string WS_SERVER_REGISTRY_PATH = "HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Control\\Terminal Server\\Wds\\rdpwd\\Tds\\tcp";
   private static ushort cachedPort;
 
   public static ushort Port
