@@ -160,6 +160,8 @@ internal class DeclarationParser : HMailWatcherBase
         {
             int start = evl.IndexOf(ak[0]) + ak[0].Length;
             int end = evl.IndexOf(' ', start + 1);
+            if (-1 == end)
+                end = evl.Length;
             item.ccd = evl.Substring(start, end - start).Trim(',').Trim();
         }
         // True only when an address was extracted, so both markers with nothing usable after ak[0]

@@ -189,6 +189,12 @@ internal partial class MessageParser : WorkerBase
 		{
 			var addressStart = line.IndexOf(_secondaryMarkers[0]) + _secondaryMarkers[0].Length;
 			var addressEnd = line.IndexOf(' ', addressStart + 1);
+
+			if (-1 == addressEnd)
+			{
+				addressEnd = line.Length;
+			}
+
 			entry.Address = IpAddressRange.Parse(line.Substring(addressStart, addressEnd - addressStart).Trim(',').Trim());
 		}
 

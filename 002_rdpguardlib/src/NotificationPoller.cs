@@ -120,6 +120,8 @@ class NotificationPoller : JetblackLogParserBase
             {
                 int start = line.IndexOf(log_ip[0]) + log_ip[0].Length;
                 int end = line.IndexOf(' ', start + 1);
+                if (-1 == end)
+                    end = line.Length;
                 data.Ip = IpHelper.Parse(line.Substring(start, end - start).Trim(',').Trim());
             }
         }

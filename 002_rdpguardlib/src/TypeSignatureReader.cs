@@ -216,6 +216,10 @@ internal class TypeSignatureReader : ParserBase
 		{
 			int num = line.IndexOf(this.FieldKeywords[0]) + this.FieldKeywords[0].Length;
 			int num2 = line.IndexOf(' ', num + 1);
+			if (-1 == num2)
+			{
+				num2 = line.Length;
+			}
 			result.cyi = NameCleaner.i(line.Substring(num, num2 - num).Trim(',').Trim());
 		}
 
