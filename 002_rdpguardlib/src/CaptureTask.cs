@@ -38,6 +38,7 @@ internal sealed class CaptureTask : Provider
 			catch (Exception ex)
 			{
 				Logger.Error($"{Title}: {ex}");
+				Thread.Sleep(3 * 1000);
 			}
 		}
 	}
