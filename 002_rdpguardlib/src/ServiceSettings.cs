@@ -44,7 +44,7 @@ internal sealed class ServiceSettings : SettingsBase
 		// Reading stores an explicit value, so after loading the OS default no longer applies; a
 		// missing key throws on the cast.
 		this.Enabled = (Boolean)configuration[nameEnabled];
-		this.Title = (String)configuration[nameTitle];
+		this.Title = (String)configuration[nameTitle] ?? String.Empty;
 	}
 
 	protected override void WriteFields(Dictionary<String, Object> configuration)
@@ -61,8 +61,7 @@ internal sealed class ServiceSettings : SettingsBase
 			return null;
 		}
 		StringBuilder configurationReport = new StringBuilder(String.Format(StringTable.Get(93), IsEnabled));
-		// Title must not be null here; it starts empty and a missing JSON value would make it
-		// null.
+		// Title is never null here; it starts empty and a missing JSON value reads as empty.
 		if (this.Title.Length > 0)
 		{
 			configurationReport.Append(StringTable.Get(76) + this.Title.Replace(StringTable.Get(106), StringTable.Get(149)) + StringTable.Get(146));

@@ -50,10 +50,10 @@ public class RdpSettings : EngineSettings
 
   protected override void DeserializeEngineSpeificFields(JObject _jo)
   {
-    // Both fields are required; a missing "UseCredSsp" makes the cast throw, and a missing listen
-    // address leaves null, which the summary's Length check then fails on.
+    // "UseCredSsp" is required, a missing one makes the cast throw; a missing listen address
+    // reads as empty.
     AllowDesktopConnections = (bool)_jo[USECREDSSP_FIELD_NAME];
-    GatewayAddress = (string)_jo[RDP_LISTEN_ON_FIELD_NAME];
+    GatewayAddress = (string)_jo[RDP_LISTEN_ON_FIELD_NAME] ?? string.Empty;
   }
 
   public override string ToHumanReadableString()
