@@ -117,7 +117,8 @@ public partial class IpAddressRange
 
     public bool Includes(IpAddressRange other)
     {
-        return other.Start >= Start && other.Start <= End;
+        // A single-address range stores End 0, so its Start is the upper bound.
+        return other.Start >= Start && other.Start <= (IsRange ? End : Start);
     }
 
     public override bool Equals(object obj)
