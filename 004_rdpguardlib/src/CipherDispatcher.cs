@@ -56,6 +56,11 @@ public static class CipherDispatcher
             {
                 return null;
             }
+            catch (OverflowException)
+            {
+                // A password character above 255 makes no key.
+                return null;
+            }
             catch (Exception)
             {
                 throw;
