@@ -501,6 +501,9 @@ public class IpRange
     /// <returns>Parsed IpAddressRange</returns>
     public static IpRange ParseHost(string _value)
     {
+        if (TryParseAsCIDR(_value, out var _begin, out var _end))
+            return new IpRange(_begin, _end);
+
         // A scheme prefix is added so hosts with ports or paths parse as absolute URIs; if the
         // host is an address literal only that address is used, otherwise the raw text goes
         // through Parse.
