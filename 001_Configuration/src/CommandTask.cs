@@ -60,11 +60,11 @@ namespace Configuration {
 
         protected override void FromHRDictInternal(Dictionary<string, object> dict) {
             // Absent keys leave the field unchanged. Present values are taken through ToString or
-            // Convert.
+            // Convert; a null text value clears the field.
             if (dict.TryGetValue(StringDecoder.Decode(4049), out var command))
-                Command = command.ToString();
+                Command = command?.ToString();
             if (dict.TryGetValue(StringDecoder.Decode(4064), out var arguments))
-                Arguments = arguments.ToString();
+                Arguments = arguments?.ToString();
             // Convert accepts a number or numeric text. The setter's range check still applies.
             if (dict.TryGetValue(StringDecoder.Decode(4094), out var timeout))
                 TimeoutSeconds = Convert.ToInt32(timeout, CultureInfo.InvariantCulture);

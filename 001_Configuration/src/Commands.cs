@@ -148,7 +148,7 @@ namespace Configuration {
                 this.Rule = new AuditRecord {Key = rule.ToString()};
             }
             if (values.TryGetValue(StringDecoder.Decode(3721), out var label)) {
-                this.Label = label.ToString();
+                this.Label = label?.ToString();
             }
         }
         
