@@ -96,6 +96,19 @@ namespace Tests.P001
             Assert.Equal((SortKey)4ul, range.AddressCount);
             Assert.Equal(IPAddress.Parse("10.0.0.3"), IpAddressHelper.GetIpAddress(range.End));
             Assert.Equal("1", new IpRange(IPAddress.Parse("2001:db8::1")).AddressCount.l("N0"));
+            // The blocked list's address filter holds only the ranges that lie within it.
+            Assert.False(range.Contains(IpRange.Parse("10.0.0.0/24")));
+        }
+
+        [Fact]
+        public void UiLogHoldsOneEntryALine()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var log = new LogFile(folder);
+            log.WriteEntry("first", null, false);
+            log.WriteEntry("second", null, false);
+            Assert.Equal(2, File.ReadAllLines(Path.Combine(folder, "ui.log")).Length);
+            Directory.Delete(folder, true);
         }
 
         [Fact]

@@ -80,6 +80,17 @@ namespace Tests.P002
             Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)));
         }
 
+        /// <summary>
+        /// A session line of the RDP session poller without an address gives no alert instead of
+        /// ending the poller's thread.
+        /// </summary>
+        [Fact]
+        public void SessionLineWithoutAnAddressGivesNoAlert()
+        {
+            Assert.Null(new ParsedLine(" rdp-tcp#1 Active id: admin").Item);
+            Assert.Equal(IpAddressRange.Parse("192.0.2.5"), new ParsedLine(" rdp-tcp#1 Active id: admin [192.0.2.5]").Item.Address);
+        }
+
         [Fact]
         public void VersionOneStoredPasswordDecrypts()
         {

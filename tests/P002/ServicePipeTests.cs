@@ -164,6 +164,8 @@ namespace Tests.P002
             {
                 Assert.True(TestEnvironment.IsBlocked("198.51.100.84"));
             }
+            // An entry of the older XML list keeps its block's prefix.
+            Assert.Equal(IpAddressRange.Parse("10.0.0.0/24"), HostSnapshot.Parse("<l><e><CIDR>10.0.0.0/24</CIDR></e></l>").Entries.Single().Range);
         }
 
         [Fact]

@@ -33,8 +33,11 @@ namespace Tests.P004
             Assert.True(cidr.Contains(IpRange.Parse("192.168.2.1")));
             Assert.False(cidr.Contains(IpRange.Parse("192.168.4.0")));
 
+            Assert.False(cidr.Contains(IpRange.Parse("192.168.3.0-192.168.4.10")));
+
             var single = IpRange.ParseHost("203.0.113.5:8080");
             Assert.False(single.HasEnd);
+            Assert.True(single.Contains(single));
             Assert.Equal(new IpNumber(1), single.Size);
             Assert.Equal(single, IpRange.FromJson(single.ToJson()));
         }

@@ -40,6 +40,18 @@ namespace Tests.P004
                 Assert.True(gotFrame.Wait(5000));
                 Assert.Equal(frame, received);
 
+                // A length that arrives in two parts is read whole.
+                gotFrame.Reset();
+                received = null;
+                server.Write(BitConverter.GetBytes(frame.Length), 0, 2);
+                server.Flush();
+                Thread.Sleep(200);
+                server.Write(BitConverter.GetBytes(frame.Length), 2, 2);
+                server.Write(frame, 0, frame.Length);
+                server.Flush();
+                Assert.True(gotFrame.Wait(5000));
+                Assert.Equal(frame, received);
+
                 channel.WriteFrame(new byte[] { 66, 1, 2 });
                 var header = new byte[4];
                 Assert.Equal(4, server.Read(header, 0, 4));
