@@ -39,7 +39,7 @@ public partial class Alert
     /// <summary>
     /// The alert names a usable address.
     /// </summary>
-    public bool IsValid => Kind != null && Kind.IsReversed;
+    public bool IsValid => Kind != null && Kind.IsValid;
 
     public bool k => IsValid;
 

@@ -29,11 +29,6 @@ internal sealed partial class CodeHelper
     public string c() => Describe();
 }
 
-public partial class IpAddressRange
-{
-    public bool IsValid => IsReversed;
-}
-
 static partial class ResourceKeys
 {
     public static int PortsLabel => 0;

@@ -80,7 +80,7 @@ internal abstract class CorrelatorFactory
         {
             var match = connections.Where(x => (x.Key - time).Duration().TotalMilliseconds <= 1500).OrderByDescending(x => x.Key).FirstOrDefault();
             address = match.Value;
-            return address != null && address.IsReversed;
+            return address != null && address.IsValid;
         }
     }
 }

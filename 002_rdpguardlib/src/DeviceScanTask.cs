@@ -14,7 +14,7 @@ internal sealed class DeviceScanTask : Provider
 		foreach (IpAddressRange address in System.Linq.Enumerable.Distinct(base.Host.AutoStart ? DeviceValidator.LocalAddresses : base.Host.Rules))
 		{
 			// Null, non-reversed, IPv4 or range entries are logged and skipped.
-			if ((null == address) || !address.IsReversed || address.IsIPv4 || address.IsRange)
+			if ((null == address) || !address.IsValid || address.IsIPv6 || address.IsRange)
 			{
 				Logger.Error($"[{address}] invalid protocol");
 			}

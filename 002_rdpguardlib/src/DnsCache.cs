@@ -306,7 +306,7 @@ internal sealed class DnsCache : IDisposable
                 .Select(address => address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address)
                 .Where(address => AddressFamily.InterNetwork == address.AddressFamily || AddressFamily.InterNetworkV6 == address.AddressFamily && IpAddressConverter.ConvertToUint128(address) > uint.MaxValue)
                 .Select(address => new IpAddressRange(address))
-                .Where(range => range.IsReversed)
+                .Where(range => range.IsValid)
                 .Distinct()
                 .ToArray();
             // On error or an empty answer, the old ranges and window start are kept, so earlier
@@ -422,14 +422,14 @@ internal sealed class DnsCache : IDisposable
         // Input is sorted by start within each family, which is what lets a single pass merge
         // against only the last result. Ordering by the bool puts non-IPv4 ranges first. Null and
         // non-reversed ranges are dropped.
-        foreach (IpAddressRange range in ranges.Where(r => null != r && r.IsReversed).OrderBy(r => r.IsIPv4).ThenBy(r => r.Start))
+        foreach (IpAddressRange range in ranges.Where(r => null != r && r.IsValid).OrderBy(r => r.IsIPv6).ThenBy(r => r.Start))
         {
             IpAddressRange last = merged.LastOrDefault();
             ClientInfo end = (range.IsRange ? range.End : range.Start);
             // When nothing has been merged yet, this value is unused because the range is simply
             // added.
             ClientInfo lastEnd = ((default(IpAddressRange) == last) ? range.Start : (last.IsRange ? last.End : last.Start));
-            if (!(default(IpAddressRange) == last) && last.IsIPv4 == range.IsIPv4 && (range.Start <= lastEnd || range.Start - lastEnd <= 1))
+            if (!(default(IpAddressRange) == last) && last.IsIPv6 == range.IsIPv6 && (range.Start <= lastEnd || range.Start - lastEnd <= 1))
             {
                 // A range that lies completely inside the previous one adds nothing.
                 if (end > lastEnd)
@@ -465,7 +465,7 @@ internal sealed class DnsCache : IDisposable
                     continue; // Removed from list, or expired.
 
                 // Only non-null, reversed single-address ranges are restored, without duplicates.
-                entry.Record.Ranges = record.Ranges.Where(r => null != r && r.IsReversed && !r.IsRange).Distinct().ToArray();
+                entry.Record.Ranges = record.Ranges.Where(r => null != r && r.IsValid && !r.IsRange).Distinct().ToArray();
                 entry.Record.WindowStart = record.WindowStart;
                 // State/error is not restored; the next refresh checks the last resolution timestamp.
             }

@@ -140,7 +140,7 @@ internal sealed class EventCorrelator : WorkerBase
             // Only a reversed Level is kept as the candidate, so a session whose matching entry
             // came before any reversed entry may still yield Empty and the match is reported as
             // not found.
-            if (((EventRecordInfo)opening).Level.IsReversed)
+            if (((EventRecordInfo)opening).Level.IsValid)
             {
               candidate = ((EventRecordInfo)opening).Level;
             }
@@ -179,7 +179,7 @@ internal sealed class EventCorrelator : WorkerBase
     }
 
     // A session can match by time yet hold no reversed range; that counts as no connection.
-    return null != range && range.IsReversed;
+    return null != range && range.IsValid;
   }
 
   private void ProcessStaleConnections()
@@ -192,7 +192,7 @@ internal sealed class EventCorrelator : WorkerBase
     {
       connectionType = this.TakeStaleConnection();
 
-      if (connectionType.IsReversed)
+      if (connectionType.IsValid)
       {
         this.RaiseAddress(
             this.Updated,
@@ -202,7 +202,7 @@ internal sealed class EventCorrelator : WorkerBase
             null);
       }
     }
-    while (connectionType.IsReversed);
+    while (connectionType.IsValid);
   }
 
   private IpAddressRange TakeStaleConnection()
@@ -234,7 +234,7 @@ internal sealed class EventCorrelator : WorkerBase
             }
           }
 
-          if (lastSuccessfulConnection.IsReversed)
+          if (lastSuccessfulConnection.IsValid)
           {
             break;
           }
@@ -313,7 +313,7 @@ internal sealed class EventCorrelator : WorkerBase
     }
 
     // Events that already carry a reversed Level are neither checked for duplicates nor queued.
-    if (false == ((EventRecordInfo)record).Level.IsReversed)
+    if (false == ((EventRecordInfo)record).Level.IsValid)
     {
       if (m_duplicateEventChecker.a(record.Fields))
       {

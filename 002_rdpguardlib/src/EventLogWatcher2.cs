@@ -57,7 +57,7 @@ internal sealed class EventLogWatcher2 : ActiveMonitorBase
 			}
 
 			// An unmatched or unparsable record leaves Empty, which yields false.
-			return b.IsReversed;
+			return b.IsValid;
 		}
 
 		return false;

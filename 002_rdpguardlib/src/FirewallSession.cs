@@ -232,15 +232,14 @@ internal abstract partial class aj : IDisposable
     {
         if (!address.IsRange)
         {
-            var value = AddressValue(address.Start, address.IsIPv4, native);
+            var value = AddressValue(address.Start, address.IsIPv6, native);
             return Condition(c.RemoteAddress, c.Equal, value.aif, value.b);
         }
-        return RangeCondition(c.RemoteAddress, native, AddressValue(address.Start, address.IsIPv4, native), AddressValue(address.End, address.IsIPv4, native));
+        return RangeCondition(c.RemoteAddress, native, AddressValue(address.Start, address.IsIPv6, native), AddressValue(address.End, address.IsIPv6, native));
     }
 
     /// <summary>
-    /// An IPv4 address is a 32-bit number, an IPv6 address 16 bytes (ipv6 is IpAddressRange.IsIPv4,
-    /// which is true for IPv6 ranges).
+    /// An IPv4 address is a 32-bit number, an IPv6 address 16 bytes (ipv6 is IpAddressRange.IsIPv6).
     /// </summary>
     private static v AddressValue(ClientInfo address, bool ipv6, Native native) => ipv6
         ? Value(StatusCode.Code11, new FilterCondition.ValueUnion { PtrValue2 = native.Add(IpAddressConverter.ConvertToAddress(address, true).GetAddressBytes()) })

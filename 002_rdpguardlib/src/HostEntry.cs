@@ -121,9 +121,9 @@ internal sealed class HostEntry
         if (Range != null)
         {
             if (Domain == null)
-                return Range.IsReversed;
+                return Range.IsValid;
 
-            if (bReportInvalidName && !Range.IsReversed)
+            if (bReportInvalidName && !Range.IsValid)
                 return NormalizeDomain(Domain) != null;
 
             return false;
@@ -187,7 +187,7 @@ internal sealed class HostEntry
     public HostEntry(string address, string comment)
     {
         Range = IpAddressRange.Parse(address);
-        Domain = Range.IsReversed ? null : NormalizeDomain(address);
+        Domain = Range.IsValid ? null : NormalizeDomain(address);
         this.Label = comment != null ? comment.Trim() : null;
     }
 
@@ -297,7 +297,7 @@ internal sealed class HostEntry
             {
                 IpAddressRange range = IpAddressRange.Parse(subnetMask);
 
-                if (range.IsReversed)
+                if (range.IsValid)
                 {
                     set.Range = range;
                     return set;

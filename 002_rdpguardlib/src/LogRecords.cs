@@ -50,7 +50,7 @@ internal sealed class RecordReader
         if (!strict)
         {
             var forwarded = IpAddressRange.Parse(Get(Category3.k));
-            if (forwarded.IsReversed)
+            if (forwarded.IsValid)
             {
                 return forwarded;
             }

@@ -45,7 +45,7 @@ internal sealed class LoginRecord : IRecord
 
         IpAddressRange address = IpAddressRange.ParseFromUrl( match.Groups["qualification"].Value );
         // Lines whose first token does not yield a reversed address are rejected.
-        if( !address.IsReversed )
+        if( !address.IsValid )
         {
             return false;
         }

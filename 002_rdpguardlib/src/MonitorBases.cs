@@ -254,7 +254,7 @@ internal abstract class WorkerBase : ActiveMonitorBase
     /// </summary>
     protected void OnFailedLoginAttempt(HashSet<string> known, Alert attempt)
     {
-        if (attempt?.Address == null || !attempt.Address.IsReversed)
+        if (attempt?.Address == null || !attempt.Address.IsValid)
         {
             return;
         }

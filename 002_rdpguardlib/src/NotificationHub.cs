@@ -179,7 +179,7 @@ static partial class NotificationHub
   static bool EnsureReady( IpAddressRange inAddress,
                            bool           inThrow = false
                          )
-  { if ( !inAddress.IsReversed )
+  { if ( !inAddress.IsValid )
     { if ( inThrow )
       { throw new InvalidOperationException( string.Format( StringTable.Get( 64039 ),
                                                             inAddress

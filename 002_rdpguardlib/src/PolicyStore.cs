@@ -31,7 +31,7 @@ internal sealed partial class PolicyStore : EntryStore2
     {
         // True when a rule of the same family covers the whole of ip; a single address counts as a
         // range whose end equals its start.
-        return addresses.Any(x => x.IsIPv4 == ip.IsIPv4 && x.Start <= ip.Start && (x.IsRange ? x.End : x.Start) >= (ip.IsRange ? ip.End : ip.Start));
+        return addresses.Any(x => x.IsIPv6 == ip.IsIPv6 && x.Start <= ip.Start && (x.IsRange ? x.End : x.Start) >= (ip.IsRange ? ip.End : ip.Start));
     }
 
     public HostSnapshot CreateSnapshot()

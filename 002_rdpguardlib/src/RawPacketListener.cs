@@ -38,7 +38,7 @@ internal sealed class RawPacketListener
 	{
 		// Only a single IPv4 address is accepted, because ReceiveLoop binds a raw IPv4 socket to
 		// it.
-		if (a == null || !a.IsReversed || a.IsIPv4 || a.IsRange)
+		if (a == null || !a.IsValid || a.IsIPv6 || a.IsRange)
 		{
 			throw new ArgumentException(StringTable.Get(51169));
 		}

@@ -51,7 +51,7 @@ internal sealed partial class RecordHub
             if (a.Length > 1) builder.BeginTransaction();
             // Each rule takes its family from its first address, so IPv4 and IPv6 addresses must
             // never share a batch.
-            foreach (var group in a.GroupBy(x => x.Target.Range.IsIPv4))
+            foreach (var group in a.GroupBy(x => x.Target.Range.IsIPv6))
                 this.entries.AddRange(EnumerableExtensions.Batch(group, this.batchSize).Select(chunk => this.BuildEntries(builder, chunk.ToArray(), c, b)).SelectMany(x => x).ToArray());
             if (a.Length > 1) builder.CommitTransaction();
         }
@@ -82,11 +82,11 @@ internal sealed partial class RecordHub
     /// count stays below batchSize. With 1000, a rule of 600 takes a chunk of 399 (999) but not 400
     /// (1000).
     /// </summary>
-    private ConfigSource FindMergeTarget(CacheEntry[] a, KeyKind? b, Placement? c, string d) => entries.Items.FirstOrDefault(x => (x.Label == d && x.Kind == b && x.Detail == c) && (x.Items.Length + a.Length) < batchSize && x.Items.First().Target.Range.IsIPv4 == a.First().Target.Range.IsIPv4);
+    private ConfigSource FindMergeTarget(CacheEntry[] a, KeyKind? b, Placement? c, string d) => entries.Items.FirstOrDefault(x => (x.Label == d && x.Kind == b && x.Detail == c) && (x.Items.Length + a.Length) < batchSize && x.Items.First().Target.Range.IsIPv6 == a.First().Target.Range.IsIPv6);
 
     private ConfigSource CreateEntry(SnapshotBuilder a, CacheEntry[] b, KeyKind? c, Placement? d, string e) => new ConfigSource
     {
-        Key = a.AddRule(b.First().Target.Range.IsIPv4, Category.Value4097, c, d, Tier.Value11, b.Select(x => x.Target.Range).ToArray(), e, ConfigSource.ToBytes(b)),
+        Key = a.AddRule(b.First().Target.Range.IsIPv6, Category.Value4097, c, d, Tier.Value11, b.Select(x => x.Target.Range).ToArray(), e, ConfigSource.ToBytes(b)),
         Label = e,
         Kind = c,
         ShortCode = d?.HasPort ?? false ? d.Value.Port : (ushort?)null,

@@ -67,9 +67,9 @@ internal sealed class RecordParser : EventRecordInfo
             }
         }
 
-        // Success is read from the parsed range's IsReversed flag, not from whether the regex
+        // Success is read from the parsed range's IsValid flag, not from whether the regex
         // matched.
-        return address.IsReversed;
+        return address.IsValid;
     }
 
     #endregion

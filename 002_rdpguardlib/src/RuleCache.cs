@@ -144,7 +144,7 @@ internal sealed class RuleCache
 	private void TrackSubnet(RuleEntry entry, Alert alert, DateTime now)
 	{
 		// Only non-IPv4 single addresses are grouped here.
-		if (alert.ala.IsIPv4 || alert.ala.IsRange)
+		if (alert.ala.IsIPv6 || alert.ala.IsRange)
 		{
 			return;
 		}

@@ -289,7 +289,7 @@ internal static class FirewallRules
         var blocks = new CacheEntry[0];
         if (allowed != null)
         {
-            var open = allowed.Concat(PolicyStore.Instance.Rules).Concat(DeviceValidator.LocalAddresses).Where(r => r != null && r.IsReversed && !r.IsIPv4).OrderBy(r => r.Start.Low).ToArray();
+            var open = allowed.Concat(PolicyStore.Instance.Rules).Concat(DeviceValidator.LocalAddresses).Where(r => r != null && r.IsValid && !r.IsIPv6).OrderBy(r => r.Start.Low).ToArray();
             blocks = RangeSubtractor.SubtractRanges(new[] { new IpAddressRange(1u, uint.MaxValue) }, open)
                 .Select(range => new CacheEntry { aqq = new Alert { ala = range, g = LabelKind.c, i = RuleName }, aqt = RuleName }).ToArray();
         }

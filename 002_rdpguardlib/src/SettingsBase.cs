@@ -78,8 +78,8 @@ internal abstract partial class SettingsBase
     {
         // Only reversed ranges are kept, both when set and when read, so other ranges are dropped
         // silently.
-        get { return rules.Where(range => range.IsReversed).ToArray(); }
-        set { rules = value.Where(range => range.IsReversed).ToArray(); }
+        get { return rules.Where(range => range.IsValid).ToArray(); }
+        set { rules = value.Where(range => range.IsValid).ToArray(); }
     }
 
     public string[] Hosts

@@ -267,9 +267,9 @@ internal sealed partial class SignatureScanner : WorkerBase
                 }).Trim());
             }
         }
-        // Success is decided by IsReversed on the parsed address, not by whether both markers were
+        // Success is decided by IsValid on the parsed address, not by whether both markers were
         // found. When they are absent, the address stays at its default from new Alert().
-        return alert.Address.IsReversed;
+        return alert.Address.IsValid;
     }
 
     private bool TryParseAddressUser(string line, out Alert alert)

@@ -62,8 +62,8 @@ internal abstract class EventedTransport : CounterMonitor
 
     protected override void Activate()
     {
-        // The router takes IPv4 addresses (IsIPv4 is true for IPv6 ones).
-        var addresses = (Host.AutoStart ? DeviceValidator.LocalAddresses : Host.Rules).Where(r => !r.IsIPv4 && !r.IsRange).Select(r => (uint)r.Start.Low);
+        // The router takes IPv4 addresses.
+        var addresses = (Host.AutoStart ? DeviceValidator.LocalAddresses : Host.Rules).Where(r => !r.IsIPv6 && !r.IsRange).Select(r => (uint)r.Start.Low);
         var router = new SipMessageRouter(addresses, Host.Ports, Report);
         Connection.PacketDropped = flow => router.ProcessIncoming(flow, DateTime.Now);
         Connection.Start2();

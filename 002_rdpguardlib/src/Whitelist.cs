@@ -17,7 +17,7 @@ using System.Text;
 /// 10.0.0.20 -> [10.0.0.20 - 10.0.0.20]
 /// </summary>
 [JsonConverter(typeof(IpAddressRange.IpAddressRangeJsonConverter))]
-public partial class IpAddressRange
+public class IpAddressRange
 {
     private ClientInfo mFirst;
     private ClientInfo mLast;
@@ -43,11 +43,11 @@ public partial class IpAddressRange
         private set => mLast = value;
     }
 
-    public bool IsIPv4 => Start.High > 0 || Start.Low > uint.MaxValue || End.High > 0 || End.Low > uint.MaxValue;
+    public bool IsIPv6 => Start.High > 0 || Start.Low > uint.MaxValue || End.High > 0 || End.Low > uint.MaxValue;
 
     public bool IsRange => End > 0;
 
-    public bool IsReversed => Start > 0 && (0 == End || End > Start);
+    public bool IsValid => Start > 0 && (0 == End || End > Start);
 
     /// <summary>
     /// Returns the number of IP addresses in this instance
@@ -111,7 +111,7 @@ public partial class IpAddressRange
         }
 
         // prefix length of the first network within the interval
-        IpNetwork network = IpNetwork.GetNetworksInRange(IpAddressConverter.ConvertToAddress(Start, IsIPv4), IpAddressConverter.ConvertToAddress(End, IsIPv4)).FirstOrDefault();
+        IpNetwork network = IpNetwork.GetNetworksInRange(IpAddressConverter.ConvertToAddress(Start, IsIPv6), IpAddressConverter.ConvertToAddress(End, IsIPv6)).FirstOrDefault();
         PrefixLength = (byte)(network?.PrefixLength ?? 0);
     }
 
@@ -179,8 +179,8 @@ public partial class IpAddressRange
 
     public string ToRangeString()
     {
-        IPAddress first = IpAddressConverter.ConvertToAddress(Start, IsIPv4);
-        IPAddress last = IpAddressConverter.ConvertToAddress(End, IsIPv4);
+        IPAddress first = IpAddressConverter.ConvertToAddress(Start, IsIPv6);
+        IPAddress last = IpAddressConverter.ConvertToAddress(End, IsIPv6);
 
         if (!IsRange)
             return string.Format($"{first}");
@@ -190,7 +190,7 @@ public partial class IpAddressRange
 
     public string ToCidrString()
     {
-        IPAddress first = IpAddressConverter.ConvertToAddress(Start, IsIPv4);
+        IPAddress first = IpAddressConverter.ConvertToAddress(Start, IsIPv6);
 
         if (!IsRange)
             return string.Format($"{first}");
