@@ -19,8 +19,8 @@ internal sealed class SessionOptions : SettingBase
     {
         get
         {
-            // With no stored value, this is on before Vista and off on Vista or later.
-            return this.isEnabled.GetValueOrDefault(!WindowsVersion.IsVistaOrLater);
+            // With no stored value, this is on before Windows 8 and off on Windows 8 or later.
+            return this.isEnabled.GetValueOrDefault(!WindowsVersion.IsWindows8OrLater);
         }
         set
         {

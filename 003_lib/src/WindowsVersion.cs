@@ -6,7 +6,7 @@ using System;
 /// </summary>
 internal static class WindowsVersion
 {
-    public static bool IsVistaOrLater => MainReadSegment > 6 || (MainReadSegment == 6 && MinorReadSegment >= 2);
+    public static bool IsWindows8OrLater => MainReadSegment > 6 || (MainReadSegment == 6 && MinorReadSegment >= 2);
 
     private static int MainReadSegment => Environment.OSVersion.Version.Major;
 
