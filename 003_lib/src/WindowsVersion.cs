@@ -6,9 +6,9 @@ using System;
 /// </summary>
 internal static class WindowsVersion
 {
-    public static bool IsWindows8OrLater => MainReadSegment > 6 || (MainReadSegment == 6 && MinorReadSegment >= 2);
+    public static bool IsWindows8OrLater => MajorVersion > 6 || (MajorVersion == 6 && MinorVersion >= 2);
 
-    private static int MainReadSegment => Environment.OSVersion.Version.Major;
+    private static int MajorVersion => Environment.OSVersion.Version.Major;
 
-    private static int MinorReadSegment => Environment.OSVersion.Version.Minor;
+    private static int MinorVersion => Environment.OSVersion.Version.Minor;
 }
