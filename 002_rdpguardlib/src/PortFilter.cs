@@ -13,7 +13,7 @@ public class PortFilter
 
     public ushort[] Ports = new ushort[0];
 
-    public bool MatchesAll
+    public bool IsActive
     {
         get
         {
