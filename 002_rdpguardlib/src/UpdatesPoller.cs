@@ -32,7 +32,7 @@ internal sealed class UpdatesPoller : WorkerBase
         IEnumerable<ParsedLine> lines = System.Linq.Enumerable.Select(this.reader.ReadNewLines(), line => new ParsedLine(line));
         // Only lines containing both "active" and " rdp", case-insensitively, become alerts.
         return System.Linq.Enumerable.ToArray<Alert>(
-            System.Linq.Enumerable.Where(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(lines, line => line.IsActive && line.IsEnabled), line => line.Item), alert => !Equals(alert, default(Alert))));
+            System.Linq.Enumerable.Where(System.Linq.Enumerable.Select(System.Linq.Enumerable.Where(lines, line => line.IsActive && line.IsEnabled), line => line.Item), alert => alert != null));
     }
 }
 
@@ -61,7 +61,7 @@ internal sealed class ParsedLine
         {
             Alert alert = default;
             var words = StringExtensions.SplitWords(this.Remainder);
-            if (System.Linq.Enumerable.Count(words) < 2)
+            if (words.Length < 2)
             {
                 return alert;
             }
