@@ -114,7 +114,9 @@ namespace Tests.P002
             Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)), "blocked");
 
             // The block time is whole hours in the settings; a block moved to end now is lifted by
-            // the service's expiry loop.
+            // the service's expiry loop. The rule reaches the firewall file before the entry is
+            // listed.
+            Assert.True(TestEnvironment.WaitFor(() => RecordHub.Instance.Items.Any(x => x.Alert.Address == IpAddressRange.Parse(address))));
             var entry = RecordHub.Instance.Items.Single(x => x.Alert.Address == IpAddressRange.Parse(address));
             NotificationHub.TraceWithTime(entry.Alert, null, DateTime.Now.AddMilliseconds(300), false);
             Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked(address)));
