@@ -23,6 +23,11 @@ namespace Configuration
     /// each method has its own saved copy.
     /// </summary>
     private readonly Dictionary<TaskKind, AutomationTask> settingsByMethod = new Dictionary<TaskKind, AutomationTask>();
+    /// <summary>
+    /// Methods whose fields were saved under the current category. Switching back to one keeps its
+    /// message instead of applying the category's default again.
+    /// </summary>
+    private readonly HashSet<TaskKind> typedMethods = new HashSet<TaskKind>();
     private TimeoutWatcher<IdentifiedArgs> accountsWatcher;
     private TimeoutWatcher<Profile> profilesWatcher;
     private TimeoutWatcher<ProgressArgs> testWatcher;
@@ -373,6 +378,7 @@ namespace Configuration
       // currentMethod still names the previous method here, so the fields are stored under the one
       // they were typed for.
       this.settingsByMethod[this.currentMethod] = this.ReadSettings();
+      this.typedMethods.Add(this.currentMethod);
       this.SwitchMethod();
     }
 
@@ -384,7 +390,8 @@ namespace Configuration
       this.footerText.Text = string.Empty;
       this.currentMethod = this.SelectedMethod;
       AutomationTask settings = this.settingsByMethod[this.currentMethod];
-      MessageFormatter.ApplyMessage(settings, this.SelectedAlertKind);
+      if (!this.typedMethods.Contains(this.currentMethod))
+        MessageFormatter.ApplyMessage(settings, this.SelectedAlertKind);
       this.WriteSettings(settings);
       this.UpdatePanels();
       this.UpdateState();
@@ -584,7 +591,9 @@ namespace Configuration
       {
         this.methodCombo.SelectionChanged += new SelectionChangedEventHandler(this.OnMethodChanged);
       }
-      // The switch is made once, by hand, after the method list matches the new category.
+      // Every method's message belongs to the old category now. The switch is made once, by hand,
+      // after the method list matches the new category.
+      this.typedMethods.Clear();
       this.SwitchMethod();
     }
 
