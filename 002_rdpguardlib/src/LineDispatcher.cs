@@ -69,36 +69,36 @@ internal sealed partial class LineDispatcher : WorkerBase
                 UserName = ResolveUser(line.Key)
             };
             // Checks run in a fixed order and only the first match raises an event, so a line
-            // matching several patterns is reported once. Each check is paired with a differently
-            // named event; keep the pairing when reordering.
+            // matching several patterns is reported once. Each check raises the event of its own
+            // line kind; a warning line raises StatusReceived.
             if (line.IsTrailer)
-            {
-                Raise(HeaderReceived, alert);
-                return;
-            }
-            if (line.IsCommand)
             {
                 Raise(TrailerReceived, alert);
                 return;
             }
+            if (line.IsCommand)
+            {
+                Raise(CommandReceived, alert);
+                return;
+            }
             if (line.IsHeader)
             {
-                Raise(DataReceived, alert);
+                Raise(HeaderReceived, alert);
                 return;
             }
             if (line.IsData)
             {
-                Raise(ErrorReceived, alert);
+                Raise(DataReceived, alert);
                 return;
             }
             if (line.IsError)
             {
-                Raise(StatusReceived, alert);
+                Raise(ErrorReceived, alert);
                 return;
             }
             if (line.IsWarning)
             {
-                Raise(CommandReceived, alert);
+                Raise(StatusReceived, alert);
             }
         }
         catch
