@@ -30,7 +30,7 @@ internal sealed class SessionEventBinder : ViewBase
 
     private void OnBadUsername(object sender, ComponentEventArgs e)
     {
-        ((ComponentDispatcher)this).Dispatch(base.DisplayName, e);
+        ((ComponentDispatcher)this).Dispatch(this.BadUsernameCategory, e);
     }
 
     private void OnFullyAllowedLogin(object sender, ComponentEventArgs e)
