@@ -57,11 +57,12 @@ static partial class NotificationHub
   }
 
   /// <summary>
-  /// Keeps only the given entries: every blocked entry that is not among them (its block time is
-  /// up) is unblocked.
+  /// Keeps only the given entries: every blocked entry that is not among them and whose block time
+  /// is up is unblocked. An entry blocked after the caller read the list is not among them and is
+  /// kept.
   /// </summary>
   public static void SyncRules( CacheEntry[] inActive, bool fromClient )
-  { var expired = RecordHub.Instance.Items.Where( x => !inActive.Contains( x ) ).ToArray();
+  { var expired = RecordHub.Instance.Items.Where( x => !inActive.Contains( x ) && x.IsExpired ).ToArray();
 
     if ( expired.Length > 0 )
     { f( expired, fromClient );

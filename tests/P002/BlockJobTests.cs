@@ -110,6 +110,7 @@ namespace Tests.P002
             Thread.Sleep(1500);
             Assert.False(TestEnvironment.IsBlocked(address));
 
+            var activeBefore = RecordHub.Instance.Items.Where(x => x.IsActive).ToArray();
             TestEnvironment.WriteEvent(TestEnvironment.SecurityLog, TestEnvironment.LogonEvent(4625, address, DateTime.Now));
             Assert.True(TestEnvironment.WaitFor(() => TestEnvironment.IsBlocked(address)), "blocked");
 
@@ -117,6 +118,9 @@ namespace Tests.P002
             // the service's expiry loop. The rule reaches the firewall file before the entry is
             // listed.
             Assert.True(TestEnvironment.WaitFor(() => RecordHub.Instance.Items.Any(x => x.Alert.Address == IpAddressRange.Parse(address))));
+            // The expiry loop's pass that read its list of active entries before the block keeps it.
+            NotificationHub.SyncRules(activeBefore, false);
+            Assert.True(TestEnvironment.IsBlocked(address));
             var entry = RecordHub.Instance.Items.Single(x => x.Alert.Address == IpAddressRange.Parse(address));
             NotificationHub.TraceWithTime(entry.Alert, null, DateTime.Now.AddMilliseconds(300), false);
             Assert.True(TestEnvironment.WaitFor(() => !TestEnvironment.IsBlocked(address)));
